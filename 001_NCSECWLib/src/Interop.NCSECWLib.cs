@@ -142,6 +142,7 @@ namespace NCSECWLib
 		[DispId(47)]
 		[return: MarshalAs(UnmanagedType.Struct)]
 		public virtual extern object /* VARIANT */ ConvertWorldToDatasetVB([In] double dWorldX, [In] double dWorldY);
+		public virtual extern event _INCSRendererEvents_RefreshUpdateEventHandler RefreshUpdate;
 	} 	
 
 public enum tagNCSCellSizeUnits
@@ -326,6 +327,12 @@ public enum tagNCSCellSizeUnits
 		/// The cast happens here, so an object without IConnectionPointContainer fails when the
 		/// provider is built, not at the first subscription.
 		/// </summary>
+		event _INCSRendererEvents_RefreshUpdateEventHandler _INCSRendererEvents_Event.RefreshUpdate
+		{
+			add { add_RefreshUpdate(value); }
+			remove { remove_RefreshUpdate(value); }
+		}
+
 		public _INCSRendererEvents_EventProvider(object container)
 		{
 			m_ConnectionPointContainer = (
