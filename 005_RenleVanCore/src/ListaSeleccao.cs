@@ -4,7 +4,6 @@ using SharpMap.Geometries;
 using SharpMap.Data;
 using System.Data;
 using RenleVan.Core.Layers;
-using RenleVan.Core.LinhaComando;
 
 namespace RenleVan.Core
 {

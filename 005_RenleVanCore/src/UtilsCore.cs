@@ -157,7 +157,7 @@ namespace RenleVan.Core
         /// <summary>
         /// Same as the OGR overload, but the columns come from the shapefile's dBase reader.
         /// </summary>
-        static internal TabelaInfo GetTabelaInfo(CacheTabelaInfo cti, string Nome, Layers.VSShapeFileProvider shp)
+        static internal TabelaInfo GetTabelaInfo(CacheTabelaInfo cti, string Nome, Layers.VSShapeFileProvider3 shp)
         {
             TabelaInfo ti = new TabelaInfo(cti.connectionPool);
             ti.nome = Nome;
@@ -169,7 +169,7 @@ namespace RenleVan.Core
             ti.sql_insert = "insert into " + Nome;
             ti.sql_update = "insert into " + Nome;
             ti.tipo_bd = 0;
-            SharpMap.Data.Providers.DbaseReader dr = shp.dbaseFile;
+            SharpMap.Data.Providers.DbaseReader dr = shp.dbaseFileOld;
             // The reader is opened here and is not closed in this method.
             dr.Open();
             for (int i = 0; i < dr.DbaseColumns.Length; i++)

@@ -57,7 +57,7 @@ namespace RenleVan.Core
         /// Keeps only the direct Polygon members of a collection and drops every other kind.
         /// Returns null when the input is not a collection or contains no polygons.
         /// </summary>
-        public static MultiPolygon geometryCollectionToMultiPolygon(IGeometry geom)
+        public static MultiPolygon geometryCollectionToMultiPolygon(Geometry geom)
         {
             MultiPolygon nGeom = null;
             if (geom is GeometryCollection)

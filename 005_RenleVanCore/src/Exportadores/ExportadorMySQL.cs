@@ -15,7 +15,6 @@ using System.Windows.Forms;
 using RenleVan;
 using RenleVan.Core.Gui;
 using RenleVan.Core.Layers;
-using RenleVan.Layers;
 
 namespace RenleVan.Core.Exportadores
 {

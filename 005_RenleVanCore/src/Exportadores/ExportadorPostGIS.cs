@@ -206,41 +206,41 @@ namespace RenleVan.Core.Exportadores
             { 
                 // Null values are sent as DBNull before any typed cast, since unboxing DBNull to a
                 // value type would throw.
-                cmd.Parameters.Add(param, DBNull.Value);               
+                cmd.Parameters.AddWithValue(param, DBNull.Value);               
                 return;
             }
             if (type.Equals(typeof(int)))
             {
-                cmd.Parameters.Add(param,(int) row[cc]);                
+                cmd.Parameters.AddWithValue(param,(int) row[cc]);                
                 return;
             }
             if (type.Equals(typeof(long)))
             {
-                cmd.Parameters.Add(param,(long) row[cc]);
+                cmd.Parameters.AddWithValue(param,(long) row[cc]);
                 return;
             }
             if (type.Equals(typeof(short)))
             {
-                cmd.Parameters.Add(param,(short) row[cc]);
+                cmd.Parameters.AddWithValue(param,(short) row[cc]);
                 return;
             }
             if (type.Equals(typeof(double)))
             {
-                cmd.Parameters.Add(param,(double) row[cc]);
+                cmd.Parameters.AddWithValue(param,(double) row[cc]);
                 return;
             }
             if (type.Equals(typeof(DateTime)))
             {
-                cmd.Parameters.Add(param,(DateTime) row[cc]);
+                cmd.Parameters.AddWithValue(param,(DateTime) row[cc]);
                 return;
             }
             if (type.Equals(typeof(string)))
             {
-                cmd.Parameters.Add(param, (string)row[cc]);
+                cmd.Parameters.AddWithValue(param, (string)row[cc]);
                 return;
             }
             // Other types are passed as the boxed value and Npgsql infers the database type.
-            cmd.Parameters.Add(param,row[cc]);
+            cmd.Parameters.AddWithValue(param,row[cc]);
             return;
             
         }
@@ -256,7 +256,7 @@ namespace RenleVan.Core.Exportadores
                 // The command is reused for every row, so the parameters of the previous row must
                 // be cleared first.
                 cmd.Parameters.Clear();
-                cmd.Parameters.Add(push, SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(dr.Geometry));
+                cmd.Parameters.AddWithValue(push, SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(dr.Geometry));
                 // The source SRID is attached to the WKB so the geometry matches the SRID
                 // registered for the geom column.
                 string strvalues = "GeomFromWKB(" + push + "," + InsertSRID + ")";
@@ -361,8 +361,8 @@ namespace RenleVan.Core.Exportadores
                        { 
                            buscapor_proj=true;
                            cmd.CommandText = "select srid from spatial_ref_sys where srtext=@srtext or proj4text=@proj4text";
-                           cmd.Parameters.Add("@srtext", wkt);
-                           cmd.Parameters.Add("@proj4text", addwkt);
+                           cmd.Parameters.AddWithValue("@srtext", wkt);
+                           cmd.Parameters.AddWithValue("@proj4text", addwkt);
                        }
                        using (NpgsqlDataReader dr = cmd.ExecuteReader())
                        {
@@ -390,8 +390,8 @@ namespace RenleVan.Core.Exportadores
                            // number.
                            cmd.CommandText = "insert into spatial_ref_sys(srid, auth_name, auth_srid, srtext, proj4text) values(" +
                                InsertSRID + ",'RenleVan'," + InsertSRID + ",@srtext,@proj4text)";
-                           cmd.Parameters.Add("@srtext", wkt);
-                           cmd.Parameters.Add("@proj4text", addwkt);
+                           cmd.Parameters.AddWithValue("@srtext", wkt);
+                           cmd.Parameters.AddWithValue("@proj4text", addwkt);
                            cmd.ExecuteNonQuery();
                            cmd.Parameters.Clear();
                        }
@@ -478,7 +478,7 @@ namespace RenleVan.Core.Exportadores
                         // through the search path.
                         cmd.CommandText = "SELECT AddGeometryColumn('',@tabela,'geom'," + InsertSRID + ",'" +
                                          gtype + "',2);";
-                        cmd.Parameters.Add("@tabela", NomeTabela);
+                        cmd.Parameters.AddWithValue("@tabela", NomeTabela);
                         cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
 

@@ -1120,6 +1120,82 @@ namespace RenleVan.Core.Layers
 
         public abstract bool GravaAlteracoesEmCache();
 
+        /// <summary>
+        /// Writes the cached deletes, inserts and updates to the table in one transaction, as
+        /// VSSqlServerProvider does. geomFromWKB is the SQL that turns the WKB parameter {0} into a
+        /// geometry; the id column is left to the database on insert.
+        /// </summary>
+        protected bool GravaAlteracoesEmCache(string geomFromWKB)
+        {
+            if (_Cache.ListaEditados.Count == 0) return true;
+            bool res = true;
+            IDbTransaction tran = null;
+            using (IDbConnection con = getCon())
+                try
+                {
+                    tran = con.BeginTransaction();
+                    foreach (FeatureCacheItem item in _Cache.ListaEditados.Values)
+                    {
+                        if (item.status == FeatureCacheItem.OperacaoEdicao.None)
+                            continue;
+                        FeatureDataRow row = this.NewRow();
+                        item.FillRow(row);
+                        using (IDbCommand cmd = con.CreateCommand())
+                        {
+                            cmd.Transaction = tran;
+                            string cols = "", vals = "", sets = "";
+                            if (item.status != FeatureCacheItem.OperacaoEdicao.Delete && row.Geometry != null)
+                            {
+                                IDbDataParameter pg = cmd.CreateParameter();
+                                pg.ParameterName = "@vs_wkb_geom";
+                                pg.Value = row.Geometry.AsBinary();
+                                cmd.Parameters.Add(pg);
+                                cols = GeometryColumn;
+                                vals = string.Format(geomFromWKB, "@vs_wkb_geom");
+                                sets = GeometryColumn + "=" + vals;
+                            }
+                            if (item.status != FeatureCacheItem.OperacaoEdicao.Delete)
+                                foreach (System.Data.DataColumn cc in row.Table.Columns)
+                                {
+                                    if (cc.ColumnName.Equals(ObjectIdColumn, StringComparison.CurrentCultureIgnoreCase)
+                                        || cc.ColumnName.Equals(GeometryColumn, StringComparison.CurrentCultureIgnoreCase))
+                                        continue;
+                                    cols += (cols == "" ? "" : ",") + cc.ColumnName;
+                                    vals += (vals == "" ? "" : ",") + "@" + cc.ColumnName;
+                                    sets += (sets == "" ? "" : ",") + cc.ColumnName + "=@" + cc.ColumnName;
+                                    AdicionaParametro(cmd, row, cc);
+                                }
+                            IDbDataParameter pid = cmd.CreateParameter();
+                            pid.ParameterName = "@vs_oid";
+                            pid.Value = item.OID;
+                            if (item.status == FeatureCacheItem.OperacaoEdicao.Insert)
+                                cmd.CommandText = "insert into " + Table + "(" + cols + ") values (" + vals + ")";
+                            else if (item.status == FeatureCacheItem.OperacaoEdicao.Delete)
+                                cmd.CommandText = "delete from " + Table + " where " + ObjectIdColumn + "=@vs_oid";
+                            else if (sets != "")
+                                cmd.CommandText = "update " + Table + " set " + sets + " where " + ObjectIdColumn + "=@vs_oid";
+                            else
+                                continue;
+                            if (item.status != FeatureCacheItem.OperacaoEdicao.Insert)
+                                cmd.Parameters.Add(pid);
+                            if (cmd.ExecuteNonQuery() <= 0)
+                                throw new Exception("Falhou ao executar o comando:" + cmd.CommandText);
+                        }
+                    }
+                    tran.Commit();
+                }
+                catch (Exception ee)
+                {
+                    res = false;
+                    _MensagemErro = "Erro ao actualizar " + this.Table + ":\n" + ee.Message + "\n" + ee.StackTrace;
+                    if (tran != null) try { tran.Rollback(); }
+                        catch (Exception)
+                        {
+                        }
+                }
+            return res;
+        }
+
         public virtual string INTTYPE
         {
             get { return "int"; }

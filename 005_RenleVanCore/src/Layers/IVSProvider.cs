@@ -54,5 +54,6 @@ namespace RenleVan.Core.Layers
         void SetFeatureIDFilter(List<int> filtro);
         string DriverName { get; }
         FeatureCacheItem GetCacheItem(long OID);
+        FeatureDataTable GetNewTable();
     }
 }

@@ -11,14 +11,12 @@ using SharpMap.Converters;
 using GeoAPI.Geometries;
 using System.Xml.Serialization;
 using RenleVan.Base;
-using RenleVan.Core.Treebase;
 using RenleVan.Core.Scripting;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using SharpMap.Layers;
 using SharpMap;
 using System.Drawing;
-using RenleVan.Core.Treebase.Menus;
 using SharpMap.Styles;
 namespace RenleVan.Core.Layers
 {

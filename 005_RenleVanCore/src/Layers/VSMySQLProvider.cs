@@ -27,6 +27,11 @@ namespace RenleVan.Core.Layers
 
 
 
+        public override bool GravaAlteracoesEmCache()
+        {
+            return GravaAlteracoesEmCache(SRID > 0 ? "GeomFromWKB({0}, " + SRID + ")" : "GeomFromWKB({0})");
+        }
+
         /// <summary>
         /// The connection is returned already open. The caller owns it and must dispose of it.
         /// </summary>

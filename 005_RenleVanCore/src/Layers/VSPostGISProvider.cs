@@ -26,6 +26,11 @@ namespace RenleVan.Core.Layers
             get { return "int4"; }
         }
 
+        public override bool GravaAlteracoesEmCache()
+        {
+            return GravaAlteracoesEmCache(SRID > 0 ? "GeomFromWKB({0}, " + SRID + ")" : "GeomFromWKB({0})");
+        }
+
         public override IDbConnection getCon()
         {
             NpgsqlConnection con = new NpgsqlConnection(ConnectionString);
@@ -84,14 +89,14 @@ namespace RenleVan.Core.Layers
             NpgsqlCommand cmd = cmd1 as NpgsqlCommand;
             System.Type t = (Type)cc.DataType;
             string nome = "@" + cc.ColumnName;
-            if (row.IsNull(cc)) { cmd.Parameters.Add(nome, (object)DBNull.Value); return; }
-            if (t.Equals(typeof(int))) { cmd.Parameters.Add(nome, (object)(int)row[cc]); return; }
-            if (t.Equals(typeof(long))) { cmd.Parameters.Add(nome, (object)(long)row[cc]); return; }
-            if (t.Equals(typeof(short))) { cmd.Parameters.Add(nome, (object)(short)row[cc]); return; }
-            if (t.Equals(typeof(double))) { cmd.Parameters.Add(nome, (object)(double)row[cc]); return; }
-            if (t.Equals(typeof(DateTime))) { cmd.Parameters.Add(nome, (object)(DateTime)row[cc]); return; }
-            if (t.Equals(typeof(string))) { cmd.Parameters.Add(nome, (object)(string)row[cc]); return; }
-            cmd.Parameters.Add(nome, row[cc]);
+            if (row.IsNull(cc)) { cmd.Parameters.AddWithValue(nome, (object)DBNull.Value); return; }
+            if (t.Equals(typeof(int))) { cmd.Parameters.AddWithValue(nome, (object)(int)row[cc]); return; }
+            if (t.Equals(typeof(long))) { cmd.Parameters.AddWithValue(nome, (object)(long)row[cc]); return; }
+            if (t.Equals(typeof(short))) { cmd.Parameters.AddWithValue(nome, (object)(short)row[cc]); return; }
+            if (t.Equals(typeof(double))) { cmd.Parameters.AddWithValue(nome, (object)(double)row[cc]); return; }
+            if (t.Equals(typeof(DateTime))) { cmd.Parameters.AddWithValue(nome, (object)(DateTime)row[cc]); return; }
+            if (t.Equals(typeof(string))) { cmd.Parameters.AddWithValue(nome, (object)(string)row[cc]); return; }
+            cmd.Parameters.AddWithValue(nome, row[cc]);
         }
 
         public override string GetOpenSQL_1()

@@ -12,13 +12,13 @@ namespace RenleVan.Core.Layers {
 	/// <summary>
 	/// VSLayer para imagens ECW versao X
 	/// </summary>
-    class VSRasterECWLayerX : SharpMap.Layers.EcwRasterLayer, RenleVan.Core.IVSRasterLayer {
-        private RenleVan.Base.IApplicationUI _app;
+    class VSRasterECWLayerX : SharpMap.Layers.EcwRasterLayer, RenleVan.Core.Layers.IVSRasterLayer {
+        private RenleVan.Core.IApplicationUI _app;
         private RenleVan.Core.IFrmMapa _mapa;
 
         private Bitmap _TOCImage;
 
-        public VSRasterECWLayerX(string layername, string imageFileName, global::RenleVan.Base.IApplicationUI app) : base(layername, imageFileName) {
+        public VSRasterECWLayerX(string layername, string imageFileName, RenleVan.Core.IApplicationUI app) : base(layername, imageFileName) {
             _app = app;
         }
         public string Caminho {
@@ -26,7 +26,7 @@ namespace RenleVan.Core.Layers {
                 return Filename;
             }
         }
-        public RenleVan.Base.IApplicationUI app {
+        public RenleVan.Core.IApplicationUI app {
             get { return _app; }
             set { _app = value; }
         }
@@ -39,7 +39,7 @@ namespace RenleVan.Core.Layers {
 
         #region Implementation of IVSLayer
 
-        public void AplicaPropriedades(global::RenleVan.Base.IApplicationUI app, RenleVan.Core.IFrmMapa mapa) {
+        public void AplicaPropriedades(RenleVan.Core.IApplicationUI app, RenleVan.Core.IFrmMapa mapa) {
             this.app = app;
             _mapa = mapa;
         }
@@ -57,7 +57,7 @@ namespace RenleVan.Core.Layers {
             wr.WriteAttributeString("MaxVisible", "" + MaxVisible);
             wr.WriteEndElement();
         }
-        public static RenleVan.Core.IVSLayer CarregaProjecto2(System.Xml.XmlNode childnode, RenleVan.Base.IApplicationUI app) {
+        public static RenleVan.Core.Layers.IVSLayer CarregaProjecto2(System.Xml.XmlNode childnode, RenleVan.Core.IApplicationUI app) {
             return RenleVan.Core.Layers.LayerFactory.LayerFactory.CarregaProjectoRaster(childnode, app);
         }
 
@@ -81,7 +81,7 @@ namespace RenleVan.Core.Layers {
 
         #endregion
 
-        public bool CarregaProjecto(XmlNode childnode, RenleVan.Base.IApplicationUI app) {
+        public bool CarregaProjecto(XmlNode childnode, RenleVan.Core.IApplicationUI app) {
             bool ok = true;
             try {
                 // A missing Enabled attribute disables the layer rather than keeping its current

@@ -40,7 +40,7 @@ namespace RenleVan.Core.Layers
             }
             else
             {
-                return new VSShapeFileProvider(FileName, this);
+                return new VSShapeFileProvider3(FileName, this);
             }
         }
 

@@ -1499,7 +1499,7 @@ namespace RenleVan.Core.Layers
 
       foreach (FeatureCacheItem fi in _Cache.ListaEditados.Values)
       {
-        if (fi.status != FeatureCacheItem.OperacaoEdicao.NENHUM)
+        if (fi.status != FeatureCacheItem.OperacaoEdicao.None)
         {         
           dr = NewRow();         
           fi.FillRow(dr);

@@ -1640,6 +1640,24 @@ namespace RenleVan.Core.Layers
             return gravaLayer(null);
         }
 
+        public void AlteraStatusElemCache(long oid, FeatureCacheItem.OperacaoEdicao status)
+        {
+            if (_Cache.containsKey(oid))
+            {
+                _Cache.alteraStatus(oid, status);
+            }
+        }
+
+        /// <summary>
+        /// A shapefile has no database to run a lookup's SQL on, so only the items that came from
+        /// SQL are cleared; the fixed items stay.
+        /// </summary>
+        public void CarregaLookupSQL(Parser.CampoInfo cp)
+        {
+            if (cp.lookup != null)
+                cp.lookup.ApagaItensSQL();
+        }
+
         public FeatureCacheItem GetCacheItem(long OID)
         {
             FeatureCacheItem fci;

@@ -189,6 +189,19 @@ namespace RenleVan.Core.Layers
             return _DefinitionQuery == null ? "" : _DefinitionQuery.Replace('[', ' ').Replace(']', ' ');
          }
 
+        private string _FeatureIDFilterClause = null;
+        public void SetFeatureIDFilter(List<int> filtro)
+        {
+            if (filtro.Count > 0)
+            {
+                foreach (int i in filtro)
+                {
+                    _FeatureIDFilterClause = _FeatureIDFilterClause + (_FeatureIDFilterClause != null ? "," : "") + i.ToString();
+                }
+                _FeatureIDFilterClause = this.ObjectIdColumn + " in (" + _FeatureIDFilterClause + ")";
+            }
+        }
+
         private string _OrderQuery = string.Empty;
         public string OrderQuery
         {
@@ -515,6 +528,8 @@ namespace RenleVan.Core.Layers
             
             if (!String.IsNullOrEmpty(_DefinitionQuery))
                 strSql += " and " + GetSQLDefinitionQuery();
+            if (!string.IsNullOrEmpty(_FeatureIDFilterClause))
+                strSql += " and (" + _FeatureIDFilterClause + ")";
 
             if (!String.IsNullOrEmpty(OrderQuery)) strSql += " ORDER BY " + OrderQuery;
 
@@ -561,6 +576,7 @@ namespace RenleVan.Core.Layers
             strSql += " where not " + GeometryColumn + " is null ";
             if (!String.IsNullOrEmpty(whereClause)) strSql += " and (" + whereClause + ")";
             if (!String.IsNullOrEmpty(DefinitionQuery)) strSql += " and (" + GetSQLDefinitionQuery() + ")";
+            if (!string.IsNullOrEmpty(_FeatureIDFilterClause)) strSql += " and (" + _FeatureIDFilterClause + ")";
             strSql += " " + resto;
 
             ExecuteQueries( strSql, ds,null);

@@ -18,6 +18,7 @@ using SharpMap.Rendering;
 using RenleVan.Base;
 using Parser;
 using OSGeo.OGR;
+using Point = System.Drawing.Point;
 
 
 namespace RenleVan.Core.Layers
@@ -166,8 +167,8 @@ namespace RenleVan.Core.Layers
 
         public void Seleciona(long OID, ComportamentoSelecao comportamento)
         {
-            // Show replaces the selection; Add and Remove change the existing selection in place.
-            if (comportamento == ComportamentoSelecao.Show)
+            // Limpa replaces the selection; Add and Remove change the existing selection in place.
+            if (comportamento == ComportamentoSelecao.Limpa)
                 LimpaSeleccao();
 
 	    // The provider is opened only when needed, so a selection works even if the layer was
@@ -195,7 +196,7 @@ namespace RenleVan.Core.Layers
 
         public void Seleciona(string WhereClause, ComportamentoSelecao comportamento)
         {
-            if (comportamento == ComportamentoSelecao.Show)
+            if (comportamento == ComportamentoSelecao.Limpa)
                 LimpaSeleccao();
 
 	    if (!DataSource.IsOpen)
@@ -236,7 +237,7 @@ namespace RenleVan.Core.Layers
             // A selection made before the error stays as it is.
             try
             {
-                if (comportamento == ComportamentoSelecao.Show)
+                if (comportamento == ComportamentoSelecao.Limpa)
                     LimpaSeleccao();
 
 		if (!DataSource.IsOpen)

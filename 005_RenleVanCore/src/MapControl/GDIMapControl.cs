@@ -23,8 +23,8 @@ namespace RenleVan.Core.MapControl
             // in pixels. The quotient is millimetres per screen pixel, for example 340 mm / 1280
             // px ≈ 0.266 mm. GetEscala and GetZoomFromEscala depend on it.
             IntPtr hdc = Win32API.GetDC(IntPtr.Zero);
-            double w_mm = Win32API.GetDeviceCaps(hdc, (int)Win32API.DeviceCap.HORZSIZE);
-            double w_px = Win32API.GetDeviceCaps(hdc, (int)Win32API.DeviceCap.HORZRES);
+            double w_mm = Win32API.GetDeviceCaps(hdc, (int)Win32API.HORZSIZE);
+            double w_px = Win32API.GetDeviceCaps(hdc, (int)Win32API.HORZRES);
             w_px_mon = w_mm / w_px;
         }
 

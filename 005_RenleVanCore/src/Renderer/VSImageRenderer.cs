@@ -4,6 +4,7 @@ using System.Drawing;
 using SharpMap.Layers;
 using SharpMap.Renderer.DefaultImage;
 using SharpMap;
+using RenleVan.Core.MapControl;
 
 namespace RenleVan.Core.Renderer
 {

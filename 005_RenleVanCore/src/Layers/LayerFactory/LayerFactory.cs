@@ -157,7 +157,7 @@ namespace RenleVan.Core.Layers.LayerFactory
         /// <summary>
         /// Returns the layer from the first factory that accepts the path, or null if none does.
         /// </summary>
-        public static RenleVan.Core.Layers.IVSLayer GetLayerFromFile(string FileName, RenleVan.Base.IApplicationUI app)
+        public static RenleVan.Core.Layers.IVSLayer GetLayerFromFile(string FileName, RenleVan.Core.IApplicationUI app)
         {
             if (fileFactories == null)
                 LoadFileLayerFactories();

@@ -12,7 +12,7 @@ namespace RenleVan.Core.Layers.LayerFactory
     {
         #region ILayerFactory Members
 
-        public IVSLayer GetLayer(string LayerPath, RenleVan.Base.IApplicationUI app)
+        public IVSLayer GetLayer(string LayerPath, RenleVan.Core.IApplicationUI app)
         {
             if (IsLayer(LayerPath))
             {

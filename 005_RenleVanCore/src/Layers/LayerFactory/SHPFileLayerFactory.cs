@@ -11,7 +11,7 @@ namespace RenleVan.Core.Layers.LayerFactory
     {
         #region ILayerFactory Members
 
-        public IVSLayer GetLayer(string FileName, RenleVan.Base.IApplicationUI app)
+        public IVSLayer GetLayer(string FileName, RenleVan.Core.IApplicationUI app)
         {
             if (IsLayer(FileName))
             {

@@ -19,6 +19,7 @@ using RenleVan.Core.SRID;
 using OSGeo.OGR;
 
 using Parser;
+using Geometry = SharpMap.Geometries.Geometry;
 namespace RenleVan.Corex.Layers
 {
 	/// <summary>
@@ -896,35 +897,35 @@ namespace RenleVan.Corex.Layers
 			String col = "@" + cc.ColumnName;
 			if (row.IsNull(cc))
 			{
-				cmd.Parameters.Add(col, DBNull.Value);
+				cmd.Parameters.AddWithValue(col, DBNull.Value);
 			}
 			else if (type.Equals(typeof(int)))
 			{
-				cmd.Parameters.Add(col, (int)row[cc]);
+				cmd.Parameters.AddWithValue(col, (int)row[cc]);
 			}
 			else if (type.Equals(typeof(long)))
 			{
-				cmd.Parameters.Add(col, (long)row[cc]);
+				cmd.Parameters.AddWithValue(col, (long)row[cc]);
 			}
 			else if (type.Equals(typeof(Int16)))
 			{
-				cmd.Parameters.Add(col, (Int16)row[cc]);
+				cmd.Parameters.AddWithValue(col, (Int16)row[cc]);
 			}
 			else if (type.Equals(typeof(double)))
 			{
-				cmd.Parameters.Add(col, (double)row[cc]);
+				cmd.Parameters.AddWithValue(col, (double)row[cc]);
 			}
 			else if (type.Equals(typeof(DateTime)))
 			{
-				cmd.Parameters.Add(col, (DateTime)row[cc]);
+				cmd.Parameters.AddWithValue(col, (DateTime)row[cc]);
 			}
 			else if (type.Equals(typeof(string)))
 			{
-				cmd.Parameters.Add(col, (string)row[cc]);
+				cmd.Parameters.AddWithValue(col, (string)row[cc]);
 			}
 			else
 			{
-				cmd.Parameters.Add(col, row[cc]);
+				cmd.Parameters.AddWithValue(col, row[cc]);
 			}
 
 
@@ -1003,6 +1004,35 @@ namespace RenleVan.Corex.Layers
 			}
 		}
 
+
+		public void CarregaLookupSQL(CampoInfo cp)
+		{
+			if (cp.lookup != null)
+			{
+				cp.lookup.ApagaItensSQL();
+				if (!string.IsNullOrEmpty(cp.lookup.LookSQL))
+				{
+					using (NpgsqlConnection con = getCon())
+					using (NpgsqlCommand cmd = con.CreateCommand())
+					{
+						cmd.CommandText = cp.lookup.LookSQL;
+						using (NpgsqlDataReader dr = cmd.ExecuteReader())
+						{
+							while (dr.Read())
+							{
+								try
+								{
+									cp.lookup.addItem(dr[0].ToString(), dr[1].ToString(), true);
+								}
+								catch (Exception)
+								{
+								}
+							}
+						}
+					}
+				}
+			}
+		}
 
 		public FeatureDataTable GetNewTable()
 		{
