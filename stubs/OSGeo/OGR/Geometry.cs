@@ -1,0 +1,203 @@
+// Replacement for the GDAL/OGR C# bindings, written from this project's calls: Geometry (WKB/WKT in and out, parts, points, envelope).
+using System;
+using System.Runtime.InteropServices;
+
+namespace OSGeo.OGR
+{
+    /// <summary>
+    /// An OGR geometry. Those made by CreateFromWkb/CreateFromWkt/Clone are owned (Dispose frees them);
+    /// those from Feature.GetGeometryRef or Geometry.GetGeometryRef belong to their parent and Dispose
+    /// only forgets them.
+    /// </summary>
+    public class Geometry : IDisposable, INativeOwner
+    {
+        IntPtr handle;
+        readonly INativeOwner owner;
+
+        internal Geometry(IntPtr handle, INativeOwner owner)
+        {
+            this.handle = handle;
+            this.owner = owner;
+        }
+
+        ~Geometry()
+        {
+            Release();
+        }
+
+        bool INativeOwner.Alive
+        {
+            get { return handle != IntPtr.Zero && (owner == null || owner.Alive); }
+        }
+
+        internal HandleRef Ref
+        {
+            get
+            {
+                if (!((INativeOwner)this).Alive)
+                {
+                    throw new ObjectDisposedException("Geometry");
+                }
+                return new HandleRef(this, handle);
+            }
+        }
+
+        /// <summary>Parses WKB (either byte order); throws on bad data.</summary>
+        public static Geometry CreateFromWkb(byte[] wkb)
+        {
+            if (wkb == null)
+            {
+                throw new ArgumentNullException("wkb");
+            }
+            IntPtr h;
+            int err = Native.OGR_G_CreateFromWkb(wkb, IntPtr.Zero, out h, wkb.Length);
+            if (err != 0 || h == IntPtr.Zero)
+            {
+                throw new ApplicationException("OGR: cannot read WKB (error " + err + ")");
+            }
+            return new Geometry(h, null);
+        }
+
+        /// <summary>Parses WKT; throws on bad text.</summary>
+        public static Geometry CreateFromWkt(string wkt)
+        {
+            if (wkt == null)
+            {
+                throw new ArgumentNullException("wkt");
+            }
+            byte[] b = Native.Utf8(wkt);
+            IntPtr text = Marshal.AllocHGlobal(b.Length);
+            try
+            {
+                Marshal.Copy(b, 0, text, b.Length);
+                IntPtr cursor = text;
+                IntPtr h;
+                int err = Native.OGR_G_CreateFromWkt(ref cursor, IntPtr.Zero, out h);
+                if (err != 0 || h == IntPtr.Zero)
+                {
+                    throw new ApplicationException("OGR: cannot read WKT (error " + err + ")");
+                }
+                return new Geometry(h, null);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(text);
+            }
+        }
+
+        /// <summary>Size in bytes of the WKB export.</summary>
+        public int WkbSize()
+        {
+            return Native.OGR_G_WkbSize(Ref);
+        }
+
+        /// <summary>Writes little-endian WKB into buffer (at least WkbSize() bytes); 0 on success.</summary>
+        public int ExportToWkb(byte[] buffer)
+        {
+            return ExportToWkb(buffer, wkbByteOrder.wkbNDR);
+        }
+
+        public int ExportToWkb(byte[] buffer, wkbByteOrder byteOrder)
+        {
+            if (buffer == null || buffer.Length < WkbSize())
+            {
+                throw new ArgumentException("The buffer is smaller than WkbSize()", "buffer");
+            }
+            return Native.OGR_G_ExportToWkb(Ref, (int)byteOrder, buffer);
+        }
+
+        /// <summary>The geometry as WKT; 0 on success.</summary>
+        public int ExportToWkt(out string wkt)
+        {
+            IntPtr p;
+            int err = Native.OGR_G_ExportToWkt(Ref, out p);
+            wkt = Native.TakeUtf8(p);
+            return err;
+        }
+
+        public wkbGeometryType GetGeometryType()
+        {
+            return (wkbGeometryType)Native.OGR_G_GetGeometryType(Ref);
+        }
+
+        /// <summary>Number of vertices of a point or curve (0 for other types).</summary>
+        public int GetPointCount()
+        {
+            return Native.OGR_G_GetPointCount(Ref);
+        }
+
+        public double GetX(int i)
+        {
+            return Native.OGR_G_GetX(Ref, i);
+        }
+
+        public double GetY(int i)
+        {
+            return Native.OGR_G_GetY(Ref, i);
+        }
+
+        public double GetZ(int i)
+        {
+            return Native.OGR_G_GetZ(Ref, i);
+        }
+
+        /// <summary>Vertex i into argout[0..2] (x, y and, when argout has 3 places, z).</summary>
+        public void GetPoint(int i, double[] argout)
+        {
+            double x, y, z;
+            Native.OGR_G_GetPoint(Ref, i, out x, out y, out z);
+            argout[0] = x;
+            argout[1] = y;
+            if (argout.Length > 2)
+            {
+                argout[2] = z;
+            }
+        }
+
+        /// <summary>Number of parts (rings of a polygon, members of a collection).</summary>
+        public int GetGeometryCount()
+        {
+            return Native.OGR_G_GetGeometryCount(Ref);
+        }
+
+        /// <summary>Part i (belongs to this geometry), or null.</summary>
+        public Geometry GetGeometryRef(int i)
+        {
+            IntPtr h = Native.OGR_G_GetGeometryRef(Ref, i);
+            return h == IntPtr.Zero ? null : new Geometry(h, this);
+        }
+
+        /// <summary>An owned copy.</summary>
+        public Geometry Clone()
+        {
+            IntPtr h = Native.OGR_G_Clone(Ref);
+            return h == IntPtr.Zero ? null : new Geometry(h, null);
+        }
+
+        public void GetEnvelope(Envelope env)
+        {
+            double[] e = new double[4];
+            Native.OGR_G_GetEnvelope(Ref, e);
+            env.Set(e);
+        }
+
+        public void Dispose()
+        {
+            Release();
+            GC.SuppressFinalize(this);
+        }
+
+        void Release()
+        {
+            if (handle != IntPtr.Zero)
+            {
+                IntPtr h = handle;
+                handle = IntPtr.Zero;
+                if (owner == null)
+                {
+                    Native.OGR_G_DestroyGeometry(h);
+                }
+            }
+        }
+    }
+}
