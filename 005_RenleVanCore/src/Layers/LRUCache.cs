@@ -153,7 +153,8 @@ namespace RenleVan.Core.Layers
 
 
         /// <summary>
-        /// Entries whose status is None stay cached, and default(TItem) is returned for them.
+        /// Takes the entry out of the list whatever its status; add relies on this to replace a key
+        /// already cached.
         /// </summary>
         internal TItem remove(TKey key)
         {
@@ -164,10 +165,6 @@ namespace RenleVan.Core.Layers
                 return default(TItem);
             }
 
-            if (this.status(node.item) ==  FeatureCacheItem.OperacaoEdicao.None)
-            {
-                return default(TItem);
-            }
             deleteNode(node);
 
             currentSize -= node.size;

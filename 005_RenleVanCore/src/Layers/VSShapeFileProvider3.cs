@@ -413,8 +413,8 @@ namespace RenleVan.Core.Layers
                     boxObj.box = bbox;
                     boxObj.ID = i;
                     boxObjects.Add(boxObj);
-                    i++;
                 }
+                i++;
             }
 
             Heuristic h = new Heuristic();
@@ -529,6 +529,8 @@ namespace RenleVan.Core.Layers
                         double y = brShapeFile.ReadDouble();
                         bboxes.Add(new BoundingBox(x, y, x, y));
                     }
+                    else
+                        bboxes.Add(new BoundingBox(double.NaN, double.NaN, double.NaN, double.NaN));
                 }
             }
             else
@@ -548,6 +550,8 @@ namespace RenleVan.Core.Layers
                         double maxy = (double)brShapeFile.ReadDouble();
                         bboxes.Add(new BoundingBox(minx, miny, maxx, maxy));
                     }
+                    else
+                        bboxes.Add(new BoundingBox(double.NaN, double.NaN, double.NaN, double.NaN));
                 }
             }
 
