@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using OSGeo.OGR;
+using RenleVan.Core.Layers;
+using RenleVan.Core.Layers.CAD;
+using RenleVan.Core.Layers.LayerFactory;
+using RenleVan.Core.Layers.LayerInfoFactory;
+using RenleVan.Core.proj4;
+using SharpMap.CoordinateSystems;
+using SharpMap.Data;
+using SharpMap.Geometries;
+using Xunit;
+using Geometry = SharpMap.Geometries.Geometry;
+using Point = SharpMap.Geometries.Point;
+using Srid = RenleVan.Core.SRID.SRID;
+
+namespace RenleVan.Tests.Core
+{
+    /// <summary>Drawings, rasters, coordinate systems and the project file.</summary>
+    public class SourcesTests : CoreTest
+    {
+        // One entity of each kind, each with its SubClasses markers (group 100).
+        const string Dxf = "0\nSECTION\n2\nENTITIES\n"
+            + "0\nPOINT\n8\n0\n100\nAcDbEntity\n100\nAcDbPoint\n10\n1\n20\n2\n30\n0\n"
+            + "0\nLINE\n8\n0\n100\nAcDbEntity\n100\nAcDbLine\n10\n0\n20\n0\n30\n0\n11\n10\n21\n10\n31\n0\n"
+            + "0\nLWPOLYLINE\n8\n0\n100\nAcDbEntity\n100\nAcDbPolyline\n90\n4\n70\n1\n10\n0\n20\n0\n10\n10\n20\n0\n10\n10\n20\n10\n10\n0\n20\n10\n"
+            + "0\nTEXT\n8\n0\n100\nAcDbEntity\n100\nAcDbText\n10\n5\n20\n5\n30\n0\n40\n2.5\n1\nOla\n100\nAcDbText\n"
+            + "0\nENDSEC\n0\nEOF\n";
+
+        static string Tif
+        {
+            get { return Path.Combine(Path.GetDirectoryName(typeof(SourcesTests).Assembly.Location), "Core", "Data", "tiny.tif"); }
+        }
+
+        static XmlElement Save(Action<XmlWriter> grava)
+        {
+            StringBuilder sb = new StringBuilder();
+            using (XmlWriter wr = XmlWriter.Create(sb))
+                grava(wr);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(sb.ToString());
+            return doc.DocumentElement;
+        }
+
+        [Fact]
+        public void DrawingOpensAsPointLinePolygonAndTextLayers()
+        {
+            string dxf = Path.Combine(Dir, "planta.dxf");
+            File.WriteAllText(dxf, Dxf);
+            List<IVSLayerInfo> infos = new List<IVSLayerInfo>();
+            new DXFLayerInfoFactory().EnumerateDatabase(dxf, null, infos);
+
+            Assert.Equal(new[] { "planta.dxf#Point", "planta.dxf#Line", "planta.dxf#Polygon", "planta.dxf#Text" }, infos.Select(i => i.LayerName));
+            Geometry[] geoms = infos.Select(i =>
+            {
+                IVSProvider p = i.CreateDataSource();
+                FeatureDataSet ds = new FeatureDataSet();
+                p.ExecuteIntersectionQuery(new BoundingBox(-100, -100, 100, 100), ds);
+                return ds.Tables[0].Rows.Cast<FeatureDataRow>().Single().Geometry;
+            }).ToArray();
+            Assert.Equal(new Point(1, 2), geoms[0]);
+            Assert.Equal(2, ((LineString)geoms[1]).Vertices.Count);
+            Assert.Equal(100, ((Polygon)geoms[2]).Area, 6);
+            Assert.Equal(new Point(5, 5), geoms[3]);
+            Assert.Equal(wkbGeometryType.wkbMultiPolygon, infos[2].CreateDataSource().TipoGeometria);
+        }
+
+        [Fact]
+        public void GeoTiffOpensAsARasterLayer()
+        {
+            VSRasterLayer r = (VSRasterLayer)LayerFactory.GetLayerFromFile(Tif, null);
+
+            Assert.Equal("tiny", r.LayerName);
+            Assert.Equal(new BoundingBox(-9, 36, -1, 40), r.Envelope);
+            Assert.Equal("WGS 84", r.CoordinateSystem.Name);
+            Assert.Contains("GeoTIFF", r.GetInfo());
+            // single 8-bit band: linear stretch of its 20..220 range
+            Assert.Equal(new[] { 0, 127, 255 }, new[] { 20, 120, 220 }.Select(v => r.LstCurveLut[0][v]));
+        }
+
+        [Fact]
+        public void SridCodesAndProj4StringsAreLookedUp()
+        {
+            ICoordinateSystem tm06 = Srid.GetCoordinateSystem(3763);
+            Assert.Equal("ETRS89 / Portugal TM06", tm06.Name);
+            Assert.Equal("WGS 84", Srid.GetCoordinateSystem("EPSG:4326").Name);
+            Assert.Null(Srid.GetCoordinateSystem(999999));
+
+            Assert.StartsWith("+proj=tmerc +lat_0=39.6682583333333 +lon_0=-8.13310833333333", ListaProjecoes.GetProj4Str(tm06, null));
+            // a system the table does not name goes through OSR
+            ICoordinateSystem utm30 = new CoordinateSystemFactory().CreateFromWkt("PROJCS[\"UTM 30 norte\",GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\","
+                + "SPHEROID[\"WGS 84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]],"
+                + "PROJECTION[\"Transverse_Mercator\"],PARAMETER[\"latitude_of_origin\",0],PARAMETER[\"central_meridian\",-3],"
+                + "PARAMETER[\"scale_factor\",0.9996],PARAMETER[\"false_easting\",500000],PARAMETER[\"false_northing\",0],UNIT[\"metre\",1]]");
+            Assert.StartsWith("+proj=utm +zone=30 +datum=WGS84", ListaProjecoes.GetProj4Str(utm30, null));
+            Assert.Equal("+init=epsg:4326", ListaProjecoes.GetProj4Str(null, null));
+        }
+
+        /// <summary>As VSVectorLayer.CarregaProjecto does: the LayerInfo class named by Tipo reads its element.</summary>
+        static IVSLayerInfo Reload(XmlElement li)
+        {
+            IVSLayerInfo info = (IVSLayerInfo)Activator.CreateInstance(typeof(IVSLayerInfo).Assembly.GetType(li.GetAttribute("Tipo")));
+            Assert.True(info.CarregaProjecto(li, null));
+            return info;
+        }
+
+        [Fact]
+        public void LayersSaveAndLoadTheirProjectElements()
+        {
+            // Loading a whole VSVectorLayer (and LayerFactory.CarregaProjecto, which adds to the TOC)
+            // needs the application object: it waits for ApplicationUI.
+            string shp = Squares(Dir);
+            XmlElement e = Save(Open(shp).GravaProjecto);
+            Assert.Equal("quadrados", e.GetAttribute("Nome"));
+            IVSProvider p = Reload(e["LayerInfo"]).CreateDataSource();
+            p.Open();
+            Assert.Equal(3, p.GetFeatureCount());
+
+            IVSLayerInfo ogr = Reload(Save(wr => new VSOgrLayerInfo(shp, Dir, "quadrados").GravaProjecto(wr, null)));
+            Assert.Equal(3, ogr.CreateDataSource().GetFeatureCount());
+            Assert.Equal("planta.dxf#Text", Reload(Save(wr => new VSCADLayerInfo("/d/planta.dxf", CADSubType.Text).GravaProjecto(wr, null))).LayerName);
+
+            VSRasterLayer r = (VSRasterLayer)LayerFactory.GetLayerFromFile(Tif, null);
+            r.LayerName = "ortofoto";
+            r.MaxVisible = 5000;
+            IVSRasterLayer lido = LayerFactory.CarregaProjectoRaster(Save(r.GravaProjecto), null);
+            Assert.Equal("ortofoto", lido.LayerName);
+            Assert.Equal(Tif, lido.Caminho);
+            Assert.Equal(5000, lido.MaxVisible);
+            Assert.True(lido.Enabled);
+        }
+    }
+}
