@@ -70,6 +70,56 @@ namespace RenleVan.Tests.Core
         }
 
         [Fact]
+        public void GeodatabaseListsItsLayersWhichOpenThroughOgr()
+        {
+            string gdb = Path.Combine(Dir, "base.gdb");
+            using (DataSource ds = Ogr.GetDriverByName("OpenFileGDB").CreateDataSource(gdb, new string[0]))
+                foreach (string nome in new[] { "rios", "vilas" })
+                    using (Layer l = ds.CreateLayer(nome, null, wkbGeometryType.wkbPoint, new string[0]))
+                    using (Feature f = new Feature(l.GetLayerDefn()))
+                    {
+                        f.SetGeometry(OSGeo.OGR.Geometry.CreateFromWkt("POINT (3 4)"));
+                        l.CreateFeature(f);
+                    }
+
+            Assert.True(LayerInfoFactory.IsDatabase(gdb));
+            List<IVSLayerInfo> infos = LayerInfoFactory.EnumerateDatabase(gdb);
+            Assert.Equal(new[] { "rios", "vilas" }, infos.Select(i => i.LayerName).OrderBy(n => n));
+            FeatureDataSet fds = new FeatureDataSet();
+            infos[0].CreateDataSource().ExecuteIntersectionQuery(new BoundingBox(0, 0, 10, 10), fds);
+            Assert.Equal(new SharpMap.Geometries.Point(3, 4), ((FeatureDataRow)fds.Tables[0].Rows[0]).Geometry);
+        }
+
+        [Fact]
+        public void CatalogLayerOpensTheTilesItsIndexPlacesInView()
+        {
+            string tiles = NewDir(Path.Combine(Dir, "tiles"));
+            Shapefile(tiles, "a", wkbGeometryType.wkbPoint, "POINT (5 5)");
+            Shapefile(tiles, "b", wkbGeometryType.wkbPoint, "POINT (25 5)");
+            string index;
+            using (DataSource ds = Ogr.GetDriverByName("ESRI Shapefile").CreateDataSource(Dir, new string[0]))
+            using (Layer l = ds.CreateLayer("indice", null, wkbGeometryType.wkbPolygon, new string[0]))
+            {
+                l.CreateField(new FieldDefn("Location", FieldType.OFTString), 1);
+                foreach (string[] t in new[] { new[] { "tiles/a.shp", "0" }, new[] { "tiles/b.shp", "20" } })
+                    using (Feature f = new Feature(l.GetLayerDefn()))
+                    {
+                        f.SetField("Location", t[0]);
+                        f.SetGeometry(OSGeo.OGR.Geometry.CreateFromWkt(string.Format("POLYGON(({0} 0,{0} 10,{1} 10,{1} 0,{0} 0))", t[1], int.Parse(t[1]) + 10)));
+                        l.CreateFeature(f);
+                    }
+                index = Path.Combine(Dir, "indice.shp");
+            }
+
+            VSShapeFileLayerInfo info = new VSShapeFileLayerInfo(index);
+            info.GetExplorerItem(null);
+            Assert.True(info.IsCatalogo);
+            VSCatalogLayer catalogo = info.GetCatalogLayer(null);
+            Assert.Equal(new[] { "a" }, catalogo.GetMosaicos(new BoundingBox(1, 1, 9, 9)).Select(t => t.LayerName));
+            Assert.Equal(2, catalogo.GetMosaicos(new BoundingBox(0, 0, 30, 10)).Count);
+        }
+
+        [Fact]
         public void GeoTiffOpensAsARasterLayer()
         {
             VSRasterLayer r = (VSRasterLayer)LayerFactory.GetLayerFromFile(Tif, null);
