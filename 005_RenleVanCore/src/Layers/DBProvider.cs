@@ -441,14 +441,13 @@ namespace RenleVan.Core.Layers
                 using (IDbCommand command  = con.CreateCommand())
 	            {
                     command.CommandText = cmdtext;
-                    con.Open();
                     using (IDataReader dr  = command.ExecuteReader())
                     {
                         while (dr.Read())
                         {
                             if (dr[0] != DBNull.Value)
                             {
-                                long id = (long)dr[0];
+                                long id = Convert.ToInt64(dr[0]);
                                 objectlist.Add(id);
                             }
                         }
@@ -528,7 +527,7 @@ namespace RenleVan.Core.Layers
             }
 
             FeatureDataSet ds = new FeatureDataSet();
-            string strSQL = "select " + FeatureColumns + " from " + Table;
+            string strSQL = "select " + FeatureColumns + "," + GetGeomAsBinaryExpression() + " from " + Table;
             strSQL = strSQL + " where " + ObjectIdColumn + "=" + RowID;
 
             ExecuteQueries(strSQL, ds, null);
@@ -632,7 +631,6 @@ namespace RenleVan.Core.Layers
                         catch (Exception)
                         {
                         }
-                        object[] os = new object[dr.FieldCount];
 
                         while (dr.Read())
                         {
@@ -644,9 +642,8 @@ namespace RenleVan.Core.Layers
                             }
                             else
                             {
-                                dr.GetValues(os);
                                 for (int i = 0; i < dt.Columns.Count; i++)
-                                    fdr[i] = os[referencia[i]];
+                                    fdr[i] = dr.GetValue(referencia[i]);
 
                                 if (idxShape >= 0 && !dr.IsDBNull(idxShape) && dr[idxShape] != DBNull.Value)
                                 {
@@ -723,7 +720,7 @@ namespace RenleVan.Core.Layers
         public FeatureDataSet ExecuteSelect(string whereClause, string resto)
         {
             FeatureDataSet ds = new FeatureDataSet();
-            string strSQL = "select " + FeatureColumns;
+            string strSQL = "select " + FeatureColumns + "," + GetGeomAsBinaryExpression();
             strSQL = strSQL + " from " + Table;
             strSQL = strSQL + " where not " + GeometryColumn + " is null ";
             

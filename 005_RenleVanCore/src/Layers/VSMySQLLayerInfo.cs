@@ -105,6 +105,7 @@ namespace RenleVan.Core.Layers
         {
             IVSProvider vprovider = new VSMySQLProvider(_dbConStr, _LayerName, _geomColumn, _oidColumn, this);
             vprovider.LayerInfo = this;
+            vprovider.SRID = this.SRID;
             return vprovider;
         }
         /// <summary>

@@ -103,7 +103,7 @@ namespace RenleVan.Core.Layers
         {
             // There is no schema filter, so a table name that exists in several schemas matches
             // several rows.
-            return "select SRID,GEOMETRY_TYPE from geometry_columns g where f_table_name='" + EscapeLiteral(Table) + "' and f_geometry_column='" + EscapeLiteral(GeometryColumn) + "'";
+            return "select SRID,type from geometry_columns g where f_table_name='" + EscapeLiteral(Table) + "' and f_geometry_column='" + EscapeLiteral(GeometryColumn) + "'";
         }
 
         public override string GetOpenSQL_2()
