@@ -107,15 +107,12 @@ namespace OSGeo
         // ---- drivers and datasets ----
         [DllImport(Lib)] internal static extern void GDALAllRegister();
         [DllImport(Lib)] internal static extern int GDALGetDriverCount();
-        [DllImport(Lib)] internal static extern IntPtr GDALGetDriverByName(byte[] name);
         [DllImport(Lib)] internal static extern IntPtr GDALGetDriverShortName(IntPtr driver);
         [DllImport(Lib)] internal static extern IntPtr GDALGetDriverLongName(IntPtr driver);
-        [DllImport(Lib)] internal static extern int OGRGetDriverCount();
         [DllImport(Lib)] internal static extern IntPtr OGRGetDriver(int i);
         [DllImport(Lib)] internal static extern IntPtr OGRGetDriverByName(byte[] name);
         [DllImport(Lib)] internal static extern IntPtr GDALOpenEx(byte[] path, uint flags, IntPtr allowedDrivers, IntPtr openOptions, IntPtr siblingFiles);
         [DllImport(Lib)] internal static extern IntPtr GDALCreate(IntPtr driver, byte[] path, int xSize, int ySize, int bands, int dataType, IntPtr options);
-        [DllImport(Lib)] internal static extern int GDALDeleteDataset(IntPtr driver, byte[] path);
         [DllImport(Lib)] internal static extern void GDALClose(IntPtr ds);
         [DllImport(Lib)] internal static extern IntPtr GDALGetDescription(HandleRef obj);
         [DllImport(Lib)] internal static extern int GDALDatasetGetLayerCount(HandleRef ds);
@@ -154,11 +151,8 @@ namespace OSGeo
         [DllImport(Lib)] internal static extern IntPtr OGR_Fld_GetNameRef(HandleRef field);
         [DllImport(Lib)] internal static extern int OGR_Fld_GetType(HandleRef field);
         [DllImport(Lib)] internal static extern int OGR_Fld_GetType(IntPtr field);
-        [DllImport(Lib)] internal static extern int OGR_Fld_GetWidth(HandleRef field);
-        [DllImport(Lib)] internal static extern int OGR_Fld_GetPrecision(HandleRef field);
         [DllImport(Lib)] internal static extern void OGR_Fld_SetWidth(HandleRef field, int width);
         [DllImport(Lib)] internal static extern void OGR_Fld_SetPrecision(HandleRef field, int precision);
-        [DllImport(Lib)] internal static extern IntPtr OGR_GetFieldTypeName(int type);
 
         // ---- OGR features ----
         [DllImport(Lib)] internal static extern IntPtr OGR_F_Create(HandleRef defn);
@@ -166,8 +160,6 @@ namespace OSGeo
         [DllImport(Lib)] internal static extern long OGR_F_GetFID(HandleRef feature);
         [DllImport(Lib)] internal static extern int OGR_F_GetFieldCount(HandleRef feature);
         [DllImport(Lib)] internal static extern IntPtr OGR_F_GetFieldDefnRef(HandleRef feature, int i);
-        [DllImport(Lib)] internal static extern int OGR_F_IsFieldSet(HandleRef feature, int i);
-        [DllImport(Lib)] internal static extern int OGR_F_IsFieldNull(HandleRef feature, int i);
         [DllImport(Lib)] internal static extern int OGR_F_IsFieldSetAndNotNull(HandleRef feature, int i);
         [DllImport(Lib)] internal static extern IntPtr OGR_F_GetFieldAsString(HandleRef feature, int i);
         [DllImport(Lib)] internal static extern int OGR_F_GetFieldAsInteger(HandleRef feature, int i);
@@ -191,11 +183,7 @@ namespace OSGeo
         [DllImport(Lib)] internal static extern int OGR_G_ExportToWkt(HandleRef geom, out IntPtr wkt);
         [DllImport(Lib)] internal static extern int OGR_G_GetGeometryType(HandleRef geom);
         [DllImport(Lib)] internal static extern int OGR_G_GetPointCount(HandleRef geom);
-        [DllImport(Lib)] internal static extern double OGR_G_GetX(HandleRef geom, int i);
-        [DllImport(Lib)] internal static extern double OGR_G_GetY(HandleRef geom, int i);
-        [DllImport(Lib)] internal static extern double OGR_G_GetZ(HandleRef geom, int i);
         [DllImport(Lib)] internal static extern void OGR_G_GetPoint(HandleRef geom, int i, out double x, out double y, out double z);
-        [DllImport(Lib)] internal static extern int OGR_G_GetGeometryCount(HandleRef geom);
         [DllImport(Lib)] internal static extern IntPtr OGR_G_GetGeometryRef(HandleRef geom, int i);
         [DllImport(Lib)] internal static extern IntPtr OGR_G_Clone(HandleRef geom);
         [DllImport(Lib)] internal static extern void OGR_G_GetEnvelope(HandleRef geom, [Out] double[] envelope);
@@ -219,15 +207,12 @@ namespace OSGeo
         [DllImport(Lib)] internal static extern IntPtr GDALGetProjectionRef(HandleRef ds);
         [DllImport(Lib)] internal static extern IntPtr GDALGetDatasetDriver(HandleRef ds);
         [DllImport(Lib)] internal static extern IntPtr GDALGetRasterBand(HandleRef ds, int i);
-        [DllImport(Lib)] internal static extern int GDALGetRasterBandXSize(HandleRef band);
-        [DllImport(Lib)] internal static extern int GDALGetRasterBandYSize(HandleRef band);
         [DllImport(Lib)] internal static extern int GDALGetRasterDataType(HandleRef band);
         [DllImport(Lib)] internal static extern int GDALGetRasterStatistics(HandleRef band, int approxOK, int force, out double min, out double max, out double mean, out double stdDev);
         [DllImport(Lib)] internal static extern void GDALComputeRasterMinMax(HandleRef band, int approxOK, [Out] double[] minMax);
         [DllImport(Lib)] internal static extern double GDALGetRasterNoDataValue(HandleRef band, out int success);
         [DllImport(Lib)] internal static extern int GDALGetRasterColorInterpretation(HandleRef band);
         [DllImport(Lib)] internal static extern IntPtr GDALGetRasterColorTable(HandleRef band);
-        [DllImport(Lib)] internal static extern int GDALGetOverviewCount(HandleRef band);
         [DllImport(Lib)] internal static extern int GDALRasterIO(HandleRef band, int rwFlag, int xOff, int yOff, int xSize, int ySize, IntPtr buffer, int bufXSize, int bufYSize, int bufType, int pixelSpace, int lineSpace);
         [DllImport(Lib)] internal static extern int GDALGetColorEntryCount(HandleRef table);
         [DllImport(Lib)] internal static extern IntPtr GDALGetColorEntry(HandleRef table, int i);

@@ -68,18 +68,6 @@ namespace SharpGis.SharpGps
         }
 
         /// <summary>
-        /// Whether sentences are being read.
-        /// </summary>
-        public bool IsRunning
-        {
-            get
-            {
-                Thread t = reader;
-                return t != null && t.IsAlive;
-            }
-        }
-
-        /// <summary>
         /// The source named by the setting, or null.
         /// </summary>
         public static string ConfiguredSource

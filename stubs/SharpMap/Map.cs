@@ -99,11 +99,6 @@ namespace SharpMap
             get { return _Size.Width > 0 ? _Zoom / _Size.Width : 0; }
         }
 
-        public double PixelHeight
-        {
-            get { return PixelWidth; }
-        }
-
         /// <summary>
         /// Height of the view in world units.
         /// </summary>
@@ -167,11 +162,6 @@ namespace SharpMap
                     box = box == null ? e.Clone() : box.Join(e);
             }
             return box;
-        }
-
-        public void ZoomToExtents()
-        {
-            ZoomToBox(GetExtents());
         }
 
         /// <summary>

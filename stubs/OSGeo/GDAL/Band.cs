@@ -33,16 +33,6 @@ namespace OSGeo.GDAL
             }
         }
 
-        public int XSize
-        {
-            get { return Native.GDALGetRasterBandXSize(Ref); }
-        }
-
-        public int YSize
-        {
-            get { return Native.GDALGetRasterBandYSize(Ref); }
-        }
-
         public DataType DataType
         {
             get { return (DataType)Native.GDALGetRasterDataType(Ref); }
@@ -86,11 +76,6 @@ namespace OSGeo.GDAL
         {
             IntPtr h = Native.GDALGetRasterColorTable(Ref);
             return h == IntPtr.Zero ? null : new ColorTable(h, this);
-        }
-
-        public int GetOverviewCount()
-        {
-            return Native.GDALGetOverviewCount(Ref);
         }
 
         /// <summary>

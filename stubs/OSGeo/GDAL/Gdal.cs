@@ -7,11 +7,6 @@ namespace OSGeo.GDAL
     /// <summary>Static entry points of GDAL.</summary>
     public class Gdal
     {
-        public static void AllRegister()
-        {
-            Native.GDALAllRegister();
-        }
-
         /// <summary>Opens a raster dataset; null when it cannot be opened (see GetLastErrorMsg).</summary>
         public static Dataset Open(string path, Access access)
         {
@@ -36,11 +31,6 @@ namespace OSGeo.GDAL
         internal Driver(IntPtr handle)
         {
             this.handle = handle;
-        }
-
-        public string ShortName
-        {
-            get { return Native.FromUtf8(Native.GDALGetDriverShortName(handle)); }
         }
 
         public string LongName
@@ -113,11 +103,6 @@ namespace OSGeo.GDAL
         public string GetProjectionRef()
         {
             return Native.FromUtf8(Native.GDALGetProjectionRef(Ref)) ?? "";
-        }
-
-        public string GetProjection()
-        {
-            return GetProjectionRef();
         }
 
         public Driver GetDriver()

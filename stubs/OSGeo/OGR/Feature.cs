@@ -77,17 +77,6 @@ namespace OSGeo.OGR
             return t;
         }
 
-        /// <summary>True when the field was given a value (a null counts as given).</summary>
-        public bool IsFieldSet(int i)
-        {
-            return Native.OGR_F_IsFieldSet(Ref, i) != 0;
-        }
-
-        public bool IsFieldNull(int i)
-        {
-            return Native.OGR_F_IsFieldNull(Ref, i) != 0;
-        }
-
         /// <summary>True when the field holds a value that is not null.</summary>
         public bool IsFieldSetAndNotNull(int i)
         {

@@ -110,16 +110,6 @@ namespace OSGeo.OGR
             return (FieldType)Native.OGR_Fld_GetType(Ref);
         }
 
-        public int GetWidth()
-        {
-            return Native.OGR_Fld_GetWidth(Ref);
-        }
-
-        public int GetPrecision()
-        {
-            return Native.OGR_Fld_GetPrecision(Ref);
-        }
-
         public void SetWidth(int width)
         {
             Native.OGR_Fld_SetWidth(Ref, width);
@@ -128,12 +118,6 @@ namespace OSGeo.OGR
         public void SetPrecision(int precision)
         {
             Native.OGR_Fld_SetPrecision(Ref, precision);
-        }
-
-        /// <summary>OGR's name of a field type ("Integer", "Real", "String", ...).</summary>
-        public string GetFieldTypeName(FieldType type)
-        {
-            return Native.FromUtf8(Native.OGR_GetFieldTypeName((int)type));
         }
 
         public void Dispose()

@@ -126,21 +126,6 @@ namespace OSGeo.OGR
             return Native.OGR_G_GetPointCount(Ref);
         }
 
-        public double GetX(int i)
-        {
-            return Native.OGR_G_GetX(Ref, i);
-        }
-
-        public double GetY(int i)
-        {
-            return Native.OGR_G_GetY(Ref, i);
-        }
-
-        public double GetZ(int i)
-        {
-            return Native.OGR_G_GetZ(Ref, i);
-        }
-
         /// <summary>Vertex i into argout[0..2] (x, y and, when argout has 3 places, z).</summary>
         public void GetPoint(int i, double[] argout)
         {
@@ -152,12 +137,6 @@ namespace OSGeo.OGR
             {
                 argout[2] = z;
             }
-        }
-
-        /// <summary>Number of parts (rings of a polygon, members of a collection).</summary>
-        public int GetGeometryCount()
-        {
-            return Native.OGR_G_GetGeometryCount(Ref);
         }
 
         /// <summary>Part i (belongs to this geometry), or null.</summary>

@@ -38,12 +38,6 @@ namespace OSGeo.OGR
             }
         }
 
-        public static int GetDriverCount()
-        {
-            Native.EnsureRegistered();
-            return Native.OGRGetDriverCount();
-        }
-
         /// <summary>The i-th vector driver, or null.</summary>
         public static Driver GetDriver(int i)
         {
@@ -93,12 +87,6 @@ namespace OSGeo.OGR
                 IntPtr h = Native.GDALCreate(handle, Native.Utf8(name), 0, 0, 0, 0, opts.Pointer);
                 return h == IntPtr.Zero ? null : new DataSource(h);
             }
-        }
-
-        /// <summary>Deletes a data source and its files; 0 on success.</summary>
-        public int DeleteDataSource(string name)
-        {
-            return Native.GDALDeleteDataset(handle, Native.Utf8(name));
         }
     }
 }
