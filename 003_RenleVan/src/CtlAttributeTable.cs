@@ -406,27 +406,27 @@ namespace RenleVan
 
 			System.IO.MemoryStream imgms = new System.IO.MemoryStream();
 			app.mapaActivo.MapImage.Image.Save(imgms, System.Drawing.Imaging.ImageFormat.Png);
-			int pictureIdx = workbook.AddPicture ( imgms.ToArray (), ( int ) NPOI.HSSF.UserModel.PictureType.PNG );
+			int pictureIdx = workbook.AddPicture ( imgms.ToArray (), NPOI.SS.UserModel.PictureType.PNG );
 
-			NPOI.HSSF.UserModel.HSSFSheet sheet = workbook.CreateSheet ( this.LayerBase.LayerName );
+			NPOI.HSSF.UserModel.HSSFSheet sheet = (NPOI.HSSF.UserModel.HSSFSheet) workbook.CreateSheet ( this.LayerBase.LayerName );
 
-			NPOI.HSSF.UserModel.HSSFFont cellFont = workbook.CreateFont ();
-			cellFont.Boldweight = NPOI.HSSF.UserModel.HSSFFont.BOLDWEIGHT_BOLD;
-			NPOI.HSSF.UserModel.HSSFCellStyle titleCellStyle = workbook.CreateCellStyle ();
+			NPOI.HSSF.UserModel.HSSFFont cellFont = (NPOI.HSSF.UserModel.HSSFFont) workbook.CreateFont ();
+			cellFont.Boldweight = (short) NPOI.SS.UserModel.FontBoldWeight.Bold;
+			NPOI.HSSF.UserModel.HSSFCellStyle titleCellStyle = (NPOI.HSSF.UserModel.HSSFCellStyle) workbook.CreateCellStyle ();
 			titleCellStyle.SetFont ( cellFont );
-			titleCellStyle.FillForegroundColor = NPOI.HSSF.Util.HSSFColor.GREY_40_PERCENT.index;
-			titleCellStyle.FillPattern = NPOI.HSSF.UserModel.HSSFCellStyle.BIG_SPOTS;
-			titleCellStyle.FillBackgroundColor = NPOI.HSSF.Util.HSSFColor.GREY_40_PERCENT.index;
+			titleCellStyle.FillForegroundColor = NPOI.HSSF.Util.HSSFColor.Grey40Percent.Index;
+			titleCellStyle.FillPattern = NPOI.SS.UserModel.FillPattern.BigSpots;
+			titleCellStyle.FillBackgroundColor = NPOI.HSSF.Util.HSSFColor.Grey40Percent.Index;
 
 			// Widths are counted in characters and start at 0, so the header name sets the
 			// minimum.
 			int[] columnWidths = new int[dt.Columns.Count];
 
-			NPOI.HSSF.UserModel.HSSFRow headerRow = sheet.CreateRow ( 0 );
+			NPOI.HSSF.UserModel.HSSFRow headerRow = (NPOI.HSSF.UserModel.HSSFRow) sheet.CreateRow ( 0 );
 			int j;
 			for (j = 0; j < dt.Columns.Count; j++)
 			{
-				NPOI.HSSF.UserModel.HSSFCell cell = headerRow.CreateCell ( j );
+				NPOI.HSSF.UserModel.HSSFCell cell = (NPOI.HSSF.UserModel.HSSFCell) headerRow.CreateCell ( j );
 				String columnName = dt.Columns[j].ColumnName;
 				cell.SetCellValue ( columnName );
 				cell.CellStyle = titleCellStyle;
@@ -437,7 +437,7 @@ namespace RenleVan
 			// Sheet row i holds data row i - 1 because row 0 is the header.
 			for (i = 1; i <= dt.Rows.Count; i++)
 			{
-				NPOI.HSSF.UserModel.HSSFRow dataRow = sheet.CreateRow ( i );
+				NPOI.HSSF.UserModel.HSSFRow dataRow = (NPOI.HSSF.UserModel.HSSFRow) sheet.CreateRow ( i );
 				object[] values = (dt.Rows[i - 1].ItemArray);
 				for (j = 0; j < dt.Columns.Count; j++)
 				{
@@ -495,16 +495,16 @@ namespace RenleVan
 				sheet.SetColumnWidth ( j, 256 * ( columnWidths[j] + 2 ) );
 			}
 
-			NPOI.HSSF.UserModel.HSSFPatriarch patriarch = sheet.CreateDrawingPatriarch ();
+			NPOI.HSSF.UserModel.HSSFPatriarch patriarch = (NPOI.HSSF.UserModel.HSSFPatriarch) sheet.CreateDrawingPatriarch ();
 			// The picture starts in column 0 at row Rows.Count + 2, leaving one blank row. With 5
 			// records, data fills rows 1 to 5, row 6 stays empty and the image sits at row 7.
 			NPOI.HSSF.UserModel.HSSFClientAnchor anchor = new NPOI.HSSF.UserModel.HSSFClientAnchor ( 0, 0, 0, 255, 0, dt.Rows.Count + 2, 1, dt.Rows.Count + 3 );
-			anchor.AnchorType = 2;
-			NPOI.HSSF.UserModel.HSSFPicture picture = patriarch.CreatePicture ( anchor, pictureIdx );
+			anchor.AnchorType = (NPOI.SS.UserModel.AnchorType) 2;
+			NPOI.HSSF.UserModel.HSSFPicture picture = (NPOI.HSSF.UserModel.HSSFPicture) patriarch.CreatePicture ( anchor, pictureIdx );
 			// Resize restores the image's own size from the anchor's top-left corner.
 			picture.Resize ();
 
-			picture.LineStyle = NPOI.HSSF.UserModel.HSSFShape.LINESTYLE_DASHDOTGEL;
+			picture.LineStyle = (NPOI.SS.UserModel.LineStyle) NPOI.HSSF.UserModel.HSSFShape.LINESTYLE_DASHDOTGEL;
 			// FileMode.Create overwrites an existing file.
 			using (System.IO.Stream file = new System.IO.FileStream ( FileName, System.IO.FileMode.Create ))
 			{

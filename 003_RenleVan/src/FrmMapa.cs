@@ -299,7 +299,7 @@ namespace RenleVan
 			this.sharpMapTOC1.Inicia(app, this.mapControl1, this);
 			this.frmExplorer1.Mostra(app);
 			this.mEdicao = new MotorEdicao(this);
-			this.AddTOCMenuItem(new LayerProperties());
+			this.AddTOCMenuItem(new UI.LayerProperties());
 			this.AddTOCMenuItem(new ZoomToLayer());
 			this.AddTOCMenuItem(new AttributeTable());
 			this.AddTOCMenuItem(new RemoveData());

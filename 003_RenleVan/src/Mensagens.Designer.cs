@@ -1255,7 +1255,7 @@ namespace RenleVan {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Escolha o Ficheiro.
+        ///   Looks up a localized string similar to Projecto RenleVan|*.vsig.
         /// </summary>
         internal static string vsigFiles {
             get {
@@ -1264,7 +1264,7 @@ namespace RenleVan {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ficheiro de VSigQuery|*.vsigq.
+        ///   Looks up a localized string similar to Ficheiro de VSigQuery|*.vsqry.
         /// </summary>
         internal static string VSigQueryFiles {
             get {

@@ -60,7 +60,13 @@ namespace RenleVan.Core
                 return;
 
 			SuspendLayout();
-            Controls.Clear();
+            // The rows are put back only when they changed: under Mono re-adding them makes the
+            // panel paint again, and each paint lays it out.
+            bool iguais = Controls.Count == lstLayers.Count;
+            for (int i = 0; iguais && i < lstLayers.Count; i++)
+                iguais = Controls[i] == lstLayers[i];
+            if (!iguais)
+                Controls.Clear();
             for (int i = 0; i < lstLayers.Count; i++)
             {
 				int top = 0;

@@ -304,7 +304,7 @@ namespace RenleVan.LayerProperties
 
         private void btnCarregar_Click(object sender, EventArgs e)
         {
-            RenleVan.LayerProperties.FrmQueryCarrega frminfo = new FrmQueryCarrega();
+            RenleVan.FrmQueryCarrega frminfo = new FrmQueryCarrega();
             Query query = frminfo.Mostra(app);
             // A null result means nothing was chosen, and the current text is kept.
             if (query!=null)

@@ -7,7 +7,6 @@ using RenleVan.Core;
 using RenleVan.Edicao;
 using System.Xml.Serialization;
 using SharpMap.Layers;
-using RenleVan.Client.Desktop.Win32;
 
 namespace RenleVan.UI
 {

@@ -331,6 +331,11 @@ namespace RenleVan.Core.MapControl
 
                 Point pWorld = _Map.ImageToWorld(e.Location);
 
+                if (MouseDown != null)
+                {
+                    MouseDown(pWorld, e, this);
+                }
+
                 if (ActiveTool != null)
                 {
                     ActiveTool.MouseDown(this, e, pWorld);
@@ -354,8 +359,9 @@ namespace RenleVan.Core.MapControl
                 }
 
                 Point pWorld = _Map.ImageToWorld(e.Location);
-                // Any mouse up ends the tracking loop in TrackRectangle or TrackPoint. The active
-                // tool receives MouseUp only when nothing is being tracked.
+                // Any mouse up ends the tracking loop in TrackRectangle or TrackPoint. The
+                // subscribers and the active tool receive MouseUp only when nothing is being
+                // tracked.
                 switch(_Tracking)
                 {
                     case TrackMode.Rectangle:
@@ -372,6 +378,10 @@ namespace RenleVan.Core.MapControl
                         _Tracking = TrackMode.None;
                         break;
                     case TrackMode.None:
+                        if (MouseUp != null)
+                        {
+                            MouseUp(pWorld, e, this);
+                        }
                         if (ActiveTool != null)
                         {
                             ActiveTool.MouseUp(this, e, pWorld);

@@ -347,6 +347,8 @@ namespace RenleVan.Core.UI
                     return false;
                 case CondicoesActivo.Sempre:
                 case CondicoesActivo.Manual:
+                case CondicoesActivo.AplicacaoAberta:
+                case CondicoesActivo.Attivo:
                     return true;
             }
             IFrmMapa mapa = app != null ? app.mapaActivo : null;
@@ -361,7 +363,10 @@ namespace RenleVan.Core.UI
             switch (condicao)
             {
                 case CondicoesActivo.MapaActivo:
+                case CondicoesActivo.DataFrameExistente:
                     return mapa != null;
+                case CondicoesActivo.LayerSelecionado:
+                    return vector != null;
                 case CondicoesActivo.MapaActivoComLayers:
                     return mapa != null && mapa.TOC != null && mapa.TOC.lstLayers.Count > 0;
                 case CondicoesActivo.LayerActivo:

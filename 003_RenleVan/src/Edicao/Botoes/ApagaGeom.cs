@@ -3,7 +3,6 @@ using RenleVan.Core.UI;
 
 using SharpMap.Data;
 using SharpMap.Layers;
-using RenleVan.Dialogos;
 using RenleVan.Base;
 
 namespace RenleVan.Edicao.Botoes

@@ -56,6 +56,11 @@ namespace RenleVan.Edicao.Funcoes
         {
         }
 
+        public void Concluir(MotorEdicao me)
+        {
+            throw new NotImplementedException();
+        }
+
         public void Iniciar(MotorEdicao me)
         {
         }
