@@ -26,7 +26,8 @@ namespace RenleVan.Tests.Db
     /// </summary>
     public sealed class Servidor
     {
-        const string Nome = "renlevan_test";
+        // RENLEVAN_TEST_DB names it when two runs share the servers.
+        static readonly string Nome = Environment.GetEnvironmentVariable("RENLEVAN_TEST_DB") ?? "renlevan_test";
         public string ConStr;          // the test user's connection string
         public string Tipo;            // layer info type, for VSDBFactory
         public IExportador Exportador;
@@ -42,14 +43,14 @@ namespace RenleVan.Tests.Db
             NpgsqlConnection.ClearAllPools();
             var b = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("RENLEVAN_PG")
                 ?? "Host=localhost;Port=5432;Username=renlevan;Password=renlevan;Database=postgres");
-            int versao = Convert.ToInt32(Exec(new NpgsqlConnection(b.ConnectionString), "drop database if exists renlevan_test with (force)",
-                "drop role if exists renlevan_test", "create role renlevan_test login password 'renlevan_test'",
-                "create database renlevan_test owner renlevan_test", "show server_version_num")) / 10000;
+            int versao = Convert.ToInt32(Exec(new NpgsqlConnection(b.ConnectionString), "drop database if exists " + Nome + " with (force)",
+                "drop role if exists " + Nome, "create role " + Nome + " login password '" + Nome + "'",
+                "create database " + Nome + " owner " + Nome, "show server_version_num")) / 10000;
             string legacy = Directory.GetFiles("/usr/share/postgresql/" + versao + "/contrib", "legacy.sql", SearchOption.AllDirectories)
                 .Single(f => f.Contains("/postgis-"));
             b.Database = Nome;
             Exec(new NpgsqlConnection(b.ConnectionString), "create extension postgis", File.ReadAllText(legacy),
-                "grant all on spatial_ref_sys to renlevan_test");
+                "grant all on spatial_ref_sys to " + Nome);
             b.Username = b.Password = Nome;
             NpgsqlConnection con = new NpgsqlConnection(b.ConnectionString);
             con.Open();
@@ -67,9 +68,9 @@ namespace RenleVan.Tests.Db
             MySqlConnection.ClearAllPools();
             var b = new MySqlConnectionStringBuilder(Environment.GetEnvironmentVariable("RENLEVAN_MYSQL")
                 ?? "Server=localhost;Port=3306;User Id=renlevan;Password=renlevan;Database=mysql");
-            Exec(new MySqlConnection(b.ConnectionString), "drop database if exists renlevan_test", "drop user if exists renlevan_test",
-                "create database renlevan_test", "create user renlevan_test identified by 'renlevan_test'",
-                "grant all on renlevan_test.* to renlevan_test");
+            Exec(new MySqlConnection(b.ConnectionString), "drop database if exists " + Nome, "drop user if exists " + Nome,
+                "create database " + Nome, "create user " + Nome + " identified by '" + Nome + "'",
+                "grant all on " + Nome + ".* to " + Nome);
             b.Database = b.UserID = b.Password = Nome;
             using (MySqlConnection con = new MySqlConnection(b.ConnectionString))
             {
@@ -80,7 +81,7 @@ namespace RenleVan.Tests.Db
                 "create table pontos (gid int auto_increment primary key, nome varchar(20), valor int, geom geometry not null)",
                 "create table linhas (gid int auto_increment primary key, nome varchar(20), geom geometry not null)",
                 "insert into pontos (nome, valor, geom) values ('a', 1, GeomFromText('POINT(10 10)', 3763)), ('b', 2, GeomFromText('POINT(20 20)', 3763)), ('c', 3, GeomFromText('POINT(30 30)', 3763))",
-                "insert into geometry_columns values ('renlevan_test', 'pontos', 'geom', 3763, 'POINT'), ('renlevan_test', 'linhas', 'geom', 3763, 'LINE')");
+                "insert into geometry_columns values ('" + Nome + "', 'pontos', 'geom', 3763, 'POINT'), ('" + Nome + "', 'linhas', 'geom', 3763, 'LINE')");
             return new Servidor { ConStr = b.ConnectionString, Tipo = typeof(VSMySQLLayerInfo).FullName, Exportador = new ExportadorMySQL(),
                 Destino = new[] { b.Server, b.Port.ToString(), b.Database, b.UserID, b.Password } };
         }
