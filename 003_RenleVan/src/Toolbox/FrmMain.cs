@@ -57,7 +57,7 @@ namespace RenleVan.Toolbox
 
             tcRibbon = new TabControl();
             tcRibbon.Dock = DockStyle.Top;
-            tcRibbon.Height = 100;
+            tcRibbon.Height = 112;
 
             mnuStrip = new MenuStrip();
             mnuStrip.Visible = false;
@@ -142,12 +142,16 @@ namespace RenleVan.Toolbox
                 ts.GripStyle = ToolStripGripStyle.Hidden;
                 ts.BackColor = SystemColors.Control;
                 ts.RenderMode = ToolStripRenderMode.System;
+                ts.Font = gb.Font;
                 gb.Controls.Add(ts);
                 grupos.Controls.Add(gb);
             }
             ToolStrip strip = gb.Controls[0] as ToolStrip;
             strip.Items.Add(item);
-            gb.Width = Math.Max(strip.PreferredSize.Width + 10, TextRenderer.MeasureText(nomeGrupo, gb.Font).Width + 16);
+            int largura = 16;
+            foreach (ToolStripItem i in strip.Items)
+                largura += i.GetPreferredSize(Size.Empty).Width + i.Margin.Horizontal;
+            gb.Width = Math.Max(largura, TextRenderer.MeasureText(nomeGrupo, gb.Font).Width + 16);
         }
 
         /// <summary>
