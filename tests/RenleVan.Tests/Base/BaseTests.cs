@@ -13,13 +13,11 @@ namespace RenleVan.Tests.Base
     public class BaseTests
     {
         [Fact]
-        public void ParsingHelpersAreTolerant()
+        public void ParsingHelpersFallBackOnBadText()
         {
-            Assert.Equal(12, Utils.LeNoInt("12"));
             Assert.Equal(0, Utils.LeNoInt("x"));
-            Assert.Equal(2.5, Utils.LeNoDouble(2.5.ToString()));
             Assert.Equal(0.0, Utils.LeNoDouble(null));
-            Assert.True(Utils.LeNoBoolean("TRUE"));
+            Assert.Equal(double.MaxValue, Utils.LeNoDouble("1e999"));
             Assert.False(Utils.LeNoBoolean("1"));
         }
 

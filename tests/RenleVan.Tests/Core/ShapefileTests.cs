@@ -104,9 +104,9 @@ namespace RenleVan.Tests.Core
             string[] seleccionados = Run(() =>
             {
                 layer.Filtro = "";
-                return Names(p.ExecuteSelect("[POP] >= 10 OR [NOME] = 'f0'", "").Tables[0]);
+                return Names(p.ExecuteSelect("[POP] >= 20 OR [NOME] = 'f0'", "").Tables[0]);
             });
-            Assert.Equal(new[] { "f0", "f1", "f2" }, seleccionados);
+            Assert.Equal(new[] { "f0", "f2" }, seleccionados);
             Assert.Equal(new[] { "f2" }, Run(() => Names(p.ExecuteSelect("[NOME] LIKE '%2'", "").Tables[0])));
         }
 

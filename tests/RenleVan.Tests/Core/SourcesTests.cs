@@ -21,7 +21,7 @@ using Srid = RenleVan.Core.SRID.SRID;
 namespace RenleVan.Tests.Core
 {
     /// <summary>Drawings, rasters, coordinate systems and the project file.</summary>
-    public class SourcesTests : CoreTest
+    public class SourcesTests : App.AppTest
     {
         // One entity of each kind, each with its SubClasses markers (group 100).
         const string Dxf = "0\nSECTION\n2\nENTITIES\n"
@@ -150,38 +150,39 @@ namespace RenleVan.Tests.Core
             Assert.Equal("+init=epsg:4326", ListaProjecoes.GetProj4Str(null, null));
         }
 
-        /// <summary>As VSVectorLayer.CarregaProjecto does: the LayerInfo class named by Tipo reads its element.</summary>
-        static IVSLayerInfo Reload(XmlElement li)
-        {
-            IVSLayerInfo info = (IVSLayerInfo)Activator.CreateInstance(typeof(IVSLayerInfo).Assembly.GetType(li.GetAttribute("Tipo")));
-            Assert.True(info.CarregaProjecto(li, null));
-            return info;
-        }
-
         [Fact]
         public void LayersSaveAndLoadTheirProjectElements()
         {
-            // Loading a whole VSVectorLayer (and LayerFactory.CarregaProjecto, which adds to the TOC)
-            // needs the application object: it waits for ApplicationUI.
             string shp = Squares(Dir);
-            XmlElement e = Save(Open(shp).GravaProjecto);
-            Assert.Equal("quadrados", e.GetAttribute("Nome"));
-            IVSProvider p = Reload(e["LayerInfo"]).CreateDataSource();
-            p.Open();
-            Assert.Equal(3, p.GetFeatureCount());
+            string dxf = Path.Combine(Dir, "planta.dxf");
+            File.WriteAllText(dxf, Dxf);
+            App.AppTest.Programa((app, mapa) =>
+            {
+                // one layer of each kind of source, written as the map writes them
+                mapa.TOC.AddData(new VSShapeFileLayerInfo(shp, false), false);
+                mapa.TOC.AddData(new VSOgrLayerInfo(shp, Dir, "quadrados"), false);
+                mapa.TOC.AddData(new VSCADLayerInfo(dxf, CADSubType.Text), false);
+                IVSLayer r = LayerFactory.GetLayerFromFile(Tif, app);
+                r.LayerName = "ortofoto";
+                r.MaxVisible = 5000;
+                mapa.TOC.AddData(r, true);
+                App.AppTest.Espera(mapa);
+                XmlElement gravado = Save(wr => mapa.GravaProjecto(wr));
 
-            IVSLayerInfo ogr = Reload(Save(wr => new VSOgrLayerInfo(shp, Dir, "quadrados").GravaProjecto(wr, null)));
-            Assert.Equal(3, ogr.CreateDataSource().GetFeatureCount());
-            Assert.Equal("planta.dxf#Text", Reload(Save(wr => new VSCADLayerInfo("/d/planta.dxf", CADSubType.Text).GravaProjecto(wr, null))).LayerName);
-
-            VSRasterLayer r = (VSRasterLayer)LayerFactory.GetLayerFromFile(Tif, null);
-            r.LayerName = "ortofoto";
-            r.MaxVisible = 5000;
-            IVSRasterLayer lido = LayerFactory.CarregaProjectoRaster(Save(r.GravaProjecto), null);
-            Assert.Equal("ortofoto", lido.LayerName);
-            Assert.Equal(Tif, lido.Caminho);
-            Assert.Equal(5000, lido.MaxVisible);
-            Assert.True(lido.Enabled);
+                // each element back through LayerFactory.CarregaProjecto, as FrmMapa.CarregaProjecto does
+                FrmMapa outro = new FrmMapa();
+                outro.Init(app);
+                foreach (XmlNode no in gravado.ChildNodes)
+                    Assert.NotNull(LayerFactory.CarregaProjecto(no, app, outro.TOC));
+                App.AppTest.Espera(outro);
+                IVSLayer[] lidos = outro.TOC.lstLayers.Select(l => l.Vslyr).ToArray();
+                Assert.Equal(mapa.TOC.lstLayers.Select(l => l.Vslyr.LayerName), lidos.Select(l => l.LayerName));
+                Assert.Equal(new[] { 1, 3, 3 }, lidos.OfType<IVSVectorLayer>().Select(l => l.DataSourceVS.GetFeatureCount()));
+                Assert.IsType<VSOgrProvider>(((IVSVectorLayer)lidos[1]).DataSourceVS);
+                IVSRasterLayer lido = lidos.OfType<IVSRasterLayer>().Single();
+                Assert.Equal(Tif, lido.Caminho);
+                Assert.Equal(5000, lido.MaxVisible);
+            });
         }
     }
 }
