@@ -30,6 +30,8 @@ namespace RenleVan
 		/// </summary>
 		public long _IdActivo = -1L;
 		private bool _ShiftPremido = false;
+		// Row of the header the mouse was pressed on (Mono only), else -1.
+		private int _CabecalhoPremido = -1;
 
 		private FeatureDataTable dtTotal;
 		private FeatureDataSet dsTotal;
@@ -53,6 +55,38 @@ namespace RenleVan
 
 			dataGridView1.ContextMenuStrip = ctxMenu.getContextMenu();
 			dataGridView1.ContextMenuStrip.Opening += new CancelEventHandler(ContextMenuStrip_Opening);
+
+			// Mono raises the grid's cell mouse events for cells only, not for row headers.
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				dataGridView1.MouseDown += new MouseEventHandler(dataGridView1_MouseDown);
+				dataGridView1.MouseClick += new MouseEventHandler(dataGridView1_MouseClick);
+				dataGridView1.MouseMove += new MouseEventHandler(dataGridView1_MouseMove);
+			}
+		}
+
+		/// <summary>
+		/// A row header's click (pressed and released on the same header) and drag passed on as
+		/// the cell events .NET raises for them.
+		/// </summary>
+		private void dataGridView1_MouseDown(object sender, MouseEventArgs e)
+		{
+			DataGridView.HitTestInfo hit = dataGridView1.HitTest(e.X, e.Y);
+			_CabecalhoPremido = hit.Type == DataGridViewHitTestType.RowHeader ? hit.RowIndex : -1;
+		}
+
+		private void dataGridView1_MouseClick(object sender, MouseEventArgs e)
+		{
+			DataGridView.HitTestInfo hit = dataGridView1.HitTest(e.X, e.Y);
+			if (hit.Type == DataGridViewHitTestType.RowHeader && hit.RowIndex == _CabecalhoPremido)
+				dataGridView1_CellMouseClick(sender, new DataGridViewCellMouseEventArgs(-1, hit.RowIndex, e.X, e.Y, e));
+		}
+
+		private void dataGridView1_MouseMove(object sender, MouseEventArgs e)
+		{
+			DataGridView.HitTestInfo hit = dataGridView1.HitTest(e.X, e.Y);
+			if (hit.Type == DataGridViewHitTestType.RowHeader)
+				dataGridView1_CellMouseMove(sender, new DataGridViewCellMouseEventArgs(-1, hit.RowIndex, e.X, e.Y, e));
 		}
 
 		/// <summary>

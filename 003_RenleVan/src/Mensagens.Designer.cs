@@ -137,8 +137,8 @@ namespace RenleVan {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &apos;{0}&apos;.
-        ///{1}.
+        ///   Looks up a localized string similar to &apos;{0}&apos; registos.
+        ///Deseja continuar?.
         /// </summary>
         internal static string ConfirmaContinuar {
             get {

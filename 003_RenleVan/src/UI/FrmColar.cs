@@ -33,8 +33,9 @@ namespace RenleVan.UI
             string formatName = T.FullName;
 
             // The data is looked up by the type's full name, and the "as" cast gives null for any
-            // other payload, so callers treat a null result as "nothing to paste".
-            if (data.GetDataPresent(formatName))
+            // other payload (or an empty clipboard, which Mono gives as null), so callers treat a
+            // null result as "nothing to paste".
+            if (data != null && data.GetDataPresent(formatName))
             {
                 object o = data.GetData(formatName);
                 result = o as ListaSeleccaoClipboard;
@@ -121,6 +122,9 @@ namespace RenleVan.UI
                         // No caso de ser para inserir criar uma nova linha a partir da ref da selecção
                         oldRow = me.LayerEdicao.Seleccao.DataTable.NewRow();
                     }
+                    // The copy starts from the row's own values, so the fields not copied (the
+                    // primary key among them) keep them.
+                    nfRow.ItemArray = oldRow.ItemArray;
 
                     // copiar atributos do registo da clipboard
                     if (atribs)

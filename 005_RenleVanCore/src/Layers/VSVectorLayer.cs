@@ -132,7 +132,7 @@ namespace RenleVan.Core.Layers
             if (app.mapaActivo != null)
                 app.mapaActivo.MapImage.FazRefreshDaquiABocado();            
             if (_TabelaAtributos != null)
-                _TabelaAtributos.Refresh();
+                _TabelaAtributos.Actualiza();
         }
 
         #endregion
