@@ -18,6 +18,8 @@ namespace RenleVan.LayerProperties
 
         public CtlRaster()
         {
+            // First, so the anchored controls keep their margins when the control is sized.
+            Size = new Size(506, 272);
             txtInfo = new TextBox();
             txtInfo.Name = "txtInfo";
             txtInfo.Multiline = true;
@@ -47,7 +49,6 @@ namespace RenleVan.LayerProperties
             Controls.Add(l);
             Controls.Add(nmTransparencia);
             Controls.Add(btnAplicar);
-            Size = new Size(506, 272);
         }
 
         public void Carrega(IVSRasterLayer lyr)

@@ -25,6 +25,8 @@ namespace RenleVan.LayerProperties
 
         public ctlFiltros()
         {
+            // First, so the anchored controls keep their margins when the control is sized.
+            Size = new Size(506, 272);
             Label l = new Label();
             l.Text = "Mostrar apenas as features que verificam:";
             l.AutoSize = true;
@@ -47,7 +49,6 @@ namespace RenleVan.LayerProperties
             btnAplicar.Click += new EventHandler(btnAplicar_Click);
             Controls.Add(l);
             Controls.Add(txtFiltro);
-            Size = new Size(506, 272);
         }
 
         private Button Botao(string nome, string texto, int x)

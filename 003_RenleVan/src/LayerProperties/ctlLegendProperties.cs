@@ -31,6 +31,8 @@ namespace RenleVan.LayerProperties
 
         public ctlLegendProperties()
         {
+            // First, so the anchored controls keep their margins when the control is sized.
+            Size = new Size(512, 330);
             GroupBox grpSimbolo = new GroupBox();
             grpSimbolo.Text = "Símbolo";
             grpSimbolo.Dock = DockStyle.Top;
@@ -41,6 +43,7 @@ namespace RenleVan.LayerProperties
             GroupBox grpClasses = new GroupBox();
             grpClasses.Text = "Classes";
             grpClasses.Dock = DockStyle.Fill;
+            grpClasses.Size = new Size(512, 246);
             Label l = new Label();
             l.Text = "Campo:";
             l.AutoSize = true;
@@ -73,7 +76,7 @@ namespace RenleVan.LayerProperties
             pnlClasses.Name = "pnlClasses";
             pnlClasses.AutoScroll = true;
             pnlClasses.Location = new Point(4, 64);
-            pnlClasses.Size = new Size(500, 150);
+            pnlClasses.Size = new Size(500, 170);
             pnlClasses.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
             grpClasses.Controls.AddRange(new Control[] { l, cboCampo, btnValores, btnAdicionar, pnlCabecalho, pnlClasses });
 
@@ -92,7 +95,6 @@ namespace RenleVan.LayerProperties
             Controls.Add(grpClasses);
             Controls.Add(grpSimbolo);
             Controls.Add(pnlBotoes);
-            Size = new Size(512, 330);
         }
 
         private Button BotaoCor(Control pai, string nome, string texto, int x)

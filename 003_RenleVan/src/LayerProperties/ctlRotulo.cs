@@ -61,6 +61,8 @@ namespace RenleVan.Scripts
 
         public ctlRotulo()
         {
+            // First, so the anchored controls keep their margins when the control is sized.
+            Size = new Size(409, 323);
             chkActivo = new CheckBox();
             chkActivo.Name = "chkActivo";
             chkActivo.Text = "Mostrar rótulos";
@@ -95,7 +97,7 @@ namespace RenleVan.Scripts
             exemplo.Text = "Expressão em C#, por exemplo: row[\"NOME\"] + \" - \" + row[\"AREA\"]";
             exemplo.ForeColor = SystemColors.GrayText;
             exemplo.Location = new Point(100, 92);
-            exemplo.Size = new Size(300, 16);
+            exemplo.Size = new Size(440, 16);
             btnFonte = new Button();
             btnFonte.Name = "btnFonte";
             btnFonte.Text = "Fonte...";
@@ -126,7 +128,6 @@ namespace RenleVan.Scripts
             btnAplicar.Click += new EventHandler(btnAplicar_Click);
             Controls.AddRange(new Control[] { chkActivo, rbCampo, cboCampo, rbExpressao, txtExpressao, btnScript, exemplo,
                 btnFonte, lblFonte, btnCor, pnlCor, btnAplicar });
-            Size = new Size(409, 323);
         }
 
         public IVSVectorLayer vslyr
