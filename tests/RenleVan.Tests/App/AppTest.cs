@@ -81,12 +81,16 @@ namespace RenleVan.Tests.App
         /// </summary>
         public static void Espera(IFrmMapa mapa)
         {
+            // A redraw asked for while drawing starts 100 ms after the drawing ends.
             DateTime fim = DateTime.Now.AddSeconds(30);
-            do
+            DateTime parado = DateTime.Now;
+            while (DateTime.Now < fim && (mapa.MapImage.IsRenderering || DateTime.Now < parado.AddMilliseconds(250)))
             {
+                if (mapa.MapImage.IsRenderering)
+                    parado = DateTime.Now;
                 Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
             }
-            while (mapa.MapImage.IsRenderering && DateTime.Now < fim);
         }
 
         /// <summary>
