@@ -216,6 +216,7 @@ namespace OSGeo
         [DllImport(Lib)] internal static extern int GDALRasterIO(HandleRef band, int rwFlag, int xOff, int yOff, int xSize, int ySize, IntPtr buffer, int bufXSize, int bufYSize, int bufType, int pixelSpace, int lineSpace);
         [DllImport(Lib)] internal static extern int GDALGetColorEntryCount(HandleRef table);
         [DllImport(Lib)] internal static extern IntPtr GDALGetColorEntry(HandleRef table, int i);
+        [DllImport(Lib)] internal static extern int GDALContourGenerate(HandleRef band, double interval, double baseLevel, int fixedLevelCount, double[] fixedLevels, int useNoData, double noDataValue, HandleRef layer, int idField, int elevField, IntPtr progress, IntPtr progressArg);
     }
 
     /// <summary>A NULL-terminated char** list in unmanaged memory, for GDAL option arguments.</summary>

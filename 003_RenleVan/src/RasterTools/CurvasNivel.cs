@@ -25,7 +25,8 @@ namespace RenleVan.RasterTools
                 if (app.mapaActivo.TOC.LayerActivo.Vslyr is VSRasterLayer)
                 {
                     elevationSurfaceForm.SetApp(app);
-                    elevationSurfaceForm.ShowDialog();
+                    if (elevationSurfaceForm.ShowDialog() == DialogResult.OK)
+                        AddData(elevationSurfaceForm.FileName);
                 }
             }
         }
@@ -35,7 +36,6 @@ namespace RenleVan.RasterTools
             // Collects twice around DoEvents so objects released while pending window messages run
             // are reclaimed before the shapefile is opened and added to the table of contents.
             GC.Collect();
-            GC.WaitForFullGCComplete();
             System.Windows.Forms.Application.DoEvents();
             GC.Collect();
             app.mapaActivo.TOC.AddData(new VSShapeFileLayerInfo(filename, false), true);

@@ -1,4 +1,4 @@
-// Replacement for the GDAL C# bindings, written from this project's calls: Gdal (registration, opening rasters, last error), Dataset and Driver.
+// Replacement for the GDAL C# bindings, written from this project's calls: Gdal (registration, opening rasters, contour lines, last error), Dataset and Driver.
 using System;
 using System.Runtime.InteropServices;
 
@@ -14,6 +14,17 @@ namespace OSGeo.GDAL
             uint flags = Native.GDAL_OF_RASTER | Native.GDAL_OF_VERBOSE_ERROR | (access == Access.GA_Update ? Native.GDAL_OF_UPDATE : 0);
             IntPtr h = Native.GDALOpenEx(Native.Utf8(path), flags, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             return h == IntPtr.Zero ? null : new Dataset(h);
+        }
+
+        /// <summary>
+        /// Writes the contour lines of the band to dstLayer (at every contourInterval from contourBase, or at the
+        /// fixed levels), the id in field idField and the level in field elevField (-1 for none); 0 on success.
+        /// </summary>
+        public static int ContourGenerate(Band srcBand, double contourInterval, double contourBase, int fixedLevelCount, double[] fixedLevels,
+            int useNoData, double noDataValue, OSGeo.OGR.Layer dstLayer, int idField, int elevField)
+        {
+            return Native.GDALContourGenerate(srcBand.Ref, contourInterval, contourBase, fixedLevelCount, fixedLevels, useNoData, noDataValue,
+                dstLayer.Ref, idField, elevField, IntPtr.Zero, IntPtr.Zero);
         }
 
         /// <summary>The message of the last error GDAL reported in this thread ("" when none).</summary>

@@ -33,7 +33,7 @@ namespace RenleVan.Tests.Db
         public IExportador Exportador;
         public string[] Destino;       // the export dialog's server, port, database, user and password
 
-        static Servidor Novo(string nome)
+        internal static Servidor Novo(string nome)
         {
             return nome == "PostGIS" ? PostGIS() : MySQL();
         }
