@@ -119,7 +119,7 @@ namespace RenleVan.RasterTools
         {
             if (FileName == "")
             {
-                MessageBox.Show(this, Mensagens.EscolherFicheiro, Text);
+                MessageBox.Show(Mensagens.EscolherFicheiro, Text);
                 return;
             }
             try

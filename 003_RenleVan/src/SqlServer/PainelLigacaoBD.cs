@@ -86,7 +86,7 @@ namespace RenleVan.Core.Layers.PainelLigacao
             }
             catch (Exception ex)
             {
-                MessageBox.Show(this, Mensagens.OcorreuErro + "\n" + ex.Message, GetDescription);
+                MessageBox.Show(Mensagens.OcorreuErro + "\n" + ex.Message, GetDescription);
                 return;
             }
             finally

@@ -72,7 +72,7 @@ namespace RenleVan.Wizard
         {
             if (dados.LyrInfoDestino == null)
             {
-                MessageBox.Show(this, Mensagens.EscolherFicheiroExportarLayer, Mensagens.ExportarLayer);
+                MessageBox.Show(Mensagens.EscolherFicheiroExportarLayer, Mensagens.ExportarLayer);
                 return false;
             }
             dados.Substituir = chkSubstituir.Checked;

@@ -63,7 +63,7 @@ namespace RenleVan.Wizard
             IExportador exp = lstFormatos.SelectedItem as IExportador;
             if (exp == null)
             {
-                MessageBox.Show(this, Mensagens.EscolherFormatoExportar, Mensagens.ExportarLayer);
+                MessageBox.Show(Mensagens.EscolherFormatoExportar, Mensagens.ExportarLayer);
                 return false;
             }
             // Another format needs its own destination.

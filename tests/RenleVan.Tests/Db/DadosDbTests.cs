@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using RenleVan.Core.Exportadores;
+using RenleVan.Core.Layers;
+using RenleVan.Core.Layers.VSDB;
+using RenleVan.ExportarDados;
+using RenleVan.MySQL;
+using RenleVan.SqlServer;
+using RenleVan.Tests.App;
+using Xunit;
+
+namespace RenleVan.Tests.Db
+{
+    /// <summary>The program's database jobs (the export wizard, the connection dialog) against the test servers.</summary>
+    public class DadosDbTests : AppTest
+    {
+        [Theory, InlineData("PostGIS"), InlineData("MySQL")]
+        public void LayerIsExportedByTheWizardToANewTable(string nome)
+        {
+            Servidor s = Servidor.Novo(nome);
+            string shp = Servidor.Shapefile("exportados");
+            List<string> mensagens = new List<string>();
+            string resumo = null;
+            Programa((app, mapa) =>
+            {
+                // the shapefile provider does not read the SRID from the .prj; the database exporters write the layer's
+                Adiciona(mapa, shp).SRID = 3763;
+                app.ActualizaEstadoInterface();
+                Clica(app, Comando<cmdExportarLayer>(app));
+            }, DadosTests.Responde(mensagens, w => resumo = DadosTests.Exporta(w, s.Exportador.nome, Mensagens.Todos, null), outro: f =>
+            {
+                if (!(f is FrmDestinoBD))
+                    return false;
+                string[] rotulos = { "Servidor", "Porta", "Base de dados", "Utilizador", "Palavra-passe" };
+                for (int i = 0; i < rotulos.Length; i++)
+                    DadosTests.Campo(f, rotulos[i]).Text = s.Destino[i];
+                ((Button)f.AcceptButton).PerformClick();
+                return true;
+            }));
+
+            Assert.Equal(new[] { Mensagens.EscolherFicheiroExportarLayer }, mensagens);
+            Assert.Contains("Resultado: " + Mensagens.Concluido, resumo);
+            IVSLayerInfo2 info = VSDBFactory.Listar(s.Tipo + ":" + s.ConStr).Single(i => i.TableName == "exportados");
+            IVSProvider p = info.CreateDataSource();
+            p.Open();
+            Assert.Equal("d=4@40,40;e=5@50,50", Servidor.Texto(p.ExecuteSelect("", "").Tables[0]));
+            Assert.Equal(new[] { "nome", "valor" }, p.GetNewTable().Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName).Where(c => c != "oid" && c != "geom"));
+            Assert.Equal(3763, info.SRID);
+            Assert.Equal("ETRS89 / Portugal TM06", p.CoordinateSystem.Name);
+        }
+
+        [Fact]
+        public void MySQLConnectionListsTheSpatialTablesAndAddsTheChosenOne()
+        {
+            Servidor s = Servidor.Novo("MySQL");
+            List<string> mensagens = new List<string>();
+            Programa((app, mapa) =>
+            {
+                Clica(app, Comando<LigaMySQL>(app));
+                Espera(mapa);
+                IVSVectorLayer l = (IVSVectorLayer)mapa.TOC.lstLayers.Single().Vslyr;
+                Assert.Equal("pontos", l.LayerName);
+                Assert.Equal("a=1@10,10;b=2@20,20;c=3@30,30", Servidor.Texto(l.DataSourceVS.ExecuteSelect("", "").Tables[0]));
+            }, DadosTests.Responde(mensagens, outro: f =>
+            {
+                if (!(f is FrmLigacaoBD))
+                    return false;
+                DadosTests.Campo(f, "Base de dados").Text = s.Destino[2];
+                DadosTests.Campo(f, "Utilizador").Text = s.Destino[3];
+                DadosTests.Campo(f, "Palavra-passe").Text = "errada";
+                DadosTests.Clica(f, Mensagens.Ligar);   // the message, and the dialog stays
+                CheckedListBox tabelas = DadosTests.Ctl<CheckedListBox>(f);
+                Assert.Empty(tabelas.Items);
+                DadosTests.Campo(f, "Palavra-passe").Text = s.Destino[4];
+                DadosTests.Clica(f, Mensagens.Ligar);
+                Assert.Equal(new[] { "linhas", "pontos" }, tabelas.Items.Cast<IVSLayerInfo2>().Select(i => i.TableName));
+                tabelas.SetItemChecked(1, true);
+                DadosTests.Clica(f, "Adicionar");
+                return true;
+            }));
+            Assert.StartsWith(Mensagens.OcorreuErro + "\nAuthentication to host", mensagens.Single());
+        }
+    }
+}
