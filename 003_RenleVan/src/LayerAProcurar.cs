@@ -1,9 +1,13 @@
-// Placeholder until its job is written: only the members its callers use.
-
 namespace RenleVan
 {
+    /// <summary>
+    /// Onde a procura se faz: no layer escolhido, em todos os layers vectoriais do mapa, ou só nos
+    /// que estão visíveis.
+    /// </summary>
     public enum LayerAProcurar
     {
-        Escolhido
+        Escolhido,
+        Todos,
+        Visiveis
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Threading;
 using System.Drawing;
@@ -368,7 +369,16 @@ namespace RenleVan.Core.MapControl
                         _Tracking = TrackMode.None;
                         break;
                     case TrackMode.Line:
-                        _Tracking = TrackMode.None;
+                        // A left click fixes the moving end of the line where it is and starts the
+                        // next segment; a click on the last fixed vertex (the press that started
+                        // the line, the second click of a double click) adds nothing.
+                        int n = _TrackLine.Vertices.Count;
+                        if (e.Button == MouseButtons.Left && !_TrackLine.Vertices[n - 2].Equals(pWorld))
+                        {
+                            _TrackLine.Vertices[n - 1] = pWorld;
+                            Mede();
+                            _TrackLine.Vertices.Add(pWorld.Clone());
+                        }
                         break;
                     case TrackMode.Polygon:
                         _Tracking = TrackMode.None;
@@ -423,6 +433,11 @@ namespace RenleVan.Core.MapControl
                         _TrackRectangle.Max = pWorld;
                         Invalidate();
                         Application.DoEvents();
+                        break;
+                    case TrackMode.Line:
+                        _TrackLine.Vertices[_TrackLine.Vertices.Count - 1] = pWorld;
+                        Mede();
+                        Invalidate();
                         break;
                 }
 
@@ -595,6 +610,9 @@ namespace RenleVan.Core.MapControl
                             // The tracking rectangle is drawn over the image, and only when a back
                             // buffer exists.
                             DrawBoundingBox(e.Graphics, _TrackRectangle, TrackingBruh, TrackingPen);
+                            break;
+                        case TrackMode.Line:
+                            DrawLineString(e.Graphics, _TrackLine, TrackingPen);
                             break;
                     }
                 }
@@ -960,10 +978,64 @@ namespace RenleVan.Core.MapControl
             return null;
         }
 
+        /// <summary>
+        /// Same loop as TrackRectangle. Each click adds a vertex, the last segment follows the
+        /// mouse, and MapMeasured reports the line as it grows; a double click ends it and returns
+        /// the clicked vertices. Escape returns null.
+        /// </summary>
         public LineString TrackLine (Point ptInicial)
         {
-            return null;
-        }  
+            _Tracking = TrackMode.Line;
+            _TrackLine = new LineString();
+            _TrackLine.Vertices.Add(ptInicial);
+            _TrackLine.Vertices.Add(ptInicial.Clone());
+
+            while (_Tracking == TrackMode.Line && !IsDisposed)
+            {
+                if (CancelTrack)
+                {
+                    CancelTrack = false;
+                    _Tracking = TrackMode.None;
+                    Invalidate();
+                    return null;
+                }
+                System.Threading.Thread.Sleep(50);
+                Application.DoEvents();
+            }
+            _Tracking = TrackMode.None;
+            Invalidate();
+            // The moving end is not a clicked vertex.
+            _TrackLine.Vertices.RemoveAt(_TrackLine.Vertices.Count - 1);
+            return _TrackLine;
+        }
+
+        protected override void OnDoubleClick(EventArgs e)
+        {
+            base.OnDoubleClick(e);
+            if (_Tracking == TrackMode.Line)
+                _Tracking = TrackMode.None;
+        }
+
+        /// <summary>
+        /// Raises MapMeasured for the tracked line: its last segment, its length, and the area
+        /// and perimeter of the polygon it closes with its first vertex.
+        /// </summary>
+        private void Mede()
+        {
+            if (MapMeasured == null)
+                return;
+            IList<Point> v = _TrackLine.Vertices;
+            double total = 0, area = 0;
+            for (int i = 1; i < v.Count; i++)
+                total += v[i - 1].Distance(v[i]);
+            for (int i = 0; i < v.Count; i++)
+            {
+                Point a = v[i], b = v[(i + 1) % v.Count];
+                area += a.X * b.Y - b.X * a.Y;
+            }
+            double segmento = v[v.Count - 2].Distance(v[v.Count - 1]);
+            MapMeasured(this, segmento, total, Math.Abs(area) / 2, total + v[v.Count - 1].Distance(v[0]));
+        }
 
         /// <summary>
         /// Same loop as TrackRectangle. OnMouseUp stores the clicked world point, and Escape
