@@ -325,6 +325,10 @@ namespace RenleVan
 			this.animacao1.Icons.Add(Resources.vsig1);
 			this.animacao1.Icons.Add(Resources.vsig2);
 			this.animacao1.Icons.Add(Resources.vsig3);
+			// Under Mono a map made while the program runs gets its data panel's strips squashed
+			// when their windows are created; they are laid out again here and after a project
+			// loads.
+			this.splitContainer1_Panel2_Resize(null, null);
 		}
 
 		private void Map_MapViewOnChange()
@@ -500,6 +504,7 @@ namespace RenleVan
 				{
 					this.Visible = true;
 					this.mapControl1.ImageRenderer.RenderingEnabled = true;
+					this.splitContainer1_Panel2_Resize(null, null);
 				}
 			}
 			catch (Exception ex)

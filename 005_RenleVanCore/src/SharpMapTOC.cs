@@ -41,13 +41,13 @@ namespace RenleVan.Core
 			InitializeComponent();
 		}
 		/// <summary>
-		/// Always reports true and ignores assignment, so AddData(IVSLayerInfo) always creates rows
-		/// that accept drops.
+		/// Always reports true, so AddData(IVSLayerInfo) always creates rows that accept drops. The
+		/// assignment still reaches the control, which Mono needs to take drops on the panel.
 		/// </summary>
 		public override bool AllowDrop
 		{
 			get { return true; }
-			set{}
+			set { base.AllowDrop = value; }
 		}
 
         /// <summary>

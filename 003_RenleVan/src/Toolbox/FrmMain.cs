@@ -189,6 +189,10 @@ namespace RenleVan.Toolbox
 
         public void RemoveMapa(IFrmMapa fm)
         {
+            // A map that still draws would lose its window under the drawing thread.
+            while (fm.MapImage.IsRenderering)
+                Application.DoEvents();
+            fm.MapaDescarregado();
             TabPage tp = (fm as Control).Parent as TabPage;
             app.Mapas.Remove(fm);
             if (tp != null)

@@ -57,12 +57,19 @@ namespace RenleVan.UI
             lstResultados.Columns.Add("Layer", 120);
             lstResultados.Columns.Add("Campo", 100);
             lstResultados.Columns.Add("Valor", 220);
-            lstResultados.SetBounds(8, 70, 452, 250);
+            lstResultados.SetBounds(8, 70, 452, 218);
             lstResultados.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             lstResultados.SelectedIndexChanged += new EventHandler(lstResultados_SelectedIndexChanged);
 
-            Controls.AddRange(new Control[] { lblValor, txtValor, btnProcurar, lblLayers, cbLayers, lstResultados });
+            Button btnFechar = new Button();
+            btnFechar.Text = "Fechar";
+            btnFechar.SetBounds(368, 296, 92, 24);
+            btnFechar.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+            btnFechar.Click += new EventHandler(btnFechar_Click);
+
+            Controls.AddRange(new Control[] { lblValor, txtValor, btnProcurar, lblLayers, cbLayers, lstResultados, btnFechar });
             AcceptButton = btnProcurar;
+            CancelButton = btnFechar;
         }
 
         /// <summary>
@@ -143,6 +150,11 @@ namespace RenleVan.UI
                     break;
                 }
             }
+        }
+
+        private void btnFechar_Click(object sender, EventArgs e)
+        {
+            Close();
         }
 
         /// <summary>

@@ -29,8 +29,9 @@ namespace RenleVan.UI
         {
             IMapControl map = app.mapaActivo.MapImage;
             // The clicks that add vertices come here too while the line is tracked; only the
-            // first one starts it. The map raises MapMeasured as the line grows.
-            if (ImagePos.Button == MouseButtons.Left && !map.IsTracking)
+            // first one starts it, and not the double click that ends one. The map raises
+            // MapMeasured as the line grows.
+            if (ImagePos.Button == MouseButtons.Left && ImagePos.Clicks == 1 && !map.IsTracking)
                 map.TrackLine(WorldPos);
         }
     }

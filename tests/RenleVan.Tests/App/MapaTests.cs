@@ -345,7 +345,7 @@ namespace RenleVan.Tests.App
                 foreach (string tipo in new[] { "Todos", "pontos", "Visiveis" })
                 {
                     onde.SelectedItem = onde.Items.Cast<object>().Single(i => i.ToString() == tipo);
-                    f.Controls.OfType<Button>().Single().PerformClick();
+                    ((Button)f.AcceptButton).PerformClick();
                     achados.Add(string.Join(" ", resultados.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[2].Text)));
                 }
                 resultados.Items[0].Selected = true;
