@@ -235,7 +235,12 @@ namespace RenleVan.Toolbox
             app.Mapas.Clear();
             app.Mapas.AddRange(mapas);
             if (activo != null)
-                tcMapas.SelectedTab = (activo as Control).Parent as TabPage;
+            {
+                // Under Mono a page taken out and put back stays hidden until another is chosen.
+                TabPage tp = (activo as Control).Parent as TabPage;
+                tcMapas.SelectedIndex = tcMapas.TabPages.IndexOf(tp) == 0 ? tcMapas.TabCount - 1 : 0;
+                tcMapas.SelectedTab = tp;
+            }
         }
 
         /// <summary>
