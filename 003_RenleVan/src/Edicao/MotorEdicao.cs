@@ -662,7 +662,7 @@ namespace RenleVan.Edicao
             app.CriaBotao(cmdMove = new Botoes.Mover());
 
             app.CriaBotao(new Botoes.Vertice());
-            app.CriaBotao(new Botoes.ConfigurarEdicao());
+            app.CriaBotao(new EdicaoProps());
          
 
             app.CriaBotao(new Botoes.ApagaGeom());
@@ -758,7 +758,8 @@ namespace RenleVan.Edicao
                     case AccoesEdicao.AdicionarVertice:
                         if (FuncaoActiva is FVertice)
                         {
-                            (FuncaoActiva as FVertice).AdicionaVertice(this, ptWorld);
+                            // The vertex goes on the segment where the menu was opened.
+                            (FuncaoActiva as FVertice).AdicionaVertice(this, fm.mapControl1.ImageToWorld(ptContext));
                         }
                         break;
                     case AccoesEdicao.RemoverVertice:

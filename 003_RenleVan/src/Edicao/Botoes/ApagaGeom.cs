@@ -17,12 +17,12 @@ namespace RenleVan.Edicao.Botoes
             base.ActualizaEstado();
             // Even when the base rules allow it, deleting also needs the editing engine's
             // podeApagar flag.
-            Enabled = Enabled && (app.mapaActivo as FrmMapa).mEdicao.podeApagar;
+            bool activo = Enabled && (app.mapaActivo as FrmMapa).mEdicao.podeApagar;
             if (AssociatedComponent is System.Windows.Forms.RibbonButton)
             {
                 System.Windows.Forms.RibbonButton b = AssociatedComponent as System.Windows.Forms.RibbonButton;
                 // The ribbon button is written only when its state differs.
-                if (b.Enabled != Enabled) b.Enabled = Enabled;
+                if (b.Enabled != activo) b.Enabled = activo;
             }
         }
 

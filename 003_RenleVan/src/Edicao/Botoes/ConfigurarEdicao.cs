@@ -1,7 +1,10 @@
-// Placeholder until its job is written: only the members its callers use.
-using RenleVan.Core.UI;
-
 namespace RenleVan.Edicao.Botoes
 {
-    public class ConfigurarEdicao : BaseCommand { }
+    /// <summary>
+    /// The editing settings under the name MotorEdicao.CriaUI first gave them. The command is
+    /// EdicaoProps, which CriaUI creates; being abstract, this name gets no second button.
+    /// </summary>
+    abstract class ConfigurarEdicao : EdicaoProps
+    {
+    }
 }

@@ -1,7 +1,26 @@
-// Placeholder until its job is written: only the members its callers use.
 using RenleVan.Core.UI;
 
 namespace RenleVan.Edicao.Botoes
 {
-    public class CoordenadaFromGPS : BaseCommand { }
+    /// <summary>
+    /// Gives the active editing function a click at the GPS position, as the map menu's
+    /// "coordenada GPS" does.
+    /// </summary>
+    public class CoordenadaFromGPS : BaseCommand
+    {
+        public override void OnClick()
+        {
+            FrmMapa fm = app.mapaActivo as FrmMapa;
+            if (fm != null)
+            {
+                fm.mEdicao.ExecutaAccao(AccoesEdicao.CoordenadaGPS, fm);
+            }
+        }
+
+        public override void Init()
+        {
+            base.Init();
+            m_CondicaoActivo = CondicoesActivo.MapaActivo | CondicoesActivo.EmEdicao;
+        }
+    }
 }

@@ -151,7 +151,7 @@ namespace RenleVan.Edicao.Funcoes
                 // Selecionados is not changed while it runs.
                 foreach (long n in novos)
                 {
-                    me.Selecionados.Add(n);
+                    me.LayerEdicao.Seleccao.Add(me._DSEdicao.GetFeature(n));
                 }
                 
             }

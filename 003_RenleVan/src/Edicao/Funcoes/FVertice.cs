@@ -255,6 +255,8 @@ namespace RenleVan.Edicao.Funcoes {
                 foreach (LineString linha in (g as MultiLineString).LineStrings) {
                     return AddPointToLineString(linha, pt);
                 }
+            } else if (g is LineString) {
+                return AddPointToLineString(g as LineString, pt);
             }
 
             return false;
