@@ -31,15 +31,22 @@ namespace RenleVan.Tests.App
         /// </summary>
         static void Vista(FrmMapa mapa, double esquerda, double topo)
         {
+            // The map takes the control's size when it draws.
+            Application.DoEvents();
+            mapa.mapControl1.Refresh();
+            Espera(mapa);
             Size s = mapa.mapControl1.GetMap().Size;
             mapa.mapControl1.ZoomTo(new Point(esquerda + s.Width / 2.0, topo - s.Height / 2.0), s.Width);
             mapa.mapControl1.Refresh();
             Espera(mapa);
+            Assert.Equal(1, mapa.mapControl1.PixelWidth);
         }
 
         /// <summary>The map control's own mouse handling (OnMouseMove, OnMouseDown, OnMouseUp) at (x, y).</summary>
-        static void Rato(FrmMapa mapa, string evento, double x, double y, MouseButtons botao = MouseButtons.Left)
+        static void Rato(FrmMapa mapa, string evento, double x, double y, MouseButtons botao = MouseButtons.Left, bool espera = true)
         {
+            if (espera)
+                Espera(mapa);   // the map control takes no input while it draws
             PointF p = mapa.mapControl1.WorldToImage(new Point(x, y));
             typeof(Control).GetMethod("OnMouse" + evento, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mapa.mapControl1,
                 new object[] { new MouseEventArgs(botao, evento == "Move" ? 0 : 1, (int)Math.Round(p.X), (int)Math.Round(p.Y), 0) });
@@ -65,14 +72,15 @@ namespace RenleVan.Tests.App
 
         /// <summary>
         /// A press at (x0, y0) and release at (x1, y1) with the Selecionar tool: the map control
-        /// tracks the box inside the press, so the move and release are queued before it.
+        /// tracks the box inside the press, so the move and release are queued before it (and
+        /// wait, as the others, for the map to draw: a release while it draws is lost).
         /// </summary>
         static void Escolhe(ApplicationUI app, FrmMapa mapa, double x0, double y0, double x1, double y1)
         {
             Clica(app, Comando<Selecionar>(app));
             Rato(mapa, "Move", x0, y0, MouseButtons.None);
             mapa.BeginInvoke(new MethodInvoker(() => { Rato(mapa, "Move", x1, y1); Rato(mapa, "Up", x1, y1); }));
-            Rato(mapa, "Down", x0, y0);
+            Rato(mapa, "Down", x0, y0, MouseButtons.Left, false);
             Espera(mapa);
         }
 
@@ -93,10 +101,9 @@ namespace RenleVan.Tests.App
         static IVSVectorLayer Edita(ApplicationUI app, FrmMapa mapa, string shp, double esquerda = -50, double topo = 150)
         {
             IVSVectorLayer lyr = Adiciona(mapa, shp);
-            Vista(mapa, esquerda, topo);
             Clica(app, Comando<EdicaoIniciar>(app));
-            Espera(mapa);
             Assert.True(mapa.mEdicao.EmEdicao);
+            Vista(mapa, esquerda, topo);
             return lyr;
         }
 
@@ -170,7 +177,7 @@ namespace RenleVan.Tests.App
             };
         }
 
-        /// <summary>The shapefile's features as "NOME WKT", in file order.</summary>
+        /// <summary>The shapefile's features as "NOME WKT", sorted (the rewrite puts the edited ones last).</summary>
         static string[] Le(string shp)
         {
             List<string> r = new List<string>();
@@ -187,6 +194,7 @@ namespace RenleVan.Tests.App
                         r.Add(f.GetFieldAsString(f.GetFieldIndex("NOME")) + " " + wkt);
                     }
             }
+            r.Sort(StringComparer.Ordinal);
             return r.ToArray();
         }
 
@@ -215,6 +223,175 @@ namespace RenleVan.Tests.App
                 Termina(app, mapa);
                 Assert.Equal(new[] { "f1 POINT (150 50)" }, Le(shp));
                 Assert.Equal(1, ((FrmMain)app.MainForm).pbStatus.Maximum);   // the rewrite's progress went to the status bar
+            }, Responde(true));
+        }
+
+        [Fact]
+        public void ClickAndBoxChooseTheFeaturesToEdit()
+        {
+            string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados, Quadrado2);
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Assert.False(Comando<Mover>(app).Enabled);
+                Escolhe(app, mapa, -10, 120, 150, 50);   // a box touching the first square only
+                Assert.Equal(new long[] { 0 }, mapa.mEdicao.Selecionados.Cast<SharpMap.Data.FeatureDataRow>().Select(r => r.OID));
+                Assert.True(Comando<Mover>(app).Enabled);
+                Escolhe(app, mapa, 250, 50, 250, 50);    // a click replaces the choice
+                Assert.Equal(new long[] { 1 }, mapa.mEdicao.Selecionados.Cast<SharpMap.Data.FeatureDataRow>().Select(r => r.OID));
+                Escolhe(app, mapa, 150, 50, 150, 50);    // nothing there
+                Assert.Empty(mapa.mEdicao.Selecionados);
+                Assert.False(Comando<Mover>(app).Enabled);
+            });
+        }
+
+        [Fact]
+        public void NewPointGetsTheAttributesTyped()
+        {
+            string shp = Shapefile(Dir, "pontos", wkbGeometryType.wkbPoint, "POINT(50 50)");
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Clica(app, Comando<NovaGeom>(app));
+                Clique(mapa, 150, 100);
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 POINT (50 50)", "novo POINT (150 100)" }, Le(shp));
+            }, Responde(true, null, Atributos("NOME", "novo")));
+        }
+
+        [Fact]
+        public void NewLineFinishedFromTheRibbonAfterUndoingAVertexAndALineCancelled()
+        {
+            string shp = Shapefile(Dir, "linhas", wkbGeometryType.wkbLineString, "LINESTRING(0 0,100 0)");
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Clica(app, Comando<NovaGeom>(app));
+                Clique(mapa, 0, 50);
+                Clique(mapa, 100, 50);
+                Clique(mapa, 150, 120);
+                Menu(mapa, "removerUltimoVertToolStripMenuItem", 150, 120);
+                Clique(mapa, 200, 80);
+                Clica(app, Comando<Concluir>(app));
+                Assert.False(Comando<Concluir>(app).Enabled);
+
+                Clique(mapa, 0, 100);
+                Clique(mapa, 100, 100);
+                Clica(app, Comando<Cancelar>(app));
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 LINESTRING (0 0,100 0)", "nova LINESTRING (0 50,100 50,200 80)" }, Le(shp));
+            }, Responde(true, null, Atributos("NOME", "nova")));
+        }
+
+        [Fact]
+        public void NewPolygonFinishedFromTheMapMenu()
+        {
+            string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados);
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Clica(app, Comando<NovaGeom>(app));
+                Clique(mapa, 200, 0);
+                Clique(mapa, 300, 0);
+                Clique(mapa, 250, 100);
+                Menu(mapa, "concluirToolStripMenuItem", 250, 100);
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 " + "POLYGON ((0 0,0 100,100 100,100 0,0 0))", "novo POLYGON ((200 0,250 100,300 0,200 0))" }, Le(shp));
+            }, Responde(true, null, Atributos("NOME", "novo")));
+        }
+
+        [Fact]
+        public void ChosenFeatureIsDragged()
+        {
+            string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados, Quadrado2);
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Escolhe(app, mapa, 50, 50, 50, 50);
+                Clica(app, Comando<Mover>(app));
+                Arrasta(mapa, 50, 50, 80, 60);
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 POLYGON ((30 10,30 110,130 110,130 10,30 10))", "f1 POLYGON ((200 0,200 100,300 100,300 0,200 0))" }, Le(shp));
+            }, Responde(true));
+        }
+
+        [Fact]
+        public void VertexDraggedInsertedAndRemoved()
+        {
+            string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados);
+            string linhas = Shapefile(Dir, "linhas", wkbGeometryType.wkbLineString, "LINESTRING(0 -100,100 -100)");
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Escolhe(app, mapa, 50, 50, 50, 50);
+                Clica(app, Comando<Vertice>(app));
+                Arrasta(mapa, 101, 99, 120, 130);                                 // the vertex near the press
+                Menu(mapa, "adicionarVérticeToolStripMenuItem", 50, 0);           // on the bottom side
+                Rato(mapa, "Move", 1, 101, MouseButtons.None);                     // the vertex under the cursor
+                Menu(mapa, "removerVérticeToolStripMenuItem", 1, 101);
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 POLYGON ((0 0,120 130,100 0,50 0,0 0))" }, Le(shp));
+
+                // a plain line takes a new vertex too
+                Edita(app, mapa, linhas);
+                Escolhe(app, mapa, 30, -100, 30, -100);
+                Clica(app, Comando<Vertice>(app));
+                Menu(mapa, "adicionarVérticeToolStripMenuItem", 30, -100);
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 LINESTRING (0 -100,30 -100,100 -100)" }, Le(linhas));
+            }, Responde(true));
+        }
+
+        [Fact]
+        public void PolygonSplitByADrawnLine()
+        {
+            string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados);
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Escolhe(app, mapa, 50, 50, 50, 50);
+                Clica(app, Comando<Dividir>(app));
+                Clique(mapa, 40, 120);
+                Clique(mapa, 40, -20);
+                Rato(mapa, "Move", 150, -40, MouseButtons.None);
+                Clica(app, Comando<Concluir>(app));
+                Assert.Equal(2, mapa.mEdicao.Selecionados.Count);    // both pieces stay chosen
+                Termina(app, mapa);
+                string[] pecas = Le(shp);
+                Assert.Equal(2, pecas.Length);
+                Assert.All(pecas, p => Assert.StartsWith("f0 POLYGON", p));
+                Assert.Equal(new[] { "0 40 0 100", "40 100 0 100" }, pecas.Select(p =>
+                {
+                    Envelope e = new Envelope();
+                    Geometry.CreateFromWkt(p.Substring(3)).GetEnvelope(e);
+                    return e.MinX + " " + e.MaxX + " " + e.MinY + " " + e.MaxY;
+                }).OrderBy(x => x));
+            }, Responde(true));
+        }
+
+        [Fact]
+        public void ReshapeReplacesPartOfTheChosenPolygon()
+        {
+            string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados, Quadrado2);
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Escolhe(app, mapa, 50, 50, 50, 50);
+                Clica(app, Comando<Reshape>(app));
+                // the top side pushed up: from near its left end to near its right end
+                Clique(mapa, 1, 101);
+                Clique(mapa, 50, 150);
+                Clique(mapa, 99, 101);
+                Rato(mapa, "Move", 150, 150, MouseButtons.None);
+                Clica(app, Comando<Concluir>(app));
+                // the bottom side, drawn from right to left, across the ring's start
+                Clique(mapa, 99, 1);
+                Clique(mapa, 50, -50);
+                Clique(mapa, 1, -1);
+                Rato(mapa, "Move", 150, 150, MouseButtons.None);
+                Menu(mapa, "concluirToolStripMenuItem", 150, 150);
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 POLYGON ((0 100,50 150,100 100,100 0,50 -50,0 0,0 100))", "f1 POLYGON ((200 0,200 100,300 100,300 0,200 0))" }, Le(shp));
             }, Responde(true));
         }
     }
