@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using OSGeo.OGR;
 using OSGeo.OSR;
@@ -31,15 +33,24 @@ namespace RenleVan.Tests.App
         /// </summary>
         static void Vista(FrmMapa mapa, double esquerda, double topo)
         {
-            // The map takes the control's size when it draws.
-            Application.DoEvents();
+            // The map takes the control's size when it draws, and a zoom asked for while it drew
+            // (the first layer's) is applied a moment after.
+            Assenta(mapa);
             mapa.mapControl1.Refresh();
-            Espera(mapa);
+            Assenta(mapa);
             Size s = mapa.mapControl1.GetMap().Size;
             mapa.mapControl1.ZoomTo(new Point(esquerda + s.Width / 2.0, topo - s.Height / 2.0), s.Width);
             mapa.mapControl1.Refresh();
-            Espera(mapa);
+            Assenta(mapa);
             Assert.Equal(1, mapa.mapControl1.PixelWidth);
+        }
+
+        /// <summary>Waits until the map has drawn and its timers have had their turn.</summary>
+        static void Assenta(FrmMapa mapa)
+        {
+            DateTime fim = DateTime.Now.AddMilliseconds(250);
+            while (DateTime.Now < fim || mapa.mapControl1.IsRenderering)
+                Application.DoEvents();
         }
 
         /// <summary>The map control's own mouse handling (OnMouseMove, OnMouseDown, OnMouseUp) at (x, y).</summary>
@@ -159,7 +170,16 @@ namespace RenleVan.Tests.App
                     f.Close();
                     return true;
                 }
-                return outro != null && outro(f);
+                try
+                {
+                    return outro != null && outro(f);
+                }
+                catch (Exception ex)
+                {
+                    // thrown inside the timer it would hang the dialog; left unanswered it fails the test
+                    Console.Error.WriteLine(ex);
+                    return false;
+                }
             };
         }
 
@@ -191,6 +211,8 @@ namespace RenleVan.Tests.App
                         string wkt = null;
                         if (f.GetGeometryRef() != null)
                             f.GetGeometryRef().ExportToWkt(out wkt);
+                        // to the millimetre, for the converted coordinates
+                        wkt = Regex.Replace(wkt ?? "", @"-?\d+\.\d+", m => (Math.Round(double.Parse(m.Value, CultureInfo.InvariantCulture), 3) + 0.0).ToString(CultureInfo.InvariantCulture));
                         r.Add(f.GetFieldAsString(f.GetFieldIndex("NOME")) + " " + wkt);
                     }
             }
@@ -393,6 +415,145 @@ namespace RenleVan.Tests.App
                 Termina(app, mapa);
                 Assert.Equal(new[] { "f0 POLYGON ((0 100,50 150,100 100,100 0,50 -50,0 0,0 100))", "f1 POLYGON ((200 0,200 100,300 100,300 0,200 0))" }, Le(shp));
             }, Responde(true));
+        }
+
+        [Fact]
+        public void AttributesAndGeometryOfTheChosenFeatureAreEditedInTheirForm()
+        {
+            string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados, Quadrado2);
+            using (SpatialReference srs = new SpatialReference(""))
+            {
+                string wkt;
+                srs.ImportFromEPSG(3763);
+                srs.ExportToWkt(out wkt);
+                File.WriteAllText(Path.ChangeExtension(shp, "prj"), wkt);
+            }
+            List<string> mensagens = new List<string>();
+            string sistema = null;
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Escolhe(app, mapa, -10, 120, 350, -10);
+                Assert.Equal(2, mapa.mEdicao.Selecionados.Count);
+                Clica(app, Comando<EditarAtributos>(app));
+                Assert.Equal(1, mapa.mEdicao.Selecionados.Count);   // the one edited stays chosen
+                Assert.StartsWith("3763 ", sistema);                 // the coordinates form opened in the map's system
+                Assert.Equal(new[] { Mensagens.CoordenadasInvalidas }, mensagens);
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 POLYGON ((0 0,0 100,100 100,100 0,0 0))", "mudado POLYGON ((200 0,0 0,300 100,300 0,200 0))" }, Le(shp));
+            }, Responde(true, mensagens, f =>
+            {
+                // what opens another dialog is done from the form's own loop, where the answers reach it
+                if (f is FrmEditarSeleccionados)
+                {
+                    Ctl<ListBox>(f, l => l.Name == "lstFeatures").SelectedIndex = 1;
+                    Campo(f, "NOME").Text = "mudado";
+                    Ctl<Button>(f, b => b.Text == "Gravar").PerformClick();
+                    Ctl<TabControl>(f).SelectedIndex = 1;   // the geometry tab
+                    Application.DoEvents();
+                    ListBox vertices = Ctl<ListBox>(f, l => l.Name == "lstVertices");
+                    vertices.SelectedIndex = 1;
+                    Ctl<Button>(f, b => b.Name == "btnApagar").PerformClick();      // (200 100)
+                    vertices.SelectedIndex = 0;
+                    f.BeginInvoke(new MethodInvoker(() =>
+                    {
+                        Ctl<Button>(f, b => b.Name == "btnAdicionar").PerformClick();   // after (200 0)
+                        f.Close();
+                    }));
+                    return true;
+                }
+                if (f is FrmCoordenadas)
+                {
+                    ComboBox sistemas = Ctl<ComboBox>(f);
+                    sistema = sistemas.Text;
+                    sistemas.SelectedIndex = sistemas.Items.Cast<object>().ToList().FindIndex(i => i.ToString().StartsWith("4326 "));
+                    TextBox x = Ctl<TextBox>(f);
+                    TextBox y = Ctl<TextBox>(f, t => t != x);
+                    x.Text = "oeste";   // a mistake: the form says so and stays open
+                    f.BeginInvoke(new MethodInvoker(() =>
+                    {
+                        ((Button)f.AcceptButton).PerformClick();
+                        // the origin of PT-TM06, in degrees
+                        x.Text = (-8.13310833333333).ToString(CultureInfo.CurrentCulture);
+                        y.Text = 39.6682583333333.ToString(CultureInfo.CurrentCulture);
+                        ((Button)f.AcceptButton).PerformClick();
+                    }));
+                    return true;
+                }
+                return false;
+            }));
+        }
+
+        [Fact]
+        public void SketchPointsTypedAsXYByAzimuthAndAtTheGPSPosition()
+        {
+            string shp = Shapefile(Dir, "linhas", wkbGeometryType.wkbLineString, "LINESTRING(0 0,100 0)");
+            List<string> mensagens = new List<string>();
+            Programa((app, mapa) =>
+            {
+                Edita(app, mapa, shp);
+                Clica(app, Comando<NovaGeom>(app));
+                Clica(app, Comando<CoordenadaFromGPS>(app));    // no GPS position yet
+                Assert.Equal(new[] { Mensagens.SemCoordenadaGPS }, mensagens);
+
+                Menu(mapa, "coordenadaXYToolStripMenuItem", 10, 10);
+                Assert.True(mapa.ctlCoordenada1.Visible);
+                Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtX").Text = "20";
+                Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtY").Text = "30";
+                Ctl<Button>(mapa.ctlCoordenada1, b => b.Name == "btnOK").PerformClick();
+
+                Menu(mapa, "coordenadaAzimuteToolStripMenuItem", 20, 30);   // from the last vertex
+                Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtAzimute").Text = "0";
+                Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtDistancia").Text = "50";
+                Ctl<Button>(mapa.ctlAzimute1, b => b.Name == "btnOK").PerformClick();
+
+                mapa.pt_gps = new Point(60, 70);
+                Clica(app, Comando<CoordenadaFromGPS>(app));
+                Clica(app, Comando<Concluir>(app));
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 LINESTRING (0 0,100 0)", "nova LINESTRING (20 30,20 80,60 70)" }, Le(shp));
+            }, Responde(true, mensagens, Atributos("NOME", "nova")));
+        }
+
+        [Fact]
+        public void SettingsChooseTheLayersEditingSnapsTo()
+        {
+            string quadrados = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados);
+            string linhas = Shapefile(Dir, "linhas", wkbGeometryType.wkbLineString, "LINESTRING(0 -100,100 -100)");
+            string[] listados = null;
+            Programa((app, mapa) =>
+            {
+                // one settings button, under one of its two names
+                Assert.Single(app.allCommands, c => c is EdicaoProps);
+                Assert.Single(app.allCommands, c => c.Caption == Comando<EdicaoProps>(app).Caption);
+                IVSVectorLayer q = Adiciona(mapa, quadrados);
+                IVSVectorLayer l = Adiciona(mapa, linhas);
+                Clica(app, Comando<EdicaoProps>(app));
+                Assert.Equal(new[] { "linhas True", "quadrados True" }, listados);
+                Assert.False(q.UsadaParaSnap);
+                Assert.True(l.UsadaParaSnap);
+
+                // a vertex clicked beside the square's corner stays where it was clicked
+                Clica(app, Comando<EdicaoIniciar>(app));
+                Vista(mapa, -50, 150);
+                Clica(app, Comando<NovaGeom>(app));
+                Clique(mapa, 2, 2);
+                Clique(mapa, 50, -50);
+                Clica(app, Comando<Concluir>(app));
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 LINESTRING (0 -100,100 -100)", "nova LINESTRING (2 2,50 -50)" }, Le(linhas));
+            }, Responde(true, null, f =>
+            {
+                if (f is FrmEdicaoProps)
+                {
+                    CheckedListBox layers = Ctl<CheckedListBox>(f);
+                    listados = layers.Items.Cast<string>().Select((n, i) => n + " " + layers.GetItemChecked(i)).ToArray();
+                    layers.SetItemChecked(layers.Items.IndexOf("quadrados"), false);
+                    ((Button)f.AcceptButton).PerformClick();
+                    return true;
+                }
+                return Atributos("NOME", "nova")(f);
+            }));
         }
     }
 }
