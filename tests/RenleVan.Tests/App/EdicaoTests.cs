@@ -31,7 +31,7 @@ namespace RenleVan.Tests.App
         /// Shows the map at one unit a pixel with (esquerda, topo) at the top-left corner, so each
         /// whole world point falls on a whole pixel.
         /// </summary>
-        static void Vista(FrmMapa mapa, double esquerda, double topo)
+        internal static void Vista(FrmMapa mapa, double esquerda, double topo)
         {
             // The map takes the control's size when it draws, and a zoom asked for while it drew
             // (the first layer's) is applied a moment after.
@@ -46,7 +46,7 @@ namespace RenleVan.Tests.App
         }
 
         /// <summary>Waits until the map has drawn and its timers have had their turn.</summary>
-        static void Assenta(FrmMapa mapa)
+        internal static void Assenta(FrmMapa mapa)
         {
             DateTime fim = DateTime.Now.AddMilliseconds(250);
             while (DateTime.Now < fim || mapa.mapControl1.IsRenderering)
@@ -54,7 +54,7 @@ namespace RenleVan.Tests.App
         }
 
         /// <summary>The map control's own mouse handling (OnMouseMove, OnMouseDown, OnMouseUp) at (x, y).</summary>
-        static void Rato(FrmMapa mapa, string evento, double x, double y, MouseButtons botao = MouseButtons.Left, bool espera = true)
+        internal static void Rato(FrmMapa mapa, string evento, double x, double y, MouseButtons botao = MouseButtons.Left, bool espera = true)
         {
             if (espera)
                 Espera(mapa);   // the map control takes no input while it draws
@@ -63,7 +63,7 @@ namespace RenleVan.Tests.App
                 new object[] { new MouseEventArgs(botao, evento == "Move" ? 0 : 1, (int)Math.Round(p.X), (int)Math.Round(p.Y), 0) });
         }
 
-        static void Clique(FrmMapa mapa, double x, double y, MouseButtons botao = MouseButtons.Left)
+        internal static void Clique(FrmMapa mapa, double x, double y, MouseButtons botao = MouseButtons.Left)
         {
             Rato(mapa, "Move", x, y, MouseButtons.None);
             Rato(mapa, "Down", x, y, botao);
@@ -71,7 +71,7 @@ namespace RenleVan.Tests.App
             Espera(mapa);
         }
 
-        static void Arrasta(FrmMapa mapa, double x0, double y0, double x1, double y1)
+        internal static void Arrasta(FrmMapa mapa, double x0, double y0, double x1, double y1)
         {
             Rato(mapa, "Move", x0, y0, MouseButtons.None);
             Rato(mapa, "Down", x0, y0);
@@ -86,7 +86,7 @@ namespace RenleVan.Tests.App
         /// tracks the box inside the press, so the move and release are queued before it (and
         /// wait, as the others, for the map to draw: a release while it draws is lost).
         /// </summary>
-        static void Escolhe(ApplicationUI app, FrmMapa mapa, double x0, double y0, double x1, double y1)
+        internal static void Escolhe(ApplicationUI app, FrmMapa mapa, double x0, double y0, double x1, double y1)
         {
             Clica(app, Comando<Selecionar>(app));
             Rato(mapa, "Move", x0, y0, MouseButtons.None);
@@ -96,7 +96,7 @@ namespace RenleVan.Tests.App
         }
 
         /// <summary>The map menu's item, clicked with the menu opened at (x, y).</summary>
-        static void Menu(FrmMapa mapa, string item, double x, double y)
+        internal static void Menu(FrmMapa mapa, string item, double x, double y)
         {
             Clique(mapa, x, y, MouseButtons.Right);
             PointF p = mapa.mapControl1.WorldToImage(new Point(x, y));
@@ -109,7 +109,7 @@ namespace RenleVan.Tests.App
         }
 
         /// <summary>The shapefile added to the map and shown at one unit a pixel, and editing started on it.</summary>
-        static IVSVectorLayer Edita(ApplicationUI app, FrmMapa mapa, string shp, double esquerda = -50, double topo = 150)
+        internal static IVSVectorLayer Edita(ApplicationUI app, FrmMapa mapa, string shp, double esquerda = -50, double topo = 150)
         {
             IVSVectorLayer lyr = Adiciona(mapa, shp);
             Clica(app, Comando<EdicaoIniciar>(app));
@@ -119,7 +119,7 @@ namespace RenleVan.Tests.App
         }
 
         /// <summary>Stops editing; the save question is answered by the test's Responde.</summary>
-        static void Termina(ApplicationUI app, FrmMapa mapa)
+        internal static void Termina(ApplicationUI app, FrmMapa mapa)
         {
             Clica(app, Comando<EdicaoIniciar>(app));
             Espera(mapa);
@@ -138,7 +138,7 @@ namespace RenleVan.Tests.App
         }
 
         /// <summary>The editing control beside the field's label in CtlEditarAtributos.</summary>
-        static Control Campo(Control c, string campo)
+        internal static Control Campo(Control c, string campo)
         {
             Label l = Ctl<Label>(c, x => x.Text == campo && x.Left < 100);
             return l.Parent.Controls.Cast<Control>().First(x => x != l && x.Top == l.Top);
@@ -149,7 +149,7 @@ namespace RenleVan.Tests.App
         /// gives the other dialogs to outro; a dialog being answered is not answered again by the
         /// ticks inside the dialogs it opens.
         /// </summary>
-        static Func<Form, bool> Responde(bool grava, List<string> mensagens = null, Func<Form, bool> outro = null)
+        internal static Func<Form, bool> Responde(bool grava, List<string> mensagens = null, Func<Form, bool> outro = null)
         {
             HashSet<Form> emCurso = new HashSet<Form>();
             return f =>
@@ -184,7 +184,7 @@ namespace RenleVan.Tests.App
         }
 
         /// <summary>Fills in FrmEditar's fields (name, value, ...) and saves.</summary>
-        static Func<Form, bool> Atributos(params string[] valores)
+        internal static Func<Form, bool> Atributos(params string[] valores)
         {
             return f =>
             {
@@ -198,7 +198,7 @@ namespace RenleVan.Tests.App
         }
 
         /// <summary>The shapefile's features as "NOME WKT", sorted (the rewrite puts the edited ones last).</summary>
-        static string[] Le(string shp)
+        internal static string[] Le(string shp)
         {
             List<string> r = new List<string>();
             using (DataSource ds = Ogr.Open(shp, 0))

@@ -1,0 +1,42 @@
+using System.Linq;
+using RenleVan.Core;
+using RenleVan.Core.Layers;
+using RenleVan.Core.Layers.VSDB;
+using RenleVan.Edicao.Botoes;
+using RenleVan.Tests.App;
+using Xunit;
+using E = RenleVan.Tests.App.EdicaoTests;
+
+namespace RenleVan.Tests.Db
+{
+    /// <summary>
+    /// Editing a PostGIS and a MySQL table in the program, as a shapefile is edited (EdicaoTests), saved
+    /// when editing stops.
+    /// </summary>
+    public class EdicaoDbTests : AppTest
+    {
+        [Theory, InlineData("PostGIS"), InlineData("MySQL")]
+        public void InsertUpdateAndDeleteAreSavedToTheTable(string nome)
+        {
+            Servidor srv = null;
+            Servidor.Teste(nome, s => srv = s);   // the test database, made anew
+            IVSLayerInfo2 info = VSDBFactory.Listar(srv.Tipo + ":" + srv.ConStr).Single(i => i.TableName == "pontos");
+            Programa((app, mapa) =>
+            {
+                CtlLayerTOC item = mapa.TOC.AddData(info, true);
+                mapa.TOC.LayerActivo = item;
+                Clica(app, Comando<EdicaoIniciar>(app));
+                E.Vista(mapa, -50, 100);
+                Clica(app, Comando<NovaGeom>(app));
+                E.Clique(mapa, 40, 40);                     // d
+                E.Escolhe(app, mapa, 10, 10, 10, 10);       // a, moved
+                Clica(app, Comando<Mover>(app));
+                E.Arrasta(mapa, 10, 10, 10, -20);
+                E.Escolhe(app, mapa, 20, 20, 20, 20);       // b, deleted
+                Clica(app, Comando<ApagaGeom>(app));
+                E.Termina(app, mapa);
+            }, E.Responde(true, null, E.Atributos("nome", "d", "valor", "4")));
+            Assert.Equal("a=1@10,-20;c=3@30,30;d=4@40,40", Servidor.Texto(info.CreateDataSource().ExecuteSelect("", "").Tables[0]));
+        }
+    }
+}
