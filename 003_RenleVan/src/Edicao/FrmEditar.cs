@@ -30,6 +30,17 @@ namespace RenleVan.Edicao
         }
 
         /// <summary>
+        /// Gravar hides the form to end ShowDialog; it is closed as well, since under Mono a hidden
+        /// dialog leaves the program's other windows disabled.
+        /// </summary>
+        protected override void OnVisibleChanged(System.EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (!Visible && Modal)
+                Close();
+        }
+
+        /// <summary>
         /// Edits the row's attributes in a modal window; with fazUpdate the row is also written
         /// to the layer's data source.
         /// </summary>

@@ -228,7 +228,7 @@ namespace RenleVan.Tests.App
             {
                 Edita(app, mapa, shp);
                 Assert.Equal(Mensagens.Terminar, ((RibbonItem)Comando<EdicaoIniciar>(app).AssociatedComponent).Text);
-                Escolhe(app, mapa, 50, 50, 50, 50);
+                Escolhe(app, mapa, 52, 51, 52, 51);   // a click beside the point
                 Assert.Equal(1, mapa.mEdicao.Selecionados.Count);
                 Clica(app, Comando<ApagaGeom>(app));
                 Assert.Empty(mapa.mEdicao.Selecionados);
@@ -276,6 +276,7 @@ namespace RenleVan.Tests.App
                 Edita(app, mapa, shp);
                 Clica(app, Comando<NovaGeom>(app));
                 Clique(mapa, 150, 100);
+                Assert.True(Ctl<Control>((Form)app.MainForm).Enabled);   // the attributes form gave the window back
                 Termina(app, mapa);
                 Assert.Equal(new[] { "f0 POINT (50 50)", "novo POINT (150 100)" }, Le(shp));
             }, Responde(true, null, Atributos("NOME", "novo")));

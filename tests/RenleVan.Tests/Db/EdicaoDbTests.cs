@@ -29,10 +29,10 @@ namespace RenleVan.Tests.Db
                 E.Vista(mapa, -50, 100);
                 Clica(app, Comando<NovaGeom>(app));
                 E.Clique(mapa, 40, 40);                     // d
-                E.Escolhe(app, mapa, 10, 10, 10, 10);       // a, moved
+                E.Escolhe(app, mapa, 11, 12, 11, 12);       // a, moved
                 Clica(app, Comando<Mover>(app));
                 E.Arrasta(mapa, 10, 10, 10, -20);
-                E.Escolhe(app, mapa, 20, 20, 20, 20);       // b, deleted
+                E.Escolhe(app, mapa, 18, 19, 18, 19);       // b, deleted
                 Clica(app, Comando<ApagaGeom>(app));
                 E.Termina(app, mapa);
             }, E.Responde(true, null, E.Atributos("nome", "d", "valor", "4")));

@@ -49,13 +49,15 @@ namespace RenleVan.Edicao.Botoes
                 return;
             box.CheckMinMax();
 
-            if (escolhido >= 0 && box.Width < tolerancia && box.Height < tolerancia)
+            bool clique = box.Width < tolerancia && box.Height < tolerancia;
+            if (escolhido >= 0 && clique)
             {
                 me.LayerEdicao.Seleccao.Remove((me.Selecionados[escolhido] as FeatureDataRow).OID);
             }
             else
             {
-                me.LayerEdicao.Seleciona(box, junta ? ComportamentoSelecao.Adiciona : ComportamentoSelecao.Limpa);
+                // A click searches around the cursor, so points and lines need not be hit exactly.
+                me.LayerEdicao.Seleciona(clique ? box.Grow(tolerancia) : box, junta ? ComportamentoSelecao.Adiciona : ComportamentoSelecao.Limpa);
                 // The chosen features are put in the editing cache, where the edits look for them.
                 foreach (FeatureDataRow row in me.Selecionados)
                 {
