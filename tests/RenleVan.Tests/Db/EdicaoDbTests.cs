@@ -37,6 +37,7 @@ namespace RenleVan.Tests.Db
                 E.Termina(app, mapa);
             }, E.Responde(true, null, E.Atributos("nome", "d", "valor", "4")));
             Assert.Equal("a=1@10,-20;c=3@30,30;d=4@40,40", Servidor.Texto(info.CreateDataSource().ExecuteSelect("", "").Tables[0]));
+            Assert.Equal("3763 3763", Servidor.Exec(((DBProvider)info.CreateDataSource()).getCon(), "select concat(SRID(a.geom), ' ', SRID(d.geom)) from pontos a, pontos d where a.nome = 'a' and d.nome = 'd'"));
         }
     }
 }
