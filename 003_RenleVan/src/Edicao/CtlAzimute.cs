@@ -66,6 +66,9 @@ namespace RenleVan.Edicao
         {
             PointF img = motor.owner.mapControl1.WorldToImage(ptMapa);
             Point p = CalculaAzimute(img);
+            // CalculaAzimute has shown the error; the panel stays open to correct the values.
+            if (p == null)
+                return;
             MouseEventArgs ms = new MouseEventArgs(MouseButtons.Left, 1, (int)img.X, (int)img.Y, 0);
 
             //garantir que o editor não acrescenta nota no histórico!

@@ -505,8 +505,13 @@ namespace RenleVan.Tests.App
 
                 Menu(mapa, "coordenadaAzimuteToolStripMenuItem", 20, 30);   // from the last vertex
                 Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtAzimute").Text = "0";
+                Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtDistancia").Text = "cinquenta";   // a mistake
+                Ctl<Button>(mapa.ctlAzimute1, b => b.Name == "btnOK").PerformClick();
+                Assert.True(mapa.ctlAzimute1.Visible);
                 Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtDistancia").Text = "50";
                 Ctl<Button>(mapa.ctlAzimute1, b => b.Name == "btnOK").PerformClick();
+                Assert.Equal(2, mensagens.Count);
+                Assert.StartsWith(Mensagens.ErroCalcularAzimute, mensagens[1]);
 
                 mapa.pt_gps = new Point(60, 70);
                 Clica(app, Comando<CoordenadaFromGPS>(app));
