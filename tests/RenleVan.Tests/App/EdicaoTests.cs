@@ -379,6 +379,7 @@ namespace RenleVan.Tests.App
                 Rato(mapa, "Move", 150, -40, MouseButtons.None);
                 Clica(app, Comando<Concluir>(app));
                 Assert.Equal(2, mapa.mEdicao.Selecionados.Count);    // both pieces stay chosen
+                Assert.All(mapa.mEdicao.Selecionados.Cast<SharpMap.Data.FeatureDataRow>(), r => Assert.NotNull(r.Geometry));
                 Termina(app, mapa);
                 string[] pecas = Le(shp);
                 Assert.Equal(2, pecas.Length);
