@@ -32,7 +32,6 @@ namespace RenleVan
         private BaseTool _ActiveTool;
         private PluginManager _Plugins;
         private List<int> _EscalasPredefinidas = new List<int>(new int[] { 500, 1000, 2000, 2500, 5000, 10000, 25000, 50000, 100000, 250000, 500000, 1000000 });
-        private List<IExportador> _ListaExportadores;
         private Dictionary<string, List<Query>> _Queries = new Dictionary<string, List<Query>>();
         private GPSHandler gps;
 
@@ -367,14 +366,13 @@ namespace RenleVan
 
         #region IApplicationUI2
 
+        /// <summary>
+        /// New exporters of every registered type, so that an export starts without the errors of
+        /// the one before.
+        /// </summary>
         public List<IExportador> ListaExportadores
         {
-            get
-            {
-                if (_ListaExportadores == null)
-                    _ListaExportadores = new List<IExportador>(Exportadores.GetExportadores());
-                return _ListaExportadores;
-            }
+            get { return new List<IExportador>(Exportadores.GetExportadores()); }
         }
 
         public void MostraStatusUser(int idx, string texto)

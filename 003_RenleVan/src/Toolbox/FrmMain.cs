@@ -44,7 +44,7 @@ namespace RenleVan.Toolbox
         {
             this.SuspendLayout();
             this.Text = "RenleVan";
-            this.ClientSize = new Size(1024, 720);
+            this.ClientSize = new Size(1260, 760);
             this.StartPosition = FormStartPosition.CenterScreen;
 
             tcMapas = new YaTabControl();
