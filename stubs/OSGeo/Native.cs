@@ -107,14 +107,11 @@ namespace OSGeo
         // ---- drivers and datasets ----
         [DllImport(Lib)] internal static extern void GDALAllRegister();
         [DllImport(Lib)] internal static extern int GDALGetDriverCount();
-        [DllImport(Lib)] internal static extern IntPtr GDALGetDriverShortName(IntPtr driver);
         [DllImport(Lib)] internal static extern IntPtr GDALGetDriverLongName(IntPtr driver);
-        [DllImport(Lib)] internal static extern IntPtr OGRGetDriver(int i);
         [DllImport(Lib)] internal static extern IntPtr OGRGetDriverByName(byte[] name);
         [DllImport(Lib)] internal static extern IntPtr GDALOpenEx(byte[] path, uint flags, IntPtr allowedDrivers, IntPtr openOptions, IntPtr siblingFiles);
         [DllImport(Lib)] internal static extern IntPtr GDALCreate(IntPtr driver, byte[] path, int xSize, int ySize, int bands, int dataType, IntPtr options);
         [DllImport(Lib)] internal static extern void GDALClose(IntPtr ds);
-        [DllImport(Lib)] internal static extern IntPtr GDALGetDescription(HandleRef obj);
         [DllImport(Lib)] internal static extern int GDALDatasetGetLayerCount(HandleRef ds);
         [DllImport(Lib)] internal static extern IntPtr GDALDatasetGetLayer(HandleRef ds, int i);
         [DllImport(Lib)] internal static extern IntPtr GDALDatasetGetLayerByName(HandleRef ds, byte[] name);
@@ -144,8 +141,6 @@ namespace OSGeo
         // ---- OGR feature and field definitions ----
         [DllImport(Lib)] internal static extern int OGR_FD_GetFieldCount(HandleRef defn);
         [DllImport(Lib)] internal static extern IntPtr OGR_FD_GetFieldDefn(HandleRef defn, int i);
-        [DllImport(Lib)] internal static extern IntPtr OGR_FD_GetName(HandleRef defn);
-        [DllImport(Lib)] internal static extern int OGR_FD_GetGeomType(HandleRef defn);
         [DllImport(Lib)] internal static extern IntPtr OGR_Fld_Create(byte[] name, int type);
         [DllImport(Lib)] internal static extern void OGR_Fld_Destroy(IntPtr field);
         [DllImport(Lib)] internal static extern IntPtr OGR_Fld_GetNameRef(HandleRef field);
@@ -169,23 +164,17 @@ namespace OSGeo
         [DllImport(Lib)] internal static extern IntPtr OGR_F_GetGeometryRef(HandleRef feature);
         [DllImport(Lib)] internal static extern int OGR_F_GetFieldIndex(HandleRef feature, byte[] name);
         [DllImport(Lib)] internal static extern void OGR_F_SetFieldInteger(HandleRef feature, int i, int value);
-        [DllImport(Lib)] internal static extern void OGR_F_SetFieldInteger64(HandleRef feature, int i, long value);
         [DllImport(Lib)] internal static extern void OGR_F_SetFieldDouble(HandleRef feature, int i, double value);
         [DllImport(Lib)] internal static extern void OGR_F_SetFieldString(HandleRef feature, int i, byte[] value);
-        [DllImport(Lib)] internal static extern void OGR_F_SetFieldDateTimeEx(HandleRef feature, int i, int year, int month, int day, int hour, int minute, float second, int tzFlag);
         [DllImport(Lib)] internal static extern int OGR_F_SetGeometry(HandleRef feature, HandleRef geom);
 
         // ---- OGR geometries ----
         [DllImport(Lib)] internal static extern int OGR_G_CreateFromWkb(byte[] wkb, IntPtr srs, out IntPtr geom, int bytes);
-        [DllImport(Lib)] internal static extern int OGR_G_CreateFromWkt(ref IntPtr wkt, IntPtr srs, out IntPtr geom);
         [DllImport(Lib)] internal static extern int OGR_G_ExportToWkb(HandleRef geom, int byteOrder, [Out] byte[] buffer);
         [DllImport(Lib)] internal static extern int OGR_G_WkbSize(HandleRef geom);
-        [DllImport(Lib)] internal static extern int OGR_G_ExportToWkt(HandleRef geom, out IntPtr wkt);
         [DllImport(Lib)] internal static extern int OGR_G_GetGeometryType(HandleRef geom);
         [DllImport(Lib)] internal static extern int OGR_G_GetPointCount(HandleRef geom);
         [DllImport(Lib)] internal static extern void OGR_G_GetPoint(HandleRef geom, int i, out double x, out double y, out double z);
-        [DllImport(Lib)] internal static extern IntPtr OGR_G_GetGeometryRef(HandleRef geom, int i);
-        [DllImport(Lib)] internal static extern IntPtr OGR_G_Clone(HandleRef geom);
         [DllImport(Lib)] internal static extern void OGR_G_GetEnvelope(HandleRef geom, [Out] double[] envelope);
         [DllImport(Lib)] internal static extern void OGR_G_DestroyGeometry(IntPtr geom);
 
@@ -194,7 +183,6 @@ namespace OSGeo
         [DllImport(Lib)] internal static extern void OSRRelease(IntPtr srs);
         [DllImport(Lib)] internal static extern IntPtr OSRClone(IntPtr srs);
         [DllImport(Lib)] internal static extern int OSRImportFromProj4(HandleRef srs, byte[] proj4);
-        [DllImport(Lib)] internal static extern int OSRImportFromEPSG(HandleRef srs, int code);
         [DllImport(Lib)] internal static extern int OSRExportToWkt(HandleRef srs, out IntPtr wkt);
         [DllImport(Lib)] internal static extern int OSRExportToProj4(HandleRef srs, out IntPtr proj4);
         [DllImport(Lib)] internal static extern IntPtr OSRGetAttrValue(HandleRef srs, byte[] name, int child);

@@ -14,7 +14,6 @@ namespace SharpMap.Geometries
     /// </summary>
     public enum GeometryType2
     {
-        Geometry = 0,
         Point = 1,
         LineString = 2,
         Polygon = 3,
@@ -219,15 +218,6 @@ namespace SharpMap.Geometries
             return GeometryToWKB.Write(this);
         }
 
-        /// <summary>
-        /// Shortest planar distance between the two geometries; 0 when they touch, cross or one
-        /// lies inside a polygon of the other.
-        /// </summary>
-        public virtual double Distance(Geometry g)
-        {
-            return GeometryMath.Distance(this, g);
-        }
-
         public override string ToString()
         {
             return AsText();
@@ -294,14 +284,6 @@ namespace SharpMap.Geometries
             return Math.Sqrt(dx * dx + dy * dy);
         }
 
-        public override double Distance(Geometry g)
-        {
-            Point p = g as Point;
-            if (p != null)
-                return Distance(p);
-            return base.Distance(g);
-        }
-
         public override BoundingBox GetBoundingBox()
         {
             return new BoundingBox(_X, _Y, _X, _Y);
@@ -340,13 +322,6 @@ namespace SharpMap.Geometries
         public LineString(IEnumerable<Point> vertices)
         {
             _Vertices = new List<Point>(vertices);
-        }
-
-        public LineString(IEnumerable<double[]> points)
-            : this()
-        {
-            foreach (double[] p in points)
-                _Vertices.Add(new Point(p[0], p[1]));
         }
 
         public IList<Point> Vertices
@@ -398,11 +373,6 @@ namespace SharpMap.Geometries
 
         public LinearRing(IEnumerable<Point> vertices)
             : base(vertices)
-        {
-        }
-
-        public LinearRing(IEnumerable<double[]> points)
-            : base(points)
         {
         }
 
@@ -585,11 +555,6 @@ namespace SharpMap.Geometries
             set { _Geometries = value ?? new List<Geometry>(); }
         }
 
-        public virtual Geometry this[int index]
-        {
-            get { return Collection[index]; }
-        }
-
         public override GeometryType2 GeometryType
         {
             get { return GeometryType2.GeometryCollection; }
@@ -645,11 +610,6 @@ namespace SharpMap.Geometries
         {
             get { return new List<Geometry>(_Points); }
             set { _Points = ToTyped<Point>(value); }
-        }
-
-        public new Point this[int index]
-        {
-            get { return _Points[index]; }
         }
 
         public override GeometryType2 GeometryType
@@ -730,11 +690,6 @@ namespace SharpMap.Geometries
             set { _Polygons = MultiPoint.ToTyped<Polygon>(value); }
         }
 
-        public new Polygon this[int index]
-        {
-            get { return _Polygons[index]; }
-        }
-
         public override GeometryType2 GeometryType
         {
             get { return GeometryType2.MultiPolygon; }
@@ -744,118 +699,6 @@ namespace SharpMap.Geometries
         {
             foreach (Polygon p in _Polygons)
                 yield return p;
-        }
-    }
-
-    /// <summary>
-    /// Planar distance between geometries, worked out from their points, segments and polygons.
-    /// </summary>
-    internal static class GeometryMath
-    {
-        private static void Decompose(Geometry g, List<Point> points, List<Point[]> segments, List<Polygon> polygons)
-        {
-            if (g == null)
-                return;
-            if (g is Point)
-                points.Add((Point)g);
-            else if (g is LineString)
-            {
-                IList<Point> v = ((LineString)g).Vertices;
-                if (v.Count == 1)
-                    points.Add(v[0]);
-                for (int i = 1; i < v.Count; i++)
-                    segments.Add(new Point[] { v[i - 1], v[i] });
-            }
-            else if (g is Polygon)
-            {
-                Polygon p = (Polygon)g;
-                polygons.Add(p);
-                Decompose(p.ExteriorRing, points, segments, polygons);
-                foreach (LinearRing r in p.InteriorRings)
-                    Decompose(r, points, segments, polygons);
-            }
-            else if (g is GeometryCollection)
-            {
-                foreach (Geometry part in (GeometryCollection)g)
-                    Decompose(part, points, segments, polygons);
-            }
-        }
-
-        public static double Distance(Geometry a, Geometry b)
-        {
-            List<Point> pa = new List<Point>(), pb = new List<Point>();
-            List<Point[]> sa = new List<Point[]>(), sb = new List<Point[]>();
-            List<Polygon> ga = new List<Polygon>(), gb = new List<Polygon>();
-            Decompose(a, pa, sa, ga);
-            Decompose(b, pb, sb, gb);
-
-            // A vertex of one inside a polygon of the other means they overlap.
-            if (AnyInside(pa, sa, gb) || AnyInside(pb, sb, ga))
-                return 0;
-
-            double best = double.MaxValue;
-            foreach (Point p in pa)
-            {
-                foreach (Point q in pb)
-                    best = Math.Min(best, p.Distance(q));
-                foreach (Point[] s in sb)
-                    best = Math.Min(best, PointSegment(p, s[0], s[1]));
-            }
-            foreach (Point[] s in sa)
-            {
-                foreach (Point q in pb)
-                    best = Math.Min(best, PointSegment(q, s[0], s[1]));
-                foreach (Point[] t in sb)
-                    best = Math.Min(best, SegmentSegment(s[0], s[1], t[0], t[1]));
-                if (best == 0)
-                    return 0;
-            }
-            return best == double.MaxValue ? double.NaN : best;
-        }
-
-        private static bool AnyInside(List<Point> points, List<Point[]> segments, List<Polygon> polygons)
-        {
-            foreach (Polygon pol in polygons)
-            {
-                foreach (Point p in points)
-                    if (pol.IsPointWithin(p))
-                        return true;
-                foreach (Point[] s in segments)
-                    if (pol.IsPointWithin(s[0]))
-                        return true;
-            }
-            return false;
-        }
-
-        public static double PointSegment(Point p, Point a, Point b)
-        {
-            double dx = b.X - a.X, dy = b.Y - a.Y;
-            double len2 = dx * dx + dy * dy;
-            if (len2 == 0)
-                return p.Distance(a);
-            double t = ((p.X - a.X) * dx + (p.Y - a.Y) * dy) / len2;
-            t = Math.Max(0, Math.Min(1, t));
-            double x = a.X + t * dx - p.X, y = a.Y + t * dy - p.Y;
-            return Math.Sqrt(x * x + y * y);
-        }
-
-        public static double SegmentSegment(Point a, Point b, Point c, Point d)
-        {
-            if (SegmentsCross(a, b, c, d))
-                return 0;
-            return Math.Min(Math.Min(PointSegment(a, c, d), PointSegment(b, c, d)),
-                Math.Min(PointSegment(c, a, b), PointSegment(d, a, b)));
-        }
-
-        private static double Cross(Point o, Point a, Point b)
-        {
-            return (a.X - o.X) * (b.Y - o.Y) - (a.Y - o.Y) * (b.X - o.X);
-        }
-
-        private static bool SegmentsCross(Point a, Point b, Point c, Point d)
-        {
-            double d1 = Cross(c, d, a), d2 = Cross(c, d, b), d3 = Cross(a, b, c), d4 = Cross(a, b, d);
-            return ((d1 > 0 && d2 < 0) || (d1 < 0 && d2 > 0)) && ((d3 > 0 && d4 < 0) || (d3 < 0 && d4 > 0));
         }
     }
 }

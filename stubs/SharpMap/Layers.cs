@@ -65,7 +65,6 @@ namespace SharpMap.Layers
         LabelStyle Style { get; set; }
         string LabelColumn { get; set; }
         string RotationColumn { get; set; }
-        int Priority { get; set; }
         LabelLayer.GetLabelMethod LabelStringDelegate { get; set; }
     }
 

@@ -149,30 +149,6 @@ namespace SharpMap
             Zoom = zoom;
         }
 
-        /// <summary>
-        /// Box holding the envelopes of every layer; null when no layer has one.
-        /// </summary>
-        public BoundingBox GetExtents()
-        {
-            BoundingBox box = null;
-            foreach (ILayer l in _Layers)
-            {
-                BoundingBox e = l.Envelope;
-                if (e != null)
-                    box = box == null ? e.Clone() : box.Join(e);
-            }
-            return box;
-        }
-
-        /// <summary>
-        /// Draws the map into a new image of Size with the default renderer.
-        /// </summary>
-        public Image GetMap()
-        {
-            string mime;
-            return new DefaultImageRenderer().Render(this, out mime);
-        }
-
         private void OnViewChange()
         {
             MapViewChangedHandler h = MapViewOnChange;

@@ -13,21 +13,7 @@ namespace SharpMap.Extensions.IO
     }
 }
 
-namespace SharpMap.Converters
-{
-    internal class NamespaceMarker
-    {
-    }
-}
-
 namespace SharpMap.Rendering.Symbolizer
-{
-    internal class NamespaceMarker
-    {
-    }
-}
-
-namespace SharpMap.Rendering.Decoration
 {
     internal class NamespaceMarker
     {

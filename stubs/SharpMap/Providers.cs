@@ -10,18 +10,14 @@ namespace SharpMap.Data.Providers
     /// </summary>
     public interface IProvider
     {
-        Collection<Geometry> GetGeometriesInView(BoundingBox bbox);
         Collection<long> GetObjectIDsInView(BoundingBox bbox);
         Geometry GetGeometryByID(long oid);
-        void ExecuteIntersectionQuery(Geometry geom, FeatureDataSet ds);
         /// <summary>
         /// Adds to ds one table with the features whose geometry meets the box.
         /// </summary>
         void ExecuteIntersectionQuery(BoundingBox box, FeatureDataSet ds);
-        int GetFeatureCount();
         FeatureDataRow GetFeature(long RowID);
         BoundingBox GetExtents();
-        string ConnectionID { get; }
         void Open();
         void Close();
         bool IsOpen { get; }
@@ -29,14 +25,11 @@ namespace SharpMap.Data.Providers
     }
 
     /// <summary>
-    /// Streaming reads: FastExecuteIntersectionQuery opens a cursor, FastRead fills one row of
-    /// the provider's own table layout per call until it returns false, FastCloseQuery ends it.
+    /// Marks a provider with streaming reads of its own (FastExecuteIntersectionQuery, FastRead,
+    /// FastCloseQuery), which the project calls on the provider itself.
     /// </summary>
     public interface IFastProvider
     {
-        bool FastRead(FeatureDataRow fdr);
-        bool FastExecuteIntersectionQuery(string campos, string whereClause, string resto, BoundingBox bbox);
-        bool FastCloseQuery();
     }
 
     /// <summary>

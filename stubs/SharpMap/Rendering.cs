@@ -588,11 +588,10 @@ namespace SharpMap.Renderer
     using SharpMap.Renderer.DefaultImage;
 
     /// <summary>
-    /// Draws a whole map into an image: the other layers in order, then the label layers by
-    /// descending Priority. Layers are drawn when Enabled and map.Zoom is within their
-    /// MinVisible..MaxVisible.
+    /// Base of a renderer that draws a whole map into an image (Render), one layer at a time
+    /// (RenderLayer), raising LayerRendered and RenderDone.
     /// </summary>
-    public class DefaultImageRenderer
+    public abstract class DefaultImageRenderer
     {
         protected Image img;
 
@@ -606,39 +605,7 @@ namespace SharpMap.Renderer
         {
         }
 
-        public virtual Image Render(Map map, out string mimeType)
-        {
-            img = new Bitmap(Math.Max(1, map.Size.Width), Math.Max(1, map.Size.Height));
-            using (Graphics g = Graphics.FromImage(img))
-            {
-                g.Clear(map.BackColor);
-                g.PageUnit = GraphicsUnit.Pixel;
-                List<ILayer> labels = new List<ILayer>();
-                foreach (ILayer layer in map.Layers)
-                {
-                    if (!layer.Enabled || map.Zoom < layer.MinVisible || map.Zoom > layer.MaxVisible)
-                        continue;
-                    if (layer is ILabelLayer)
-                        labels.Add(layer);
-                    else
-                        RenderLayer(layer, map, g, img);
-                }
-                // A stable sort keeps map order among label layers of equal priority.
-                List<ILayer> ordered = new List<ILayer>();
-                for (int i = 0; i < labels.Count; i++)
-                {
-                    int pos = ordered.Count;
-                    while (pos > 0 && ((ILabelLayer)ordered[pos - 1]).Priority < ((ILabelLayer)labels[i]).Priority)
-                        pos--;
-                    ordered.Insert(pos, labels[i]);
-                }
-                foreach (ILayer layer in ordered)
-                    RenderLayer(layer, map, g, img);
-            }
-            OnRenderDone();
-            mimeType = "image/png";
-            return img;
-        }
+        public abstract Image Render(Map map, out string mimeType);
 
         /// <summary>
         /// Draws one layer (a group draws its enabled members) and raises LayerRendered.

@@ -39,11 +39,6 @@ namespace OSGeo.OGR
             }
         }
 
-        public string GetName()
-        {
-            return Native.FromUtf8(Native.GDALGetDescription(Ref));
-        }
-
         public int GetLayerCount()
         {
             return Native.GDALDatasetGetLayerCount(Ref);

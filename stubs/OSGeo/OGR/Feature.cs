@@ -118,11 +118,6 @@ namespace OSGeo.OGR
             Native.OGR_F_SetFieldInteger(Ref, i, value);
         }
 
-        public void SetField(int i, long value)
-        {
-            Native.OGR_F_SetFieldInteger64(Ref, i, value);
-        }
-
         public void SetField(int i, double value)
         {
             Native.OGR_F_SetFieldDouble(Ref, i, value);
@@ -131,42 +126,6 @@ namespace OSGeo.OGR
         public void SetField(int i, string value)
         {
             Native.OGR_F_SetFieldString(Ref, i, Native.Utf8(value ?? ""));
-        }
-
-        /// <summary>Sets a date, time or date-time field (tzFlag 0 = unknown, 1 = local, 100 = GMT).</summary>
-        public void SetField(int i, int year, int month, int day, int hour, int minute, float second, int tzFlag)
-        {
-            Native.OGR_F_SetFieldDateTimeEx(Ref, i, year, month, day, hour, minute, second, tzFlag);
-        }
-
-        public void SetField(string name, int value)
-        {
-            SetField(IndexOf(name), value);
-        }
-
-        public void SetField(string name, long value)
-        {
-            SetField(IndexOf(name), value);
-        }
-
-        public void SetField(string name, double value)
-        {
-            SetField(IndexOf(name), value);
-        }
-
-        public void SetField(string name, string value)
-        {
-            SetField(IndexOf(name), value);
-        }
-
-        int IndexOf(string name)
-        {
-            int i = GetFieldIndex(name);
-            if (i < 0)
-            {
-                throw new ArgumentException("No field named " + name, "name");
-            }
-            return i;
         }
 
         /// <summary>The feature's geometry (belongs to the feature; disposing it does nothing), or null.</summary>

@@ -33,16 +33,6 @@ namespace OSGeo.OGR
             }
         }
 
-        public string GetName()
-        {
-            return Native.FromUtf8(Native.OGR_FD_GetName(Ref));
-        }
-
-        public wkbGeometryType GetGeomType()
-        {
-            return (wkbGeometryType)Native.OGR_FD_GetGeomType(Ref);
-        }
-
         public int GetFieldCount()
         {
             return Native.OGR_FD_GetFieldCount(Ref);

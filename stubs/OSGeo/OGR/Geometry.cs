@@ -58,33 +58,6 @@ namespace OSGeo.OGR
             return new Geometry(h, null);
         }
 
-        /// <summary>Parses WKT; throws on bad text.</summary>
-        public static Geometry CreateFromWkt(string wkt)
-        {
-            if (wkt == null)
-            {
-                throw new ArgumentNullException("wkt");
-            }
-            byte[] b = Native.Utf8(wkt);
-            IntPtr text = Marshal.AllocHGlobal(b.Length);
-            try
-            {
-                Marshal.Copy(b, 0, text, b.Length);
-                IntPtr cursor = text;
-                IntPtr h;
-                int err = Native.OGR_G_CreateFromWkt(ref cursor, IntPtr.Zero, out h);
-                if (err != 0 || h == IntPtr.Zero)
-                {
-                    throw new ApplicationException("OGR: cannot read WKT (error " + err + ")");
-                }
-                return new Geometry(h, null);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(text);
-            }
-        }
-
         /// <summary>Size in bytes of the WKB export.</summary>
         public int WkbSize()
         {
@@ -104,15 +77,6 @@ namespace OSGeo.OGR
                 throw new ArgumentException("The buffer is smaller than WkbSize()", "buffer");
             }
             return Native.OGR_G_ExportToWkb(Ref, (int)byteOrder, buffer);
-        }
-
-        /// <summary>The geometry as WKT; 0 on success.</summary>
-        public int ExportToWkt(out string wkt)
-        {
-            IntPtr p;
-            int err = Native.OGR_G_ExportToWkt(Ref, out p);
-            wkt = Native.TakeUtf8(p);
-            return err;
         }
 
         public wkbGeometryType GetGeometryType()
@@ -137,20 +101,6 @@ namespace OSGeo.OGR
             {
                 argout[2] = z;
             }
-        }
-
-        /// <summary>Part i (belongs to this geometry), or null.</summary>
-        public Geometry GetGeometryRef(int i)
-        {
-            IntPtr h = Native.OGR_G_GetGeometryRef(Ref, i);
-            return h == IntPtr.Zero ? null : new Geometry(h, this);
-        }
-
-        /// <summary>An owned copy.</summary>
-        public Geometry Clone()
-        {
-            IntPtr h = Native.OGR_G_Clone(Ref);
-            return h == IntPtr.Zero ? null : new Geometry(h, null);
         }
 
         public void GetEnvelope(Envelope env)

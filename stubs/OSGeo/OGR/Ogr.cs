@@ -38,14 +38,6 @@ namespace OSGeo.OGR
             }
         }
 
-        /// <summary>The i-th vector driver, or null.</summary>
-        public static Driver GetDriver(int i)
-        {
-            Native.EnsureRegistered();
-            IntPtr h = Native.OGRGetDriver(i);
-            return h == IntPtr.Zero ? null : new Driver(h);
-        }
-
         /// <summary>A vector driver by short name ("ESRI Shapefile", "DXF", "OpenFileGDB", ...), or null.</summary>
         public static Driver GetDriverByName(string name)
         {
@@ -72,11 +64,6 @@ namespace OSGeo.OGR
         internal Driver(IntPtr handle)
         {
             this.handle = handle;
-        }
-
-        public string GetName()
-        {
-            return Native.FromUtf8(Native.GDALGetDriverShortName(handle));
         }
 
         /// <summary>Creates a new data source (for shapefiles a folder or a .shp path); null on failure.</summary>

@@ -47,12 +47,6 @@ namespace OSGeo.OSR
             return Native.OSRImportFromProj4(Ref, Native.Utf8(proj4 ?? ""));
         }
 
-        /// <summary>Replaces the definition with an EPSG code; 0 on success.</summary>
-        public int ImportFromEPSG(int code)
-        {
-            return Native.OSRImportFromEPSG(Ref, code);
-        }
-
         /// <summary>The definition as WKT; on failure argout is null and the result is not 0.</summary>
         public int ExportToWkt(out string argout)
         {

@@ -29,6 +29,7 @@ namespace RenleVan.Tests.App
             FrmMain main = new FrmMain(app);
             List<string> fechados = new List<string>();
             HashSet<Form> respondidos = new HashSet<Form>();
+            HashSet<Form> vistos = new HashSet<Form>();
             Timer t = new Timer { Interval = 100 };
             t.Tick += (s, e) =>
             {
@@ -36,6 +37,7 @@ namespace RenleVan.Tests.App
                 {
                     if (f == main || !f.Visible || respondidos.Contains(f))
                         continue;
+                    vistos.Add(f);
                     if (responde != null && responde(f))
                     {
                         respondidos.Add(f);
@@ -67,6 +69,10 @@ namespace RenleVan.Tests.App
                 // status bar being disposed.
                 foreach (IFrmMapa m in app.Mapas)
                     Espera(m);
+                // Dialogs closed but not disposed would be disposed by Mono's finalizer, which
+                // hangs when the dialog has an owner.
+                foreach (Form f in vistos)
+                    f.Dispose();
                 main.Close();
                 main.Dispose();
             }

@@ -210,7 +210,7 @@ namespace RenleVan.Tests.App
                     {
                         string wkt = null;
                         if (f.GetGeometryRef() != null)
-                            f.GetGeometryRef().ExportToWkt(out wkt);
+                            wkt = OgrWkt(f.GetGeometryRef());
                         // to the millimetre, for the converted coordinates
                         wkt = Regex.Replace(wkt ?? "", @"-?\d+\.\d+", m => (Math.Round(double.Parse(m.Value, CultureInfo.InvariantCulture), 3) + 0.0).ToString(CultureInfo.InvariantCulture));
                         r.Add(f.GetFieldAsString(f.GetFieldIndex("NOME")) + " " + wkt);
@@ -386,9 +386,8 @@ namespace RenleVan.Tests.App
                 Assert.All(pecas, p => Assert.StartsWith("f0 POLYGON", p));
                 Assert.Equal(new[] { "0 40 0 100", "40 100 0 100" }, pecas.Select(p =>
                 {
-                    Envelope e = new Envelope();
-                    Geometry.CreateFromWkt(p.Substring(3)).GetEnvelope(e);
-                    return e.MinX + " " + e.MaxX + " " + e.MinY + " " + e.MaxY;
+                    SharpMap.Geometries.BoundingBox e = SharpMap.Converters.WellKnownText.GeometryFromWKT.Parse(p.Substring(3)).GetBoundingBox();
+                    return e.Min.X + " " + e.Max.X + " " + e.Min.Y + " " + e.Max.Y;
                 }).OrderBy(x => x));
             }, Responde(true));
         }
@@ -423,13 +422,7 @@ namespace RenleVan.Tests.App
         public void AttributesAndGeometryOfTheChosenFeatureAreEditedInTheirForm()
         {
             string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados, Quadrado2);
-            using (SpatialReference srs = new SpatialReference(""))
-            {
-                string wkt;
-                srs.ImportFromEPSG(3763);
-                srs.ExportToWkt(out wkt);
-                File.WriteAllText(Path.ChangeExtension(shp, "prj"), wkt);
-            }
+            File.WriteAllText(Path.ChangeExtension(shp, "prj"), EpsgWkt(3763));
             List<string> mensagens = new List<string>();
             string sistema = null;
             Programa((app, mapa) =>

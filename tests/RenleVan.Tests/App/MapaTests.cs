@@ -74,7 +74,7 @@ namespace RenleVan.Tests.App
             using (Layer l = ds.CreateLayer("entities", null, wkbGeometryType.wkbUnknown, new string[0]))
             using (Feature f = new Feature(l.GetLayerDefn()))
             {
-                f.SetGeometry(OSGeo.OGR.Geometry.CreateFromWkt("LINESTRING(0 0,10 10)"));
+                f.SetGeometry(OgrGeometry("LINESTRING(0 0,10 10)"));
                 l.CreateFeature(f);
             }
             Programa((app, mapa) =>
@@ -358,13 +358,7 @@ namespace RenleVan.Tests.App
         public void GpsFixIsShownAtItsPlaceInTheMapsCoordinateSystem()
         {
             string shp = Shapefile(Dir, "pt", wkbGeometryType.wkbPoint, "POINT(-87000 -107000)", "POINT(-88000 -106000)");
-            string wkt;
-            using (OSGeo.OSR.SpatialReference srs = new OSGeo.OSR.SpatialReference(""))
-            {
-                srs.ImportFromEPSG(3763);
-                srs.ExportToWkt(out wkt);
-            }
-            File.WriteAllText(Path.ChangeExtension(shp, ".prj"), wkt);
+            File.WriteAllText(Path.ChangeExtension(shp, ".prj"), EpsgWkt(3763));
             // 38°42' N, 9°08.4' W (38.7, -9.14): -87591.527, -107013.830 in PT-TM06 (cs2cs)
             string gga = "GPGGA,123519,3842.000,N,00908.400,W,1,08,0.9,45.4,M,46.9,M,,";
             string nmea = Path.Combine(Dir, "gps.nmea");

@@ -44,16 +44,42 @@ namespace RenleVan.Tests.Core
                 {
                     using (Feature f = new Feature(l.GetLayerDefn()))
                     {
-                        f.SetField("NOME", "f" + i);
-                        f.SetField("POP", i * 10);
-                        f.SetField(2, 2020, 1, i + 1, 0, 0, 0, 0);
+                        f.SetField(0, "f" + i);
+                        f.SetField(1, i * 10);
+                        f.SetField(2, "2020/01/0" + (i + 1));
                         if (wkts[i] != null)
-                            f.SetGeometry(Geometry.CreateFromWkt(wkts[i]));
+                            f.SetGeometry(OgrGeometry(wkts[i]));
                         l.CreateFeature(f);
                     }
                 }
             }
             return Path.Combine(dir, name + ".shp");
+        }
+
+        /// <summary>An OGR geometry from WKT, handed over as WKB as the exporters do.</summary>
+        public static Geometry OgrGeometry(string wkt)
+        {
+            return Geometry.CreateFromWkb(SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(SharpMap.Converters.WellKnownText.GeometryFromWKT.Parse(wkt)));
+        }
+
+        /// <summary>The WKT of an OGR geometry, read back as WKB as the OGR provider does, with OGR's commas.</summary>
+        public static string OgrWkt(Geometry g)
+        {
+            byte[] wkb = new byte[g.WkbSize()];
+            g.ExportToWkb(wkb);
+            return SharpMap.Converters.WellKnownText.GeometryToWKT.Write(SharpMap.Converters.WellKnownBinary.GeometryFromWKB.Parse(wkb)).Replace(", ", ",");
+        }
+
+        /// <summary>The WKT of an EPSG coordinate system, from the program's SRID table.</summary>
+        public static string EpsgWkt(int epsg)
+        {
+            return RenleVan.Core.SRID.SRID.GetCoordinateSystem(epsg).WKT;
+        }
+
+        /// <summary>The number of rows a provider reads with no filter.</summary>
+        public static int Count(IVSProvider p)
+        {
+            return p.ExecuteSelect("", "").Tables[0].Rows.Count;
         }
 
         /// <summary>Three 10x10 squares side by side, at x = 0, 20 and 40.</summary>

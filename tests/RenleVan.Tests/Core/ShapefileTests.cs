@@ -45,7 +45,7 @@ namespace RenleVan.Tests.Core
             Assert.Equal(wkbGeometryType.wkbPoint, pts.DataSourceVS.TipoGeometria);
             Assert.Equal(wkbGeometryType.wkbMultiLineString, lns.DataSourceVS.TipoGeometria);
             Assert.Equal(wkbGeometryType.wkbPolygon, pol.DataSourceVS.TipoGeometria);
-            Assert.Equal(2, pts.DataSource.GetFeatureCount());
+            Assert.Equal(2, Count(pts.DataSourceVS));
 
             FeatureDataRow p = pts.DataSourceVS.GetFeature(1);
             Assert.Equal(new SharpMap.Geometries.Point(3, 4), p.Geometry);

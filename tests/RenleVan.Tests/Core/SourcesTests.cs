@@ -78,7 +78,7 @@ namespace RenleVan.Tests.Core
                     using (Layer l = ds.CreateLayer(nome, null, wkbGeometryType.wkbPoint, new string[0]))
                     using (Feature f = new Feature(l.GetLayerDefn()))
                     {
-                        f.SetGeometry(OSGeo.OGR.Geometry.CreateFromWkt("POINT (3 4)"));
+                        f.SetGeometry(OgrGeometry("POINT (3 4)"));
                         l.CreateFeature(f);
                     }
 
@@ -104,8 +104,8 @@ namespace RenleVan.Tests.Core
                 foreach (string[] t in new[] { new[] { "tiles/a.shp", "0" }, new[] { "tiles/b.shp", "20" } })
                     using (Feature f = new Feature(l.GetLayerDefn()))
                     {
-                        f.SetField("Location", t[0]);
-                        f.SetGeometry(OSGeo.OGR.Geometry.CreateFromWkt(string.Format("POLYGON(({0} 0,{0} 10,{1} 10,{1} 0,{0} 0))", t[1], int.Parse(t[1]) + 10)));
+                        f.SetField(0, t[0]);
+                        f.SetGeometry(OgrGeometry(string.Format("POLYGON(({0} 0,{0} 10,{1} 10,{1} 0,{0} 0))", t[1], int.Parse(t[1]) + 10)));
                         l.CreateFeature(f);
                     }
                 index = Path.Combine(Dir, "indice.shp");
@@ -177,7 +177,7 @@ namespace RenleVan.Tests.Core
                 App.AppTest.Espera(outro);
                 IVSLayer[] lidos = outro.TOC.lstLayers.Select(l => l.Vslyr).ToArray();
                 Assert.Equal(mapa.TOC.lstLayers.Select(l => l.Vslyr.LayerName), lidos.Select(l => l.LayerName));
-                Assert.Equal(new[] { 1, 3, 3 }, lidos.OfType<IVSVectorLayer>().Select(l => l.DataSourceVS.GetFeatureCount()));
+                Assert.Equal(new[] { 1, 3, 3 }, lidos.OfType<IVSVectorLayer>().Select(l => Count(l.DataSourceVS)));
                 Assert.IsType<VSOgrProvider>(((IVSVectorLayer)lidos[1]).DataSourceVS);
                 IVSRasterLayer lido = lidos.OfType<IVSRasterLayer>().Single();
                 Assert.Equal(Tif, lido.Caminho);

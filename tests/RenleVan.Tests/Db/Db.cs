@@ -114,6 +114,8 @@ namespace RenleVan.Tests.Db
             Servidor srv = null;
             List<string> fechados = new List<string>();
             bool respondido = false;
+            // disposed at the end: Mono's finalizer hangs on a dialog left undisposed with an owner
+            HashSet<Form> vistos = new HashSet<Form>();
             Timer t = new Timer { Interval = 100 };
             t.Tick += (s, e) =>
             {
@@ -134,6 +136,7 @@ namespace RenleVan.Tests.Db
                         fechados.Add(f.GetType().Name + ": " + Textos(f));
                         f.Close();
                     }
+                    vistos.Add(f);
                 }
             };
             Exception erro = null;
@@ -150,6 +153,8 @@ namespace RenleVan.Tests.Db
             finally
             {
                 t.Dispose();
+                foreach (Form f in vistos)
+                    f.Dispose();
             }
             if (fechados.Count > 0)
                 throw new Xunit.Sdk.XunitException("Dialogs opened: " + string.Join(" | ", fechados) + (erro != null ? "\n" + erro : ""));
@@ -182,18 +187,17 @@ namespace RenleVan.Tests.Db
             Directory.CreateDirectory(dir);
             Ogr.RegisterAll();
             using (DataSource ds = Ogr.GetDriverByName("ESRI Shapefile").CreateDataSource(dir, null))
-            using (SpatialReference srs = new SpatialReference(""))
+            using (SpatialReference srs = new SpatialReference(Core.CoreTest.EpsgWkt(3763)))
             {
-                srs.ImportFromEPSG(3763);
                 OSGeo.OGR.Layer l = ds.CreateLayer(nome, srs, wkbGeometryType.wkbPoint, null);
                 l.CreateField(new FieldDefn("nome", FieldType.OFTString), 1);
                 l.CreateField(new FieldDefn("valor", FieldType.OFTInteger), 1);
                 foreach (int i in new[] { 4, 5 })
                 {
                     Feature f = new Feature(l.GetLayerDefn());
-                    f.SetField("nome", ((char)('a' + i - 1)).ToString());
-                    f.SetField("valor", i);
-                    f.SetGeometry(OSGeo.OGR.Geometry.CreateFromWkt("POINT (" + i * 10 + " " + i * 10 + ")"));
+                    f.SetField(0, ((char)('a' + i - 1)).ToString());
+                    f.SetField(1, i);
+                    f.SetGeometry(Core.CoreTest.OgrGeometry("POINT (" + i * 10 + " " + i * 10 + ")"));
                     l.CreateFeature(f);
                 }
             }
