@@ -322,9 +322,14 @@ namespace RenleVan.Core
         }
         internal void PerformDoubleClick()
         {
-            // The first context menu item acts as the default action.
+            // The first context menu item acts as the default action. Its enabled state is worked
+            // out now, as the menu does when it opens, since the layer was just made active.
             if (ContextMenuStrip.Items.Count > 0)
+            {
+                if (ContextMenuStrip.Items[0].Tag is ICommand)
+                    ContextMenuStrip.Items[0].Enabled = ((ICommand)ContextMenuStrip.Items[0].Tag).Enabled;
                 ContextMenuStrip.Items[0].PerformClick();                
+            }
         }
 
         /// <summary>

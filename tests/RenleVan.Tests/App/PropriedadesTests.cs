@@ -43,10 +43,14 @@ namespace RenleVan.Tests.App
             };
         }
 
-        /// <summary>Opens the dialog as the TOC command LayerProperties does.</summary>
+        /// <summary>
+        /// Opens the dialog as the user does: the layer's row double-clicked in the TOC, whose
+        /// default is the first TOC command, LayerProperties.
+        /// </summary>
         static void Propriedades(ApplicationUI app, FrmMapa mapa, IVSLayer lyr)
         {
-            new FrmPropertiesLayer().Show(lyr, mapa.MapImage, app);
+            mapa.TOC.LayerActivo = mapa.TOC.lstLayers.Single(l => l.Vslyr == lyr);
+            mapa.TOC.PerformDoubleClick();
         }
 
         /// <summary>The named control inside c (the tab's own, where several share a name).</summary>
