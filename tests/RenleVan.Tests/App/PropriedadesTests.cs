@@ -190,9 +190,10 @@ namespace RenleVan.Tests.App
         }
 
         [Fact]
-        public void AttributesTabHidesAFieldAndDefinesALookupInTheTableInfoAndBothAreKept()
+        public void AttributesTabHidesAFieldFromTheTableAndGivesTheEditingFormALookupAndBothAreKept()
         {
             string vsig = Path.Combine(Dir, "p.vsig");
+            string[] lista = null;
             Programa((app, mapa) =>
             {
                 IVSVectorLayer lyr = Adiciona(mapa, Squares(Dir));
@@ -204,6 +205,17 @@ namespace RenleVan.Tests.App
                 // a list in the editing form, which shows a lookup's values only in one
                 Assert.Equal(3, pop.tipoShow);
                 Grava(app, vsig);
+
+                // the field hidden from the attribute table; the table's active row edited with
+                // the lookup's values (EditarRegisto)
+                Clica(app, Comando<RenleVan.UI.AttributeTable>(app));
+                Espera(mapa);
+                CtlAttributeTable tabela = (CtlAttributeTable)lyr.TabelaAtributos;
+                DataGridView grelha = Ctl<DataGridView>(tabela, "dataGridView1");
+                Assert.False(grelha.Columns["DATA"].Visible);
+                grelha.CurrentCell = grelha.Rows[1].Cells["NOME"];
+                tabela.ctxMenu.getContextMenu().Items.Cast<ToolStripItem>().Single(i => i.Tag is RenleVan.UI.EditarRegisto).PerformClick();
+                Assert.Equal(new[] { "zero", "dez", "dez" }, lista);
             }, Responde(p =>
             {
                 Control a = Separador(p, "Atributos", "ctlListaAtributos1");
@@ -214,6 +226,14 @@ namespace RenleVan.Tests.App
                 Clica(a, "btnAplicar");
             }, f =>
             {
+                if (f is RenleVan.Edicao.FrmEditar)
+                {
+                    // POP's values, then the row's
+                    ComboBox c = f.Controls.Find("pnlControls", true)[0].Controls.OfType<ComboBox>().Single();
+                    lista = c.Items.Cast<object>().Select(i => i.ToString()).Concat(new[] { c.Text }).ToArray();
+                    f.Close();
+                    return true;
+                }
                 // frmLookups: two values
                 Clica(f, "btnMais");
                 Clica(f, "btnMais");
