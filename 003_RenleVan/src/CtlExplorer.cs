@@ -151,6 +151,12 @@ namespace RenleVan
                         foreach (IVSLayerInfo li in LayerInfoFactory.EnumerateDatabase(c))
                             AdicionaLinha(li);
                     }
+                    else if (File.Exists(c) && string.Equals(Path.GetExtension(c), ".shp", StringComparison.OrdinalIgnoreCase))
+                    {
+                        // a shapefile's row gives its geometry, extent and projection, and tells a
+                        // catalog (an index of tiles) from a plain layer
+                        AdicionaLinha(new VSShapeFileLayerInfo(c));
+                    }
                     else if (File.Exists(c) && LayerFactory.IsLayerFromFile(c))
                     {
                         ListViewItem item = new ListViewItem(new string[] { Path.GetFileName(c), "", "", "" });
@@ -183,15 +189,19 @@ namespace RenleVan
         }
 
         /// <summary>
-        /// Acrescenta ao mapa o layer da linha: o da base de dados, ou o que a LayerFactory faz
-        /// do ficheiro.
+        /// Acrescenta ao mapa o layer da linha: o catálogo, o da base de dados ou da shapefile, ou
+        /// o que a LayerFactory faz do ficheiro.
         /// </summary>
         internal void Abre(ListViewItem item)
         {
             FrmMapa fm = Mapa;
             try
             {
-                if (item.Tag is IVSLayerInfo)
+                if (item.Tag is VSShapeFileLayerInfo && (item.Tag as VSShapeFileLayerInfo).IsCatalogo)
+                {
+                    fm.TOC.AddData((item.Tag as VSShapeFileLayerInfo).GetCatalogLayer(app), true);
+                }
+                else if (item.Tag is IVSLayerInfo)
                 {
                     fm.TOC.AddData(item.Tag as IVSLayerInfo, true);
                 }

@@ -9,7 +9,7 @@ using RenleVan.Base;
 
 namespace RenleVan.Core.Layers
 {
-    public class VSShapeFileLayerInfo : IVSLayerInfo2
+    public class VSShapeFileLayerInfo : IVSLayerInfo2, IVSLayerInfoExplorer
     {
         public String FileName;
         public bool IsCatalogo;

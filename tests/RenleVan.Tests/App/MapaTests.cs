@@ -82,7 +82,7 @@ namespace RenleVan.Tests.App
                 CtlExplorer explorador = Controlo<CtlExplorer>(mapa, "frmExplorer1");
                 explorador.MostraPasta(Dir);
                 ListViewItem[] itens = explorador.lstItems.Items.Cast<ListViewItem>().ToArray();
-                Assert.Equal(new[] { "planta.dxf#Point", "planta.dxf#Line", "planta.dxf#Polygon", "planta.dxf#Text", "pontos.shp" }, itens.Select(i => i.Text));
+                Assert.Equal(new[] { "planta.dxf#Point", "planta.dxf#Line", "planta.dxf#Polygon", "planta.dxf#Text", "pontos" }, itens.Select(i => i.Text));
                 Assert.Equal("LineString", itens[1].SubItems[1].Text);
 
                 // the shapefile by a double click, the drawing's lines dropped on the layer list

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml;
 using OSGeo.OGR;
 using RenleVan.Core.Layers;
@@ -111,12 +112,22 @@ namespace RenleVan.Tests.Core
                 index = Path.Combine(Dir, "indice.shp");
             }
 
-            VSShapeFileLayerInfo info = new VSShapeFileLayerInfo(index);
-            info.GetExplorerItem(null);
-            Assert.True(info.IsCatalogo);
-            VSCatalogLayer catalogo = info.GetCatalogLayer(null);
-            Assert.Equal(new[] { "a" }, catalogo.GetMosaicos(new BoundingBox(1, 1, 9, 9)).Select(t => t.LayerName));
-            Assert.Equal(2, catalogo.GetMosaicos(new BoundingBox(0, 0, 30, 10)).Count);
+            App.AppTest.Programa((app, mapa) =>
+            {
+                // the index as the explorer lists it and opens it
+                CtlExplorer explorador = (CtlExplorer)mapa.Controls.Find("frmExplorer1", true).Single();
+                explorador.MostraPasta(Dir);
+                explorador.Abre(explorador.lstItems.Items.Cast<ListViewItem>().Single(i => i.Text == "indice"));
+                VSCatalogLayer catalogo = (VSCatalogLayer)mapa.TOC.lstLayers.Single().Vslyr;
+
+                // drawn on the map, the catalog opens the tiles its index places in the view
+                mapa.MapImage.ZoomToBox(new BoundingBox(1, 1, 9, 9));
+                App.AppTest.Espera(mapa);
+                Assert.Equal(new[] { "a" }, catalogo.Layers.Select(t => t.LayerName));
+                mapa.MapImage.ZoomToBox(new BoundingBox(0, 0, 30, 10));
+                App.AppTest.Espera(mapa);
+                Assert.Equal(new[] { "a", "b" }, catalogo.Layers.Select(t => t.LayerName));
+            });
         }
 
         [Fact]
