@@ -109,8 +109,8 @@ namespace RenleVan.Core.Layers
             return vprovider;
         }
         /// <summary>
-        /// Saves the connection, table and column names only. Schema and SRID are not written, so
-        /// they are absent after CarregaProjecto.
+        /// Saves the connection, table and column names and the SRID, which the provider writes
+        /// with each geometry. The schema is not written, so it is absent after CarregaProjecto.
         /// </summary>
         public void GravaProjecto(XmlWriter wr, IVSVectorLayer layer)
         {
@@ -120,12 +120,13 @@ namespace RenleVan.Core.Layers
             wr.WriteAttributeString("LayerName", _LayerName);
             wr.WriteAttributeString("OIDColumn", _oidColumn);
             wr.WriteAttributeString("GeometryColumn", _geomColumn);
+            wr.WriteAttributeString("SRID", _srid.ToString());
             wr.WriteEndElement();
         }
 
         /// <summary>
-        /// Each of these attributes must be present. A missing one makes the indexer return null,
-        /// and reading its Value throws.
+        /// Each of these attributes but SRID must be present. A missing one makes the indexer
+        /// return null, and reading its Value throws.
         /// </summary>
         public bool CarregaProjecto(XmlNode childnode, IApplicationUI app)
         {
@@ -133,6 +134,7 @@ namespace RenleVan.Core.Layers
             _LayerName = childnode.Attributes["LayerName"].Value;
             _oidColumn = childnode.Attributes["OIDColumn"].Value;
             _geomColumn = childnode.Attributes["GeometryColumn"].Value;
+            _srid = childnode.Attributes["SRID"] != null ? Base.Utils.LeNoInt(childnode.Attributes["SRID"].Value) : 0;
 
             return true;
         }

@@ -10,8 +10,8 @@ using E = RenleVan.Tests.App.EdicaoTests;
 namespace RenleVan.Tests.Db
 {
     /// <summary>
-    /// Editing a PostGIS and a MySQL table in the program, as a shapefile is edited (EdicaoTests), saved
-    /// when editing stops.
+    /// Editing a PostGIS and a MySQL table of a project in the program, as a shapefile is edited
+    /// (EdicaoTests), saved when editing stops.
     /// </summary>
     public class EdicaoDbTests : AppTest
     {
@@ -21,10 +21,22 @@ namespace RenleVan.Tests.Db
             Servidor srv = null;
             Servidor.Teste(nome, s => srv = s);   // the test database, made anew
             IVSLayerInfo2 info = VSDBFactory.Listar(srv.Tipo + ":" + srv.ConStr).Single(i => i.TableName == "pontos");
+            string vsig = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "renlevan_db_" + System.Guid.NewGuid().ToString("N") + ".vsig");
             Programa((app, mapa) =>
             {
-                CtlLayerTOC item = mapa.TOC.AddData(info, true);
-                mapa.TOC.LayerActivo = item;
+                // the table as a saved project opens it again
+                mapa.TOC.AddData(info, true);
+                Espera(mapa);
+                using (System.Xml.XmlWriter wr = System.Xml.XmlWriter.Create(vsig))
+                {
+                    wr.WriteStartElement("RenleVan");
+                    app.GravaProjecto(wr);
+                    wr.WriteEndElement();
+                }
+                Program.AbreProjecto(app, vsig);
+                System.IO.File.Delete(vsig);
+                mapa = (FrmMapa)app.mapaActivo;
+                mapa.TOC.LayerActivo = mapa.TOC.lstLayers.Single();
                 Clica(app, Comando<EdicaoIniciar>(app));
                 E.Vista(mapa, -50, 100);
                 Clica(app, Comando<NovaGeom>(app));
