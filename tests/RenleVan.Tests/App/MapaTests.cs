@@ -401,7 +401,7 @@ namespace RenleVan.Tests.App
                 if (!(f is FrmErrosAplicacao))
                     return false;
                 ListViewItem erro = f.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Single();
-                lido = erro.Text + ": " + erro.SubItems[1].Text;
+                lido = erro.SubItems[1].Text;
                 f.Close();
                 return true;
             });
