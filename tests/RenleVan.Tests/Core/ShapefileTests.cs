@@ -113,7 +113,7 @@ namespace RenleVan.Tests.Core
         [Fact]
         public void EditsShowInReadsBeforeTheyAreSaved()
         {
-            // Saving (GravaAlteracoesEmCache) reports through the application object: it waits for ApplicationUI.
+            // Saving (GravaAlteracoesEmCache) goes through the program: EdicaoTests stops editing with "yes".
             IVSEditavel p = (IVSEditavel)Open(Squares(Dir)).DataSourceVS;
             p.EmEdicao = true;
             p.LimitarCache = false;
