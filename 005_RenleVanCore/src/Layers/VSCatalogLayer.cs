@@ -61,15 +61,19 @@ namespace RenleVan.Core.Layers
             get { return _Visiveis; }
         }
 
+        // The map's render thread and the UI thread both read the index.
         private IVSProvider Indice
         {
             get
             {
-                if (_Indice == null)
-                    _Indice = _Info.CreateDataSource();
-                if (!_Indice.IsOpen)
-                    _Indice.Open();
-                return _Indice;
+                lock (_Mosaicos)
+                {
+                    if (_Indice == null)
+                        _Indice = _Info.CreateDataSource();
+                    if (!_Indice.IsOpen)
+                        _Indice.Open();
+                    return _Indice;
+                }
             }
         }
 
