@@ -260,15 +260,15 @@ namespace RenleVan.Edicao {
         switch (geom.GeometryType) {
           case GeometryType2.Polygon:
             index = (geom as Polygon).ExteriorRing.Vertices.IndexOf(lstVertices.SelectedItem as Point);
-            // The new vertex goes right after the selected one. With 5 vertices (indices 0 to 4),
-            // selecting index 1 inserts at 2. Selecting index 3 or 4, or nothing (-1), appends it
-            // as index 5.
+            // The new vertex goes right after the selected one, always before the closing vertex.
+            // With 5 vertices (indices 0 to 4), selecting index 1 inserts at 2. Selecting index 3,
+            // or nothing (-1), inserts it at 4; index 4 is found as its equal, index 0.
             if (index >= 0 && index < (geom as Polygon).ExteriorRing.Vertices.Count - 2) {
               (geom as Polygon).ExteriorRing.Vertices.Insert(++index, frm.pt);
             } else {
-              (geom as Polygon).ExteriorRing.Vertices.Add(frm.pt);
+              (geom as Polygon).ExteriorRing.Vertices.Insert((geom as Polygon).ExteriorRing.Vertices.Count - 1, frm.pt);
               // Tracks where the vertex landed so the list below is updated at the same position.
-              index = (geom as Polygon).ExteriorRing.Vertices.Count - 1;
+              index = (geom as Polygon).ExteriorRing.Vertices.Count - 2;
             }
             break;
           case GeometryType2.LineString:

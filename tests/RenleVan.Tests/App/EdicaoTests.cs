@@ -433,9 +433,9 @@ namespace RenleVan.Tests.App
                 Clica(app, Comando<EditarAtributos>(app));
                 Assert.Equal(1, mapa.mEdicao.Selecionados.Count);   // the one edited stays chosen
                 Assert.StartsWith("3763 ", sistema);                 // the coordinates form opened in the map's system
-                Assert.Equal(new[] { Mensagens.CoordenadasInvalidas }, mensagens);
+                Assert.Equal(new[] { Mensagens.CoordenadasInvalidas, Mensagens.CoordenadasInvalidas }, mensagens);
                 Termina(app, mapa);
-                Assert.Equal(new[] { "f0 POLYGON ((0 0,0 100,100 100,100 0,0 0))", "mudado POLYGON ((200 0,0 0,300 100,300 0,200 0))" }, Le(shp));
+                Assert.Equal(new[] { "f0 POLYGON ((0 0,0 100,100 100,100 0,0 0))", "mudado POLYGON ((200 0,0 0,300 100,300 0,0 0,200 0))" }, Le(shp));
             }, Responde(true, mensagens, f =>
             {
                 // what opens another dialog is done from the form's own loop, where the answers reach it
@@ -453,6 +453,8 @@ namespace RenleVan.Tests.App
                     f.BeginInvoke(new MethodInvoker(() =>
                     {
                         Ctl<Button>(f, b => b.Name == "btnAdicionar").PerformClick();   // after (200 0)
+                        vertices.SelectedIndex = 3;
+                        Ctl<Button>(f, b => b.Name == "btnAdicionar").PerformClick();   // after (300 0), before the closing vertex
                         f.Close();
                     }));
                     return true;
