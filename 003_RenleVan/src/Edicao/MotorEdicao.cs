@@ -703,11 +703,15 @@ namespace RenleVan.Edicao
                 Point ptWorld = null;
 
                 // The reference point for the action comes first from the last vertex of the
-                // temporary line, then from the active vertex, and last from where the context
-                // menu was opened.
+                // temporary line or of the new geometry's sketch, then from the active vertex, and
+                // last from where the context menu was opened.
                 if (fm.mEdicao.LinhaTemp.Vertices.Count > 0)
                 {
                     ptWorld = LinhaTemp.Vertices[fm.mEdicao.LinhaTemp.Vertices.Count - 1];
+                }
+                else if (FuncaoActiva is FNovaGeom && (FuncaoActiva as FNovaGeom).UltimoVertice != null)
+                {
+                    ptWorld = (FuncaoActiva as FNovaGeom).UltimoVertice;
                 }
                 else if (fm.mEdicao.VerticeActivo != null)
                 {

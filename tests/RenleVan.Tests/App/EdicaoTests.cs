@@ -499,7 +499,7 @@ namespace RenleVan.Tests.App
                 Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtY").Text = "30";
                 Ctl<Button>(mapa.ctlCoordenada1, b => b.Name == "btnOK").PerformClick();
 
-                Menu(mapa, "coordenadaAzimuteToolStripMenuItem", 20, 30);   // from the last vertex
+                Menu(mapa, "coordenadaAzimuteToolStripMenuItem", 60, 10);   // opened away from the last vertex, which it measures from
                 Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtAzimute").Text = "0";
                 Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtDistancia").Text = "cinquenta";   // a mistake
                 Ctl<Button>(mapa.ctlAzimute1, b => b.Name == "btnOK").PerformClick();

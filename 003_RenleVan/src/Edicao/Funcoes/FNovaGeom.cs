@@ -265,6 +265,19 @@ namespace RenleVan.Edicao.Funcoes
             me.mapBox.Refresh(me.LayerEdicao);
         }
 
+        /// <summary>
+        /// The last vertex of the sketch (the new line, or the new polygon's ring), or null before
+        /// the first.
+        /// </summary>
+        internal Point UltimoVertice
+        {
+            get
+            {
+                LineString linha = novoRegisto == null ? null : novoRegisto.Geometry is Polygon ? (novoRegisto.Geometry as Polygon).ExteriorRing : novoRegisto.Geometry as LineString;
+                return linha == null ? null : linha.EndPoint;
+            }
+        }
+
         public bool UsaVerticeActivo
         {
             get { return false; }
