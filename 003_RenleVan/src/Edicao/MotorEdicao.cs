@@ -762,8 +762,8 @@ namespace RenleVan.Edicao
                     case AccoesEdicao.AdicionarVertice:
                         if (FuncaoActiva is FVertice)
                         {
-                            // The vertex goes on the segment where the menu was opened.
-                            (FuncaoActiva as FVertice).AdicionaVertice(this, fm.mapControl1.ImageToWorld(ptContext));
+                            // The vertex goes on the segment where the map was right-clicked.
+                            (FuncaoActiva as FVertice).AdicionaVertice(this, fm.WorldPos);
                         }
                         break;
                     case AccoesEdicao.RemoverVertice:

@@ -95,11 +95,11 @@ namespace RenleVan.Tests.App
             Espera(mapa);
         }
 
-        /// <summary>The map menu's item, clicked with the menu opened at (x, y).</summary>
-        internal static void Menu(FrmMapa mapa, string item, double x, double y)
+        /// <summary>The map menu's item, clicked with the menu opened at (x, y), or with its corner at canto.</summary>
+        internal static void Menu(FrmMapa mapa, string item, double x, double y, Point canto = null)
         {
             Clique(mapa, x, y, MouseButtons.Right);
-            PointF p = mapa.mapControl1.WorldToImage(new Point(x, y));
+            PointF p = mapa.mapControl1.WorldToImage(canto ?? new Point(x, y));
             mapa.ctxMapa.Show((Control)mapa.mapControl1, new System.Drawing.Point((int)Math.Round(p.X), (int)Math.Round(p.Y)));
             ToolStripItem i = mapa.ctxMapa.Items[item];
             Assert.True(i.Available, item + " is not in the menu");
@@ -349,7 +349,7 @@ namespace RenleVan.Tests.App
                 Escolhe(app, mapa, 50, 50, 50, 50);
                 Clica(app, Comando<Vertice>(app));
                 Arrasta(mapa, 101, 99, 120, 130);                                 // the vertex near the press
-                Menu(mapa, "adicionarVérticeToolStripMenuItem", 50, 0);           // on the bottom side
+                Menu(mapa, "adicionarVérticeToolStripMenuItem", 50, 0, new Point(-40, 140));   // on the bottom side; the menu opened away, as at the map's right edge
                 Rato(mapa, "Move", 1, 101, MouseButtons.None);                     // the vertex under the cursor
                 Menu(mapa, "removerVérticeToolStripMenuItem", 1, 101);
                 Termina(app, mapa);
