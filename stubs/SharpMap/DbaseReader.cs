@@ -181,10 +181,9 @@ namespace SharpMap.Data.Providers
                 case 'F':
                     if (f.Decimals > 0)
                         return typeof(double);
-                    if (f.Length < 10)
-                        return typeof(int);
-                    // Whole numbers too wide for an int keep every digit as a decimal.
-                    return typeof(decimal);
+                    // Whole numbers are read as int, which the shapefile exporter writes as an
+                    // integer field.
+                    return typeof(int);
                 case 'I':
                     return typeof(int);
                 case 'B':

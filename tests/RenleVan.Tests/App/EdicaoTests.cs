@@ -244,6 +244,8 @@ namespace RenleVan.Tests.App
                 Clica(app, Comando<ApagaGeom>(app));
                 Termina(app, mapa);
                 Assert.Equal(new[] { "f1 POINT (150 50)" }, Le(shp));
+                using (DataSource ds = Ogr.Open(shp, 0))
+                    Assert.Equal(FieldType.OFTInteger, ds.GetLayerByIndex(0).GetLayerDefn().GetFieldDefn(1).GetFieldType());   // POP stays a number
                 Assert.Equal(1, ((FrmMain)app.MainForm).pbStatus.Maximum);   // the rewrite's progress went to the status bar
             }, Responde(true));
         }

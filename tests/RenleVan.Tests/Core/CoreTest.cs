@@ -29,8 +29,8 @@ namespace RenleVan.Tests.Core
         }
 
         /// <summary>
-        /// dir/name.shp with fields NOME ("f0", "f1", ...), POP (0, 10, 20, ...) and DATA, one
-        /// feature per WKT; a null WKT gives a record without geometry (a null shape).
+        /// dir/name.shp with fields NOME ("f0", "f1", ...), POP (0, 10, 20, ..., as N(10,0)) and DATA,
+        /// one feature per WKT; a null WKT gives a record without geometry (a null shape).
         /// </summary>
         public static string Shapefile(string dir, string name, wkbGeometryType type, params string[] wkts)
         {
@@ -38,7 +38,9 @@ namespace RenleVan.Tests.Core
             using (Layer l = ds.CreateLayer(name, null, type, new string[0]))
             {
                 l.CreateField(new FieldDefn("NOME", FieldType.OFTString), 1);
-                l.CreateField(new FieldDefn("POP", FieldType.OFTInteger), 1);
+                FieldDefn pop = new FieldDefn("POP", FieldType.OFTInteger);
+                pop.SetWidth(10);
+                l.CreateField(pop, 1);
                 l.CreateField(new FieldDefn("DATA", FieldType.OFTDate), 1);
                 for (int i = 0; i < wkts.Length; i++)
                 {
