@@ -703,11 +703,15 @@ namespace RenleVan.Edicao
                 Point ptWorld = null;
 
                 // The reference point for the action comes first from the last vertex of the
-                // temporary line, then from the active vertex, and last from where the context
-                // menu was opened.
+                // temporary line or of the new geometry's sketch, then from the active vertex, and
+                // last from where the context menu was opened.
                 if (fm.mEdicao.LinhaTemp.Vertices.Count > 0)
                 {
                     ptWorld = LinhaTemp.Vertices[fm.mEdicao.LinhaTemp.Vertices.Count - 1];
+                }
+                else if (FuncaoActiva is FNovaGeom && (FuncaoActiva as FNovaGeom).UltimoVertice != null)
+                {
+                    ptWorld = (FuncaoActiva as FNovaGeom).UltimoVertice;
                 }
                 else if (fm.mEdicao.VerticeActivo != null)
                 {
@@ -758,8 +762,8 @@ namespace RenleVan.Edicao
                     case AccoesEdicao.AdicionarVertice:
                         if (FuncaoActiva is FVertice)
                         {
-                            // The vertex goes on the segment where the menu was opened.
-                            (FuncaoActiva as FVertice).AdicionaVertice(this, fm.mapControl1.ImageToWorld(ptContext));
+                            // The vertex goes on the segment where the map was right-clicked.
+                            (FuncaoActiva as FVertice).AdicionaVertice(this, fm.WorldPos);
                         }
                         break;
                     case AccoesEdicao.RemoverVertice:

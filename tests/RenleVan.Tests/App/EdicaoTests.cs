@@ -95,11 +95,11 @@ namespace RenleVan.Tests.App
             Espera(mapa);
         }
 
-        /// <summary>The map menu's item, clicked with the menu opened at (x, y).</summary>
-        internal static void Menu(FrmMapa mapa, string item, double x, double y)
+        /// <summary>The map menu's item, clicked with the menu opened at (x, y), or with its corner at canto.</summary>
+        internal static void Menu(FrmMapa mapa, string item, double x, double y, Point canto = null)
         {
             Clique(mapa, x, y, MouseButtons.Right);
-            PointF p = mapa.mapControl1.WorldToImage(new Point(x, y));
+            PointF p = mapa.mapControl1.WorldToImage(canto ?? new Point(x, y));
             mapa.ctxMapa.Show((Control)mapa.mapControl1, new System.Drawing.Point((int)Math.Round(p.X), (int)Math.Round(p.Y)));
             ToolStripItem i = mapa.ctxMapa.Items[item];
             Assert.True(i.Available, item + " is not in the menu");
@@ -244,6 +244,8 @@ namespace RenleVan.Tests.App
                 Clica(app, Comando<ApagaGeom>(app));
                 Termina(app, mapa);
                 Assert.Equal(new[] { "f1 POINT (150 50)" }, Le(shp));
+                using (DataSource ds = Ogr.Open(shp, 0))
+                    Assert.Equal(FieldType.OFTInteger, ds.GetLayerByIndex(0).GetLayerDefn().GetFieldDefn(1).GetFieldType());   // POP stays a number
                 Assert.Equal(1, ((FrmMain)app.MainForm).pbStatus.Maximum);   // the rewrite's progress went to the status bar
             }, Responde(true));
         }
@@ -349,7 +351,7 @@ namespace RenleVan.Tests.App
                 Escolhe(app, mapa, 50, 50, 50, 50);
                 Clica(app, Comando<Vertice>(app));
                 Arrasta(mapa, 101, 99, 120, 130);                                 // the vertex near the press
-                Menu(mapa, "adicionarVérticeToolStripMenuItem", 50, 0);           // on the bottom side
+                Menu(mapa, "adicionarVérticeToolStripMenuItem", 50, 0, new Point(-40, 140));   // on the bottom side; the menu opened away, as at the map's right edge
                 Rato(mapa, "Move", 1, 101, MouseButtons.None);                     // the vertex under the cursor
                 Menu(mapa, "removerVérticeToolStripMenuItem", 1, 101);
                 Termina(app, mapa);
@@ -433,9 +435,9 @@ namespace RenleVan.Tests.App
                 Clica(app, Comando<EditarAtributos>(app));
                 Assert.Equal(1, mapa.mEdicao.Selecionados.Count);   // the one edited stays chosen
                 Assert.StartsWith("3763 ", sistema);                 // the coordinates form opened in the map's system
-                Assert.Equal(new[] { Mensagens.CoordenadasInvalidas }, mensagens);
+                Assert.Equal(new[] { Mensagens.CoordenadasInvalidas, Mensagens.CoordenadasInvalidas }, mensagens);
                 Termina(app, mapa);
-                Assert.Equal(new[] { "f0 POLYGON ((0 0,0 100,100 100,100 0,0 0))", "mudado POLYGON ((200 0,0 0,300 100,300 0,200 0))" }, Le(shp));
+                Assert.Equal(new[] { "f0 POLYGON ((0 0,0 100,100 100,100 0,0 0))", "mudado POLYGON ((200 0,0 0,300 100,300 0,0 0,200 0))" }, Le(shp));
             }, Responde(true, mensagens, f =>
             {
                 // what opens another dialog is done from the form's own loop, where the answers reach it
@@ -453,6 +455,8 @@ namespace RenleVan.Tests.App
                     f.BeginInvoke(new MethodInvoker(() =>
                     {
                         Ctl<Button>(f, b => b.Name == "btnAdicionar").PerformClick();   // after (200 0)
+                        vertices.SelectedIndex = 3;
+                        Ctl<Button>(f, b => b.Name == "btnAdicionar").PerformClick();   // after (300 0), before the closing vertex
                         f.Close();
                     }));
                     return true;
@@ -497,7 +501,7 @@ namespace RenleVan.Tests.App
                 Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtY").Text = "30";
                 Ctl<Button>(mapa.ctlCoordenada1, b => b.Name == "btnOK").PerformClick();
 
-                Menu(mapa, "coordenadaAzimuteToolStripMenuItem", 20, 30);   // from the last vertex
+                Menu(mapa, "coordenadaAzimuteToolStripMenuItem", 60, 10);   // opened away from the last vertex, which it measures from
                 Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtAzimute").Text = "0";
                 Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtDistancia").Text = "cinquenta";   // a mistake
                 Ctl<Button>(mapa.ctlAzimute1, b => b.Name == "btnOK").PerformClick();
