@@ -409,12 +409,6 @@ namespace SharpMap.Data.Providers
                 return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out d)
                     ? (object)(int)d : DBNull.Value;
             }
-            if (f.DataType == typeof(decimal))
-            {
-                decimal v;
-                return decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out v)
-                    ? (object)v : DBNull.Value;
-            }
             if (f.DataType == typeof(double))
             {
                 double v;
