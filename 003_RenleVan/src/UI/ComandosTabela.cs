@@ -140,11 +140,16 @@ namespace RenleVan.UI
 
     /// <summary>
     /// Edits the attributes of the table's current row with the editing form, which writes them
-    /// to the layer's data source.
+    /// to the layer's data source; only in an editing session of the layer.
     /// </summary>
     public class EditarRegisto : ComandoTabela
     {
         public EditarRegisto(IVSVectorLayer lyr) : base(lyr) { }
+
+        public override bool Enabled
+        {
+            get { return base.Enabled && lyr.DataSourceVS is IVSEditavel && (lyr.DataSourceVS as IVSEditavel).EmEdicao; }
+        }
 
         public override void OnClick()
         {

@@ -207,14 +207,21 @@ namespace RenleVan.Tests.App
                 Grava(app, vsig);
 
                 // the field hidden from the attribute table; the table's active row edited with
-                // the lookup's values (EditarRegisto)
+                // the lookup's values (EditarRegisto), greyed outside an editing session
                 Clica(app, Comando<RenleVan.UI.AttributeTable>(app));
                 Espera(mapa);
                 CtlAttributeTable tabela = (CtlAttributeTable)lyr.TabelaAtributos;
                 DataGridView grelha = Ctl<DataGridView>(tabela, "dataGridView1");
                 Assert.False(grelha.Columns["DATA"].Visible);
                 grelha.CurrentCell = grelha.Rows[1].Cells["NOME"];
-                tabela.ctxMenu.getContextMenu().Items.Cast<ToolStripItem>().Single(i => i.Tag is RenleVan.UI.EditarRegisto).PerformClick();
+                ContextMenuStrip menu = tabela.ctxMenu.getContextMenu();
+                ToolStripItem editar = menu.Items.Cast<ToolStripItem>().Single(i => i.Tag is RenleVan.UI.EditarRegisto);
+                menu.Show(grelha, System.Drawing.Point.Empty);
+                Assert.False(editar.Enabled);
+                Clica(app, Comando<RenleVan.Edicao.Botoes.EdicaoIniciar>(app));
+                menu.Show(grelha, System.Drawing.Point.Empty);
+                editar.PerformClick();
+                menu.Close();
                 Assert.Equal(new[] { "zero", "dez", "dez" }, lista);
             }, Responde(p =>
             {
