@@ -62,6 +62,10 @@ namespace RenleVan.Tests.Db
                 IVSVectorLayer l = (IVSVectorLayer)mapa.TOC.lstLayers.Single().Vslyr;
                 Assert.Equal("pontos", l.LayerName);
                 Assert.Equal("a=1@10,10;b=2@20,20;c=3@30,30", Servidor.Texto(l.DataSourceVS.ExecuteSelect("", "").Tables[0]));
+                // its attribute table opens, the geometry not among its columns
+                Clica(app, Comando<RenleVan.UI.AttributeTable>(app));
+                DataGridView grelha = (DataGridView)((Control)l.TabelaAtributos).Controls.Find("dataGridView1", true)[0];
+                Assert.Equal("gid nome valor", string.Join(" ", ((System.Data.DataTable)grelha.DataSource).Columns.Cast<System.Data.DataColumn>()));
             }, DadosTests.Responde(mensagens, outro: f =>
             {
                 if (!(f is FrmLigacaoBD))
