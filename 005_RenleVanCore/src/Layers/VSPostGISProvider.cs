@@ -26,9 +26,22 @@ namespace RenleVan.Core.Layers
             get { return "int4"; }
         }
 
+        /// <summary>
+        /// A MULTI* column (its type in geometry_columns) takes each geometry through multi(), as
+        /// ExportadorPostGIS writes them.
+        /// </summary>
         public override bool GravaAlteracoesEmCache()
         {
-            return GravaAlteracoesEmCache(SRID > 0 ? "GeomFromWKB({0}, " + SRID + ")" : "GeomFromWKB({0})");
+            string geom = SRID > 0 ? "GeomFromWKB({0}, " + SRID + ")" : "GeomFromWKB({0})";
+            using (IDbConnection con = getCon())
+            using (IDbCommand cmd = con.CreateCommand())
+            {
+                cmd.CommandText = GetOpenSQL_1();
+                using (IDataReader dr = cmd.ExecuteReader())
+                    if (dr.Read() && dr.GetString(1).StartsWith("MULTI"))
+                        geom = "multi(" + geom + ")";
+            }
+            return GravaAlteracoesEmCache(geom);
         }
 
         public override IDbConnection getCon()

@@ -20,6 +20,8 @@ namespace RenleVan.Tests.Db
         {
             Servidor srv = null;
             Servidor.Teste(nome, s => srv = s);   // the test database, made anew
+            if (nome == "PostGIS")   // a MULTI* column, as the export wizard makes
+                Servidor.Exec(new Npgsql.NpgsqlConnection(srv.ConStr), "alter table pontos alter geom type geometry(MultiPoint, 3763) using multi(geom)");
             IVSLayerInfo2 info = VSDBFactory.Listar(srv.Tipo + ":" + srv.ConStr).Single(i => i.TableName == "pontos");
             string vsig = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "renlevan_db_" + System.Guid.NewGuid().ToString("N") + ".vsig");
             Programa((app, mapa) =>
