@@ -298,7 +298,7 @@ namespace RenleVan.Core.Exportadores
             try
             {
                 cmd.CommandText = "select s.TABLE_SCHEMA, s.TABLE_NAME,s.COLUMN_NAME from INFORMATION_SCHEMA.COLUMNS s left join geometry_columns g on s.TABLE_SCHEMA=g.TABLE_SCHEMA" +
-                                   " and s.TABLE_NAME=g.TABLE_NAME and s.COLUMN_NAME=g.geometry_column where s.DATA_TYPE = 'geometry' and g.geometry_column is null";
+                                   " and s.TABLE_NAME=g.TABLE_NAME and s.COLUMN_NAME=g.geometry_column where s.DATA_TYPE = 'geometry' and g.geometry_column is null and s.TABLE_SCHEMA=DATABASE()";
                 using (MySqlDataAdapter da = new MySqlDataAdapter())
                 {
                     da.SelectCommand = cmd;
@@ -394,9 +394,9 @@ namespace RenleVan.Core.Exportadores
                 cmd.Parameters.AddWithValue("@tabela", this.dados.LyrInfoDestino.LayerName);
                 cmd.Parameters.AddWithValue("@tipo", tipo);
                 cmd.Parameters.AddWithValue("@srid", this.dados.LyrOrigem.SRID);
-                // Deletes any previous row for the same table, type and SRID, so that repeated
-                // exports do not break the unique index.
-                cmd.CommandText = "delete from geometry_columns where TABLE_NAME=@tabela and GEOMETRY_TYPE=@tipo and SRID=@srid";
+                // Deletes any previous row of the table's column (a back-filled one has SRID 0), so
+                // that the insert does not break the unique index.
+                cmd.CommandText = "delete from geometry_columns where TABLE_SCHEMA=DATABASE() and TABLE_NAME=@tabela and geometry_column='geom'";
                 cmd.ExecuteNonQuery();
                 // The parameters added above are kept, so only the schema is added here.
                 cmd.Parameters.AddWithValue("@esquema", cmd.Connection.Database);

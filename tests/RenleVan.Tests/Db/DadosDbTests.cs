@@ -19,6 +19,8 @@ namespace RenleVan.Tests.Db
         public void LayerIsExportedByTheWizardToANewTable(string nome)
         {
             Servidor s = Servidor.Novo(nome);
+            if (nome == "MySQL")   // the first export into the database makes geometry_columns
+                Servidor.Exec(new MySql.Data.MySqlClient.MySqlConnection(s.ConStr), "drop table geometry_columns");
             string shp = Servidor.Shapefile("exportados");
             List<string> mensagens = new List<string>();
             string resumo = null;
