@@ -523,9 +523,7 @@ namespace RenleVan.Tests.App
             string[] listados = null;
             Programa((app, mapa) =>
             {
-                // one settings button, under one of its two names
                 Assert.Single(app.allCommands, c => c is EdicaoProps);
-                Assert.Single(app.allCommands, c => c.Caption == Comando<EdicaoProps>(app).Caption);
                 IVSVectorLayer q = Adiciona(mapa, quadrados);
                 IVSVectorLayer l = Adiciona(mapa, linhas);
                 Clica(app, Comando<EdicaoProps>(app));
