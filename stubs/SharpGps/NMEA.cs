@@ -21,7 +21,7 @@ namespace SharpGis.SharpGps.NMEA
     }
 
     /// <summary>
-    /// A GGA sentence (fix data): time, position, fix quality, satellites, horizontal dilution and altitude.
+    /// A GGA sentence (fix data): position and fix quality.
     /// </summary>
     public class GPGGA
     {
@@ -31,29 +31,9 @@ namespace SharpGis.SharpGps.NMEA
         public Coordinate Position { get; private set; }
 
         /// <summary>
-        /// UTC time of day of the fix.
-        /// </summary>
-        public TimeSpan TimeOfFix { get; private set; }
-
-        /// <summary>
         /// 0 no fix, 1 GPS fix, 2 differential fix, higher values other kinds of fix.
         /// </summary>
         public int FixQuality { get; private set; }
-
-        /// <summary>
-        /// Satellites in use.
-        /// </summary>
-        public int Satellites { get; private set; }
-
-        /// <summary>
-        /// Horizontal dilution of precision; NaN when not sent.
-        /// </summary>
-        public double Hdop { get; private set; }
-
-        /// <summary>
-        /// Altitude above mean sea level in metres; NaN when not sent.
-        /// </summary>
-        public double Altitude { get; private set; }
 
         /// <summary>
         /// Reads a checked GGA sentence (any talker, e.g. $GPGGA or $GNGGA); null when it is not a well-formed one.
@@ -66,13 +46,6 @@ namespace SharpGis.SharpGps.NMEA
                 return null;
             }
             GPGGA gga = new GPGGA();
-            double time;
-            if (Nmea.TryNumber(f[1], out time))
-            {
-                int hhmmss = (int)Math.Floor(time);
-                gga.TimeOfFix = new TimeSpan(0, hhmmss / 10000, hhmmss / 100 % 100, hhmmss % 100,
-                    (int)Math.Round((time - hhmmss) * 1000));
-            }
             int quality = 0;
             if (f[6].Length > 0 && !int.TryParse(f[6], NumberStyles.None, CultureInfo.InvariantCulture, out quality))
             {
@@ -93,11 +66,6 @@ namespace SharpGis.SharpGps.NMEA
             {
                 return null;
             }
-            int satellites;
-            gga.Satellites = int.TryParse(f[7], NumberStyles.None, CultureInfo.InvariantCulture, out satellites) ? satellites : 0;
-            double value;
-            gga.Hdop = Nmea.TryNumber(f[8], out value) ? value : double.NaN;
-            gga.Altitude = Nmea.TryNumber(f[9], out value) ? value : double.NaN;
             return gga;
         }
     }
