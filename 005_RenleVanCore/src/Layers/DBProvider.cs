@@ -603,7 +603,7 @@ namespace RenleVan.Core.Layers
                             for(int i=0;i<dr.FieldCount;i++)
                             {
                                 string dataTypeName = dr.GetDataTypeName(i);
-                                if(dataTypeName.Contains("geometry") || dataTypeName.Contains("BLOB"))
+                                if(dataTypeName.ToLowerInvariant().Contains("geometry") || dataTypeName.Contains("BLOB"))
                                 {
                                     dataTypeName = dr.GetName(i);
                                     colunas_excluir.Add(dataTypeName);

@@ -44,11 +44,24 @@ namespace RenleVan.Tests.Db
                 E.Escolhe(app, mapa, 11, 12, 11, 12);       // a, moved
                 Clica(app, Comando<Mover>(app));
                 E.Arrasta(mapa, 10, 10, 10, -20);
+                Clica(app, Comando<EditarAtributos>(app));  // a's valor
                 E.Escolhe(app, mapa, 18, 19, 18, 19);       // b, deleted
                 Clica(app, Comando<ApagaGeom>(app));
                 E.Termina(app, mapa);
-            }, E.Responde(true, null, E.Atributos("nome", "d", "valor", "4")));
-            Assert.Equal("a=1@10,-20;c=3@30,30;d=4@40,40", Servidor.Texto(info.CreateDataSource().ExecuteSelect("", "").Tables[0]));
+            }, E.Responde(true, null, f =>
+            {
+                if (!(f is RenleVan.Edicao.FrmEditarSeleccionados))
+                    return E.Atributos("nome", "d", "valor", "4")(f);
+                E.Campo(f, "valor").Text = "10";
+                // from the form's own loop, so an error dialog fails the test instead of hanging it
+                f.BeginInvoke((System.Action)(() =>
+                {
+                    E.Ctl<System.Windows.Forms.Button>(f, b => b.Text == "Gravar").PerformClick();
+                    f.Close();
+                }));
+                return true;
+            }));
+            Assert.Equal("a=10@10,-20;c=3@30,30;d=4@40,40", Servidor.Texto(info.CreateDataSource().ExecuteSelect("", "").Tables[0]));
             Assert.Equal("3763 3763", Servidor.Exec(((DBProvider)info.CreateDataSource()).getCon(), "select concat(SRID(a.geom), ' ', SRID(d.geom)) from pontos a, pontos d where a.nome = 'a' and d.nome = 'd'"));
         }
     }
