@@ -42,9 +42,12 @@ namespace RenleVan.Tests.Db
             Assert.Equal(new[] { Mensagens.EscolherFicheiroExportarLayer }, mensagens);
             Assert.Contains("Resultado: " + Mensagens.Concluido, resumo);
             IVSLayerInfo2 info = VSDBFactory.Listar(s.Tipo + ":" + s.ConStr).Single(i => i.TableName == "exportados");
+            Assert.Equal("oid.geom", info.PkColumnName + "." + info.GeometryColumnName);
             IVSProvider p = info.CreateDataSource();
             p.Open();
-            Assert.Equal("d=4@40,40;e=5@50,50", Servidor.Texto(p.ExecuteSelect("", "").Tables[0]));
+            SharpMap.Data.FeatureDataSet ds = new SharpMap.Data.FeatureDataSet();
+            p.ExecuteIntersectionQuery(p.GetExtents(), ds);   // as the map draws it
+            Assert.Equal("d=4@40,40;e=5@50,50", Servidor.Texto(ds.Tables[0]));
             Assert.Equal(new[] { "nome", "valor" }, p.GetNewTable().Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName).Where(c => c != "oid" && c != "geom"));
             Assert.Equal(3763, info.SRID);
             Assert.Equal("ETRS89 / Portugal TM06", p.CoordinateSystem.Name);

@@ -105,15 +105,12 @@ namespace RenleVan.Tests.Db
         }
 
         /// <summary>
-        /// Makes the server's test database and runs job on it, with a timer on this thread that answers the export
-        /// destination dialog with Destino and presses OK, and closes any other dialog (an error shown by the core),
-        /// which then fails the test instead of hanging it.
+        /// Makes the server's test database and runs job on it, with a timer on this thread that closes any dialog (an
+        /// error shown by the core), which then fails the test instead of hanging it.
         /// </summary>
         public static void Teste(string nome, Action<Servidor> job)
         {
-            Servidor srv = null;
             List<string> fechados = new List<string>();
-            bool respondido = false;
             // disposed at the end: Mono's finalizer hangs on a dialog left undisposed with an owner
             HashSet<Form> vistos = new HashSet<Form>();
             Timer t = new Timer { Interval = 100 };
@@ -121,21 +118,8 @@ namespace RenleVan.Tests.Db
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    TableLayoutPanel p = f.Controls.OfType<TableLayoutPanel>().FirstOrDefault();
-                    if (f is FrmDestinoBD && p != null && !respondido)
-                    {
-                        respondido = true;
-                        string[] rotulos = { "Servidor", "Porta", "Base de dados", "Utilizador", "Palavra-passe" };
-                        foreach (Label l in p.Controls.OfType<Label>())
-                            if (Array.IndexOf(rotulos, l.Text) >= 0)
-                                p.GetControlFromPosition(1, p.GetRow(l)).Text = srv.Destino[Array.IndexOf(rotulos, l.Text)];
-                        ((Button)f.AcceptButton).PerformClick();
-                    }
-                    else
-                    {
-                        fechados.Add(f.GetType().Name + ": " + Textos(f));
-                        f.Close();
-                    }
+                    fechados.Add(f.GetType().Name + ": " + Textos(f));
+                    f.Close();
                     vistos.Add(f);
                 }
             };
@@ -143,8 +127,7 @@ namespace RenleVan.Tests.Db
             t.Start();
             try
             {
-                srv = Novo(nome);
-                job(srv);
+                job(Novo(nome));
             }
             catch (Exception ex)
             {
