@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Microsoft.CSharp;
 using OSGeo.OGR;
-using SharpGis.SharpGps;
 using RenleVan.Core;
 using RenleVan.Core.Layers;
 using RenleVan.Core.MapControl;
@@ -362,24 +361,27 @@ namespace RenleVan.Tests.App
             // 38°42' N, 9°08.4' W (38.7, -9.14): -87591.527, -107013.830 in PT-TM06 (cs2cs)
             string gga = "GPGGA,123519,3842.000,N,00908.400,W,1,08,0.9,45.4,M,46.9,M,,";
             string nmea = Path.Combine(Dir, "gps.nmea");
-            File.WriteAllText(nmea, "$" + gga + "*" + gga.Aggregate(0, (x, ch) => x ^ ch).ToString("X2") + "\n");
-            Programa((app, mapa) =>
+            // a fix a second, from the file the setting names (the program starts its GPS in ApplicationUI.Init)
+            File.WriteAllText(nmea, string.Concat(Enumerable.Repeat("$" + gga + "*" + gga.Aggregate(0, (x, ch) => x ^ ch).ToString("X2") + "\n", 30)));
+            Environment.SetEnvironmentVariable("RENLEVAN_GPS", nmea);
+            try
             {
-                Adiciona(mapa, shp);
-                GPSHandler gps = new GPSHandler();
-                GPSHandler.GPSEventArgs fix = null;
-                gps.NewGPSFix += (s, e) => fix = e;
-                gps.Start(nmea);
-                DateTime fim = DateTime.Now.AddSeconds(10);
-                while (fix == null && DateTime.Now < fim)
-                    Application.DoEvents();
-                gps.Stop();
-
-                app.NovoPontoGPS(gps, fix);
-                Assert.InRange(mapa.pt_gps.X, -87592.5, -87590.5);
-                Assert.InRange(mapa.pt_gps.Y, -107014.8, -107012.8);
-                Assert.Contains(mapa.pt_gps.X.ToString("F2"), ((FrmMain)app.MainForm).lblGPS.Text);
-            });
+                Programa((app, mapa) =>
+                {
+                    Adiciona(mapa, shp);
+                    mapa.pt_gps = null;   // a fix shown before the layer gave the map its coordinate system
+                    DateTime fim = DateTime.Now.AddSeconds(10);
+                    while (mapa.pt_gps == null && DateTime.Now < fim)
+                        Aguarda(100);
+                    Assert.InRange(mapa.pt_gps.X, -87592.5, -87590.5);
+                    Assert.InRange(mapa.pt_gps.Y, -107014.8, -107012.8);
+                    Assert.Contains(mapa.pt_gps.X.ToString("F2"), ((FrmMain)app.MainForm).lblGPS.Text);
+                });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("RENLEVAN_GPS", null);
+            }
         }
 
         [Fact]
