@@ -10,7 +10,8 @@ namespace RenleVan.LayerProperties
 {
     /// <summary>
     /// Separador Dados: o nome da layer, a origem dos dados, o sistema de coordenadas e as escalas
-    /// entre as quais a layer é desenhada (MinVisible e MaxVisible; vazio é sem limite).
+    /// entre as quais a layer é desenhada (MinVisible e MaxVisible; vazio é sem limite) e, numa
+    /// layer vectorial, as dicas no mapa (MostraToolTip).
     /// </summary>
     public class ctlDados : UserControl
     {
@@ -23,6 +24,7 @@ namespace RenleVan.LayerProperties
         private TextBox txtSistema;
         private TextBox txtEscalaMin;
         private TextBox txtEscalaMax;
+        private CheckBox chkDicas;
         private Button btnAplicar;
 
         public ctlDados()
@@ -41,6 +43,12 @@ namespace RenleVan.LayerProperties
             txtEscalaMin = Caixa("txtEscalaMin", 208, 120, 20);
             Etiqueta("Escala máxima 1:", 238);
             txtEscalaMax = Caixa("txtEscalaMax", 236, 120, 20);
+            chkDicas = new CheckBox();
+            chkDicas.Name = "chkDicas";
+            chkDicas.Text = "Mostrar dicas";
+            chkDicas.AutoSize = true;
+            chkDicas.Location = new Point(8, 272);
+            Controls.Add(chkDicas);
 
             btnAplicar = new Button();
             btnAplicar.Name = "btnAplicar";
@@ -83,6 +91,8 @@ namespace RenleVan.LayerProperties
                 txtSistema.Text = Mensagens.NaoDefinido;
             txtEscalaMin.Text = lyr.MinVisible > 0 ? lyr.MinVisible.ToString(CultureInfo.CurrentCulture) : "";
             txtEscalaMax.Text = lyr.MaxVisible < double.MaxValue ? lyr.MaxVisible.ToString(CultureInfo.CurrentCulture) : "";
+            chkDicas.Enabled = lyr is IVSVectorLayer;
+            chkDicas.Checked = chkDicas.Enabled && ((IVSVectorLayer)lyr).MostraToolTip;
         }
 
         private void btnAplicar_Click(object sender, EventArgs e)
@@ -98,6 +108,8 @@ namespace RenleVan.LayerProperties
             lyr.LayerName = txtNome.Text;
             lyr.MinVisible = min;
             lyr.MaxVisible = max;
+            if (lyr is IVSVectorLayer)
+                ((IVSVectorLayer)lyr).MostraToolTip = chkDicas.Checked;
             map.Refresh(lyr);
         }
     }

@@ -118,11 +118,13 @@ namespace RenleVan.UI
                     }
 
                     // Runs inside the loop, so the tip is shown again after each layer and grows
-                    // as more layers add text; the tip stays up for 5 seconds.
+                    // as more layers add text; the tip stays up for 5 seconds. It is shown beside the
+                    // cursor: under Mono a tip under the pointer takes the mouse from the map's
+                    // panels, whose MouseLeave makes the ToolTip hide it at once.
                     if (texto != "")
                     {
                         frmm.MapTip.ToolTipTitle = "";
-                        frmm.MapTip.Show(texto, frmm.mapControl1, x, y, 5000);
+                        frmm.MapTip.Show(texto, frmm.mapControl1, x + 16, y + 16, 5000);
                     }
                 }
             }

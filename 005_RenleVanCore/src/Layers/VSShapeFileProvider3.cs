@@ -1176,8 +1176,10 @@ namespace RenleVan.Core.Layers
                     campi.user_visivel = true; campi.visivel = true;
                     _ti.campos.Add(campi);
                 }
-                // The first column is marked as the key; a .dbf with no columns makes this throw.
+                // The first column is marked as the key and is the description (map tips); a .dbf
+                // with no columns makes this throw.
                 _ti.campos[0].isPK = true;
+                _ti.campoDesc = _ti.campos[0];
             }
             return _ti;
         }

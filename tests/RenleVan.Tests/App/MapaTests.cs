@@ -182,7 +182,6 @@ namespace RenleVan.Tests.App
             {
                 IVSVectorLayer q = Adiciona(mapa, Squares(Dir));
                 q.MostraToolTip = true;
-                q.ti.campoDesc = q.ti.getCampo("NOME");
                 string dica = null;
                 mapa.MapTip.OwnerDraw = true;
                 mapa.MapTip.Draw += (s, e) => dica = e.ToolTipText;

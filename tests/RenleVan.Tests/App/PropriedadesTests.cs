@@ -36,8 +36,8 @@ namespace RenleVan.Tests.App
                 // after the harness's timer tick, which does not tick again until it ends
                 p.BeginInvoke((Action)(() =>
                 {
-                    tabs(p);
-                    p.Close();
+                    try { tabs(p); }
+                    finally { p.Close(); }
                 }));
                 return true;
             };
@@ -373,7 +373,7 @@ namespace RenleVan.Tests.App
         }
 
         [Fact]
-        public void DataTabRenamesTheLayerAndLimitsItsScalesAndABadRangeIsRefused()
+        public void DataTabRenamesTheLayerTurnsOnItsTipsAndLimitsItsScalesAndABadRangeIsRefused()
         {
             string vsig = Path.Combine(Dir, "p.vsig");
             string shp = Squares(Dir);
@@ -398,6 +398,7 @@ namespace RenleVan.Tests.App
                 origem = Ctl<TextBox>(d, "txtOrigem").Text;
                 sistema = Ctl<TextBox>(d, "txtSistema").Text;
                 Ctl<TextBox>(d, "txtNome").Text = "Quadrados";
+                Ctl<CheckBox>(d, "chkDicas").Checked = true;
                 Ctl<TextBox>(d, "txtEscalaMin").Text = "abc";
                 Clica(d, "btnAplicar");
                 Ctl<TextBox>(d, "txtEscalaMin").Text = (escala * 2).ToString();
@@ -415,6 +416,7 @@ namespace RenleVan.Tests.App
                 IVSVectorLayer lyr = Lido<IVSVectorLayer>(app, vsig);
                 Assert.Equal("Quadrados", lyr.LayerName);
                 Assert.Equal(escala * 2, lyr.MinVisible, 3);
+                Assert.True(lyr.MostraToolTip);
             });
         }
     }
