@@ -981,11 +981,12 @@ namespace RenleVan.Core.MapControl
         /// <summary>
         /// Same loop as TrackRectangle. Each click adds a vertex, the last segment follows the
         /// mouse, and MapMeasured reports the line as it grows; a double click ends it and returns
-        /// the clicked vertices. Escape returns null.
+        /// the clicked vertices. Escape while the line is tracked returns null.
         /// </summary>
         public LineString TrackLine (Point ptInicial)
         {
             _Tracking = TrackMode.Line;
+            CancelTrack = false;
             _TrackLine = new LineString();
             _TrackLine.Vertices.Add(ptInicial);
             _TrackLine.Vertices.Add(ptInicial.Clone());
@@ -1231,8 +1232,8 @@ namespace RenleVan.Core.MapControl
             base.OnKeyDown(e);
             if (e.KeyCode == Keys.Escape)
             {
-                // Only a tracking loop clears this flag, so an Escape pressed while nothing is
-                // tracked cancels the next track at once.
+                // A tracking loop clears this flag, and TrackLine when it starts; an Escape pressed
+                // while nothing is tracked cancels the next rectangle or point track at once.
                 CancelTrack = true;
             }
         }

@@ -194,7 +194,7 @@ namespace RenleVan.Tests.App
         }
 
         [Fact]
-        public void MeasureReportsTheLineDrawnByClicks()
+        public void MeasureReportsTheLineDrawnByClicksAfterAnEscape()
         {
             Programa((app, mapa) =>
             {
@@ -206,6 +206,8 @@ namespace RenleVan.Tests.App
                 Point[] w = px.Select(p => c.ImageToWorld(p)).ToArray();
                 double ab = w[0].Distance(w[1]), bc = w[1].Distance(w[2]);
 
+                // an Escape over the map while nothing is measured cancels no later measure
+                Evento(c, "OnKeyDown", new KeyEventArgs(Keys.Escape));
                 Clica(app, Comando<Medir>(app));
                 // runs while the line is tracked: the release of the first press, two clicks, a double click
                 c.BeginInvoke((MethodInvoker)delegate
