@@ -155,6 +155,8 @@ namespace RenleVan.Tests.App
             {
                 if (!(f is FrmBookmarks))
                     return false;
+                // no bookmark without a name
+                Controlo<Button>(f, "btnAdicionar").PerformClick();
                 Controlo<TextBox>(f, "txtNome").Text = "meio";
                 Controlo<Button>(f, "btnAdicionar").PerformClick();
                 return true;
