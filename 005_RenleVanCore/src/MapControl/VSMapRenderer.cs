@@ -228,14 +228,11 @@ namespace RenleVan.Core.MapControl
             RenderBuffers.Remove(lyr);
         }
         /// <summary>
-        /// Disposes every cached image and empties the cache, forcing all layers to redraw.
+        /// Empties the cache, forcing all layers to redraw. The images are not disposed (as in
+        /// LimpaBuffers(lyr)): a drawing under way may still hand one to the map's LayerRendered.
         /// </summary>
         public void LimpaBuffers()
         {
-            foreach (RenderBuffer VAR in RenderBuffers.Values)
-	        {
-                VAR.image.Dispose();
-	        }
             RenderBuffers.Clear();
         }
         #region Members

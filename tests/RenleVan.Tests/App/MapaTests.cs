@@ -386,6 +386,22 @@ namespace RenleVan.Tests.App
         }
 
         [Fact]
+        public void MapRedrawnWithClearedBuffersWhileItDrawsShowsNoError()
+        {
+            Programa((app, mapa) =>
+            {
+                Adiciona(mapa, Squares(Dir));
+                // as editing stops with Yes: the map draws (Mono redraws it as the question closes), its
+                // drawn layers wait for the UI thread, which saves and then redraws with cleared buffers
+                mapa.MapImage.Refresh();
+                Thread.Sleep(300);
+                mapa.MapImage.Refresh(true);
+                Espera(mapa);
+                Assert.False(Controlo<PictureBox>(mapa, "imgErro").Visible);
+            });
+        }
+
+        [Fact]
         public void LayerErrorsAreListedFromTheErrorIcon()
         {
             string lido = null;
