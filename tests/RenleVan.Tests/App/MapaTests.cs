@@ -154,6 +154,8 @@ namespace RenleVan.Tests.App
             {
                 if (!(f is FrmBookmarks))
                     return false;
+                // no bookmark without a name
+                Controlo<Button>(f, "btnAdicionar").PerformClick();
                 Controlo<TextBox>(f, "txtNome").Text = "meio";
                 Controlo<Button>(f, "btnAdicionar").PerformClick();
                 return true;
@@ -181,7 +183,6 @@ namespace RenleVan.Tests.App
             {
                 IVSVectorLayer q = Adiciona(mapa, Squares(Dir));
                 q.MostraToolTip = true;
-                q.ti.campoDesc = q.ti.getCampo("NOME");
                 string dica = null;
                 mapa.MapTip.OwnerDraw = true;
                 mapa.MapTip.Draw += (s, e) => dica = e.ToolTipText;
@@ -194,7 +195,7 @@ namespace RenleVan.Tests.App
         }
 
         [Fact]
-        public void MeasureReportsTheLineDrawnByClicks()
+        public void MeasureReportsTheLineDrawnByClicksAfterAnEscape()
         {
             Programa((app, mapa) =>
             {
@@ -206,6 +207,8 @@ namespace RenleVan.Tests.App
                 Point[] w = px.Select(p => c.ImageToWorld(p)).ToArray();
                 double ab = w[0].Distance(w[1]), bc = w[1].Distance(w[2]);
 
+                // an Escape over the map while nothing is measured cancels no later measure
+                Evento(c, "OnKeyDown", new KeyEventArgs(Keys.Escape));
                 Clica(app, Comando<Medir>(app));
                 // runs while the line is tracked: the release of the first press, two clicks, a double click
                 c.BeginInvoke((MethodInvoker)delegate
@@ -382,6 +385,22 @@ namespace RenleVan.Tests.App
             {
                 Environment.SetEnvironmentVariable("RENLEVAN_GPS", null);
             }
+        }
+
+        [Fact]
+        public void MapRedrawnWithClearedBuffersWhileItDrawsShowsNoError()
+        {
+            Programa((app, mapa) =>
+            {
+                Adiciona(mapa, Squares(Dir));
+                // as editing stops with Yes: the map draws (Mono redraws it as the question closes), its
+                // drawn layers wait for the UI thread, which saves and then redraws with cleared buffers
+                mapa.MapImage.Refresh();
+                Thread.Sleep(300);
+                mapa.MapImage.Refresh(true);
+                Espera(mapa);
+                Assert.False(Controlo<PictureBox>(mapa, "imgErro").Visible);
+            });
         }
 
         [Fact]
