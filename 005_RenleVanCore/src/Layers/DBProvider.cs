@@ -234,7 +234,7 @@ namespace RenleVan.Core.Layers
         public void Open()
         {
             _IsOpen = true;
-            if (_TipoGeometria == OSGeo.OGR.wkbGeometryType.wkbNone)
+            if (_CoordinateSystem == null)
             {
                 try
                 {
@@ -251,7 +251,7 @@ namespace RenleVan.Core.Layers
                                     {
                                         int coordsys = dr.GetInt32(0);
                                         string geom_type = dr.GetString(1);
-                                        if (!string.IsNullOrEmpty(geom_type))
+                                        if (_TipoGeometria == OSGeo.OGR.wkbGeometryType.wkbNone && !string.IsNullOrEmpty(geom_type))
                                         {
                                             geom_type = geom_type.ToLower();
                                             if (geom_type.Contains("point")) _TipoGeometria = OSGeo.OGR.wkbGeometryType.wkbPoint;

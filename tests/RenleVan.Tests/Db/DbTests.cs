@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using OSGeo.OGR;
 using RenleVan.Core.Layers;
+using RenleVan.Core.Layers.LayerFactory;
 using RenleVan.Core.Layers.VSDB;
 using SharpMap.Data;
 using SharpMap.Geometries;
@@ -31,6 +32,11 @@ namespace RenleVan.Tests.Db
                 IVSProvider linhas = infos[0].CreateDataSource();
                 linhas.Open();
                 Assert.Equal(wkbGeometryType.wkbLineString, linhas.TipoGeometria);   // empty: the type comes from geometry_columns
+
+                // as the program adds it: its legend reads the type from the rows before anything opens the provider
+                IVSVectorLayer camada = LayerFactory.CreateVSVectorLayer("pontos", null);
+                camada.Iniciar(infos[1], false);
+                Assert.Equal("ETRS89 / Portugal TM06", camada.DataSourceVS.CoordinateSystem.Name);
 
                 IVSProvider p = infos[1].CreateDataSource();
                 p.Open();
