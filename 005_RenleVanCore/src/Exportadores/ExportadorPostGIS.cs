@@ -18,8 +18,8 @@ namespace RenleVan.Core.Exportadores
         /// </summary>
         List<Exception> lstErros;
         /// <summary>
-        /// Set only by VerificaTabela when it creates the table; when the table already exists it
-        /// keeps its earlier value, and Insert then does not wrap geometries with multi().
+        /// Set by VerificaTabela from the type of the geom column, whether it creates the table or
+        /// finds it; Insert then wraps geometries with multi().
         /// </summary>
         bool MultiGeom;
         Exception Erros
@@ -316,8 +316,8 @@ namespace RenleVan.Core.Exportadores
                 using (NpgsqlCommand cmd = con.CreateCommand())
                 {
 
-                    // The name is lower-cased once here, and the same form is later passed as the
-                    // @tabela parameter to AddGeometryColumn and used in the index name.
+                    // The name is lower-cased once here, and the same form is later passed (split
+                    // into schema and table) to AddGeometryColumn and used in the index name.
                     NomeTabela = NomeTabela.ToLower();
                     bool n_existe = false;
 
@@ -334,6 +334,14 @@ namespace RenleVan.Core.Exportadores
                     catch (NpgsqlException )
                     {
                         n_existe = true;
+                    }
+                    if (!n_existe)
+                    {
+                        // An existing table (e.g. from an earlier export) keeps the type of its geom
+                        // column: a MULTI one needs the rows wrapped with multi().
+                        cmd.CommandText = "select type from geometry_columns where f_geometry_column='geom' and format('%I.%I', f_table_schema, f_table_name)::regclass = @tabela::regclass";
+                        cmd.Parameters.AddWithValue("@tabela", NomeTabelaSql(NomeTabela));
+                        MultiGeom = Convert.ToString(cmd.ExecuteScalar()).StartsWith("MULTI");
                     }
                     if (dados.LyrOrigem.DataSourceVS.CoordinateSystem != null)
                     {
@@ -420,7 +428,7 @@ namespace RenleVan.Core.Exportadores
                                 }
                                 else if (dc.DataType == typeof(DateTime))
                                 {
-                                    oid = oid + " Datetime";
+                                    oid = oid + " timestamp";
                                 }
                                 else
                                 {
@@ -474,11 +482,13 @@ namespace RenleVan.Core.Exportadores
                         // sets it to false.
                         MultiGeom = gtype.StartsWith("MULTI");
                         cmd.Parameters.Clear();
-                        // An empty schema argument lets AddGeometryColumn resolve the table
-                        // through the search path.
-                        cmd.CommandText = "SELECT AddGeometryColumn('',@tabela,'geom'," + InsertSRID + ",'" +
+                        // A name with a schema prefix gives the schema and the table; an empty
+                        // schema argument lets AddGeometryColumn use the current schema.
+                        string[] partes = NomeTabela.Split('.');
+                        cmd.CommandText = "SELECT AddGeometryColumn(@esquema,@tabela,'geom'," + InsertSRID + ",'" +
                                          gtype + "',2);";
-                        cmd.Parameters.AddWithValue("@tabela", NomeTabela);
+                        cmd.Parameters.AddWithValue("@esquema", partes.Length > 1 ? partes[0] : "");
+                        cmd.Parameters.AddWithValue("@tabela", partes[partes.Length - 1]);
                         cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
 

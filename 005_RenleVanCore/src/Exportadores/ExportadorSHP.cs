@@ -53,8 +53,8 @@ namespace RenleVan.Core.Exportadores
             OSGeo.OGR.Layer layer = null;
             OSGeo.OGR.DataSource dataSource = null;
 
-            // The cast yields null when app is not IApplicationUI2, and then the status bar calls
-            // fail when Progress is null.
+            // The cast yields null when app is not IApplicationUI2; then, without Progress, no
+            // progress is shown.
             IApplicationUI2 app = dados.app as IApplicationUI2;
             try
             {
@@ -63,7 +63,7 @@ namespace RenleVan.Core.Exportadores
                     dados.Progress.Value = 0;
                     dados.Progress.Refresh();
                 }
-                else
+                else if (app != null)
                 {
                     app.MostraStatusProgressBar(true);
                 }
@@ -229,7 +229,7 @@ namespace RenleVan.Core.Exportadores
                         // straight to the row number.
                         dados.Progress.Maximum = dt.Rows.Count;
                     }
-                    else
+                    else if (app != null)
                     {
                         app.SetStatusProgressBarMax(dt.Rows.Count);
                     }
@@ -251,7 +251,7 @@ namespace RenleVan.Core.Exportadores
                             dados.Progress.Value = numRow;
                             dados.Progress.Refresh();
                         }
-                        else
+                        else if (app != null)
                         {
                             app.SetStatusProgressBarPosition(numRow);
                         }
@@ -271,7 +271,7 @@ namespace RenleVan.Core.Exportadores
                     dados.Progress.Value = dados.Progress.Maximum;
                     dados.Progress.Refresh();
                 }
-                else
+                else if (app != null)
                 {
                     app.MostraStatusProgressBar(false);
                 }

@@ -208,9 +208,11 @@ namespace RenleVan.Core.Exportadores
                 //PREENCHE PARAMETROS
                 valores = "@geom";
                 cmd.Parameters.AddWithValue(valores, SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(dr.Geometry));
-                // The geometry is sent as WKB and built on the server with SRID 0. MakeValid
-                // repairs invalid shapes so the insert is not rejected.
-                string geom = "geometry::STGeomFromWKB(" + valores + ", 0).MakeValid()";
+                // The geometry is sent as WKB and built on the server with the layer's SRID, the
+                // one registered in geometry_columns (0 for a layer without one, -1, since SQL
+                // Server takes no negative SRID). MakeValid repairs invalid shapes so the insert
+                // is not rejected.
+                string geom = "geometry::STGeomFromWKB(" + valores + ", " + Math.Max(SRID, 0) + ").MakeValid()";
 
                 foreach (DataColumn column in dr.Table.Columns)
                 {
@@ -371,9 +373,9 @@ namespace RenleVan.Core.Exportadores
                 cmd.Parameters.AddWithValue("@GEOMETRY_TYPE", tipo);
                 cmd.Parameters.AddWithValue("@SRID", dados.LyrOrigem.SRID);
 
-                // Removes an earlier entry with the same name, type and SRID so the unique index
-                // does not reject the insert.
-                cmd.CommandText = "delete from geometry_columns where TABLE_NAME=@TABLE_NAME and GEOMETRY_TYPE=@GEOMETRY_TYPE and SRID=@SRID";
+                // Removes any earlier entry of the table's column (whatever its type and SRID) so
+                // the unique index does not reject the insert.
+                cmd.CommandText = "delete from geometry_columns where TABLE_SCHEMA='dbo' and TABLE_NAME=@TABLE_NAME and geometry_column='geom'";
                 cmd.ExecuteNonQuery();
 
 
@@ -461,17 +463,19 @@ namespace RenleVan.Core.Exportadores
         }
 
         /// <summary>
-        /// Builds a Udt parameter named after this exporter's display name. The WKB is parsed
-        /// before the null check.
+        /// Builds the @geom Udt parameter; a null geometry gives DBNull.
         /// </summary>
         public IDbDataParameter CriaParametro(SqlCommand scmd, Geometry valor)
         {
-            SqlGeometry geom;
-            byte[] blob = SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(valor);
-            SqlBytes x = new SqlBytes(blob);
-            geom = SqlGeometry.STGeomFromWKB(x, 0);
+            SqlGeometry geom = null;
+            if (valor != null)
+            {
+                byte[] blob = SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(valor);
+                SqlBytes x = new SqlBytes(blob);
+                geom = SqlGeometry.STGeomFromWKB(x, 0);
+            }
 
-            SqlParameter param = scmd.Parameters.Add("@" + nome, SqlDbType.Udt);
+            SqlParameter param = scmd.Parameters.Add("@geom", SqlDbType.Udt);
             param.Size = 1;
             param.UdtTypeName = "Geometry";
             if (valor == null)

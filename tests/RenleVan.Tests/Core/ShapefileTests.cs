@@ -157,6 +157,11 @@ namespace RenleVan.Tests.Core
             // dates come back as text (only string, int and double keep their type)
             Assert.Equal(new DateTime(2020, 1, 3), Convert.ToDateTime(r["DATA"]));
             Assert.Contains("Portugal_TM06", copia.CoordinateSystem.Name);
+
+            // without a progress bar, nor the program's status bar, it exports all the same
+            dados.Progress = null;
+            dados.LyrInfoDestino = new VSShapeFileLayerInfo(Path.Combine(NewDir(Path.Combine(Dir, "sem_barra")), "copia.shp"));
+            Assert.True(Run(() => dados.Executa()));
         }
 
         [Fact]

@@ -22,6 +22,9 @@ namespace RenleVan.Tests.Db
             if (nome == "MySQL")   // the first export into the database makes geometry_columns
                 Servidor.Exec(new MySql.Data.MySqlClient.MySqlConnection(s.ConStr), "drop table geometry_columns");
             string shp = Servidor.Shapefile("exportados");
+            // again into the table the first export made (its rows replaced), and into a new table named with its schema
+            string[] tabelas = nome == "PostGIS" ? new[] { "exportados", "exportados", "public.copia" } : new[] { "exportados", "exportados" };
+            int n = 0;
             List<string> mensagens = new List<string>();
             string resumo = null;
             Programa((app, mapa) =>
@@ -29,7 +32,8 @@ namespace RenleVan.Tests.Db
                 // the shapefile provider does not read the SRID from the .prj; the database exporters write the layer's
                 Adiciona(mapa, shp).SRID = 3763;
                 app.ActualizaEstadoInterface();
-                Clica(app, Comando<cmdExportarLayer>(app));
+                foreach (string t in tabelas)
+                    Clica(app, Comando<cmdExportarLayer>(app));
             }, DadosTests.Responde(mensagens, w => resumo = DadosTests.Exporta(w, s.Exportador.nome, Mensagens.Todos, null), outro: f =>
             {
                 if (!(f is FrmDestinoBD))
@@ -37,11 +41,12 @@ namespace RenleVan.Tests.Db
                 string[] rotulos = { "Servidor", "Porta", "Base de dados", "Utilizador", "Palavra-passe" };
                 for (int i = 0; i < rotulos.Length; i++)
                     DadosTests.Campo(f, rotulos[i]).Text = s.Destino[i];
+                DadosTests.Campo(f, "Tabela").Text = tabelas[n++];
                 ((Button)f.AcceptButton).PerformClick();
                 return true;
             }));
 
-            Assert.Equal(new[] { Mensagens.EscolherFicheiroExportarLayer }, mensagens);
+            Assert.Equal(tabelas.Select(t => Mensagens.EscolherFicheiroExportarLayer), mensagens);
             Assert.Contains("Resultado: " + Mensagens.Concluido, resumo);
             IVSLayerInfo2 info = VSDBFactory.Listar(s.Tipo + ":" + s.ConStr).Single(i => i.TableName == "exportados");
             Assert.Equal("oid.geom", info.PkColumnName + "." + info.GeometryColumnName);
@@ -50,9 +55,11 @@ namespace RenleVan.Tests.Db
             SharpMap.Data.FeatureDataSet ds = new SharpMap.Data.FeatureDataSet();
             p.ExecuteIntersectionQuery(p.GetExtents(), ds);   // as the map draws it
             Assert.Equal("d=4@40,40;e=5@50,50", Servidor.Texto(ds.Tables[0]));
-            Assert.Equal(new[] { "nome", "valor" }, p.GetNewTable().Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName).Where(c => c != "oid" && c != "geom"));
+            Assert.Equal(new[] { "nome", "valor", "data" }, p.GetNewTable().Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName).Where(c => c != "oid" && c != "geom"));
             Assert.Equal(3763, info.SRID);
             Assert.Equal("ETRS89 / Portugal TM06", p.CoordinateSystem.Name);
+            if (nome == "PostGIS")
+                Assert.Equal("d=4@40,40;e=5@50,50", Servidor.Texto(VSDBFactory.Listar(s.Tipo + ":" + s.ConStr).Single(i => i.TableName == "copia").CreateDataSource().ExecuteSelect("", "").Tables[0]));
         }
 
         [Fact]

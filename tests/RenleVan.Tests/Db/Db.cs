@@ -163,7 +163,7 @@ namespace RenleVan.Tests.Db
                 + (r.Geometry == null ? "null" : r.Geometry.GetBoundingBox().Min.X + "," + r.Geometry.GetBoundingBox().Min.Y)).OrderBy(x => x));
         }
 
-        /// <summary>Makes nome.shp (fields nome, valor; points d@40,40 and e@50,50; EPSG:3763) in a new temp folder.</summary>
+        /// <summary>Makes nome.shp (fields nome, valor, data; points d@40,40 and e@50,50; EPSG:3763) in a new temp folder.</summary>
         public static string Shapefile(string nome)
         {
             string dir = Path.Combine(Path.GetTempPath(), "renlevan_db_" + Guid.NewGuid().ToString("N"));
@@ -175,11 +175,13 @@ namespace RenleVan.Tests.Db
                 OSGeo.OGR.Layer l = ds.CreateLayer(nome, srs, wkbGeometryType.wkbPoint, null);
                 l.CreateField(new FieldDefn("nome", FieldType.OFTString), 1);
                 l.CreateField(new FieldDefn("valor", FieldType.OFTInteger), 1);
+                l.CreateField(new FieldDefn("data", FieldType.OFTDate), 1);
                 foreach (int i in new[] { 4, 5 })
                 {
                     Feature f = new Feature(l.GetLayerDefn());
                     f.SetField(0, ((char)('a' + i - 1)).ToString());
                     f.SetField(1, i);
+                    f.SetField(2, "2020-01-0" + i);
                     f.SetGeometry(Core.CoreTest.OgrGeometry("POINT (" + i * 10 + " " + i * 10 + ")"));
                     l.CreateFeature(f);
                 }
