@@ -103,6 +103,9 @@ namespace RenleVan.Core.Layers
 
             }
             catch (Exception) { }
+            finally {
+                prov.Close();
+            }
 
             // Column order is name, geometry type, extent, coordinate system.
             String[] items = new String[] { LayerName, text2, text1, text3 };

@@ -268,6 +268,8 @@ namespace RenleVan.Core.Layers
             double maxX = brShapeIndex.ReadDouble();
             double maxY = brShapeIndex.ReadDouble();
             _Envelope = new BoundingBox(minX, minY, maxX, maxY);
+            // Open reads the index through streams of its own, which Close closes.
+            brShapeIndex.Close();
         }
 
         /// <summary>
@@ -621,7 +623,7 @@ namespace RenleVan.Core.Layers
                     if (fdr != null)
                         if (FilterDelegate == null || FilterDelegate(fdr))
                         {
-                            if (fdr.Geometry.GetBoundingBox().Intersects(bbox)) //Só temos de testar as geometrias lidas do SHP. Os editados passaram já um teste de Intersection.
+                            if (fdr.Geometry != null && fdr.Geometry.GetBoundingBox().Intersects(bbox)) //Só temos de testar as geometrias lidas do SHP. Os editados passaram já um teste de Intersection.
                                 ft.AddRow(fdr);
                         }
                 }
@@ -1360,7 +1362,10 @@ namespace RenleVan.Core.Layers
                     }
                 }
                 else
+                {
                     fastfiltroWhere = null;
+                    fastFiltroWhereClause = "";
+                }
                 
                 Collection<long> Ids = tree.Search(bbox);
                 fastCollection = null;
@@ -1487,7 +1492,8 @@ namespace RenleVan.Core.Layers
                             fci.FillRow(dr);
                             fastCollection[(int)fastFeatureActual] = 0xFFFFFFFF;
                         }
-
+                        else
+                            return false;
                     }
                     else
                     {
@@ -1501,7 +1507,7 @@ namespace RenleVan.Core.Layers
                 }
 
 
-                if (FilterDelegate == null || FilterDelegate(dr))
+                if ((FilterDelegate == null || FilterDelegate(dr)) && (fastfiltroWhere == null || fastfiltroWhere.FuncaoQuery(dr)))
                     return true;
             }
             else

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -86,6 +87,25 @@ namespace RenleVan.Tests.Core
 
             Assert.Equal(new[] { "f2" }, Names(Query(p, new BoundingBox(4, 4, 6, 6))));
             Assert.Equal(new[] { "f0", "f2" }, Names(Query(p, new BoundingBox(0, 0, 6, 6))));
+
+            // an index written before the file lost that geometry elsewhere still lists the record
+            string antes = Shapefile(NewDir(Path.Combine(Dir, "antes")), "buracos", wkbGeometryType.wkbPoint, "POINT(1 1)", "POINT(3 3)", "POINT(5 5)");
+            Open(antes).DataSource.Close();
+            File.Copy(antes + ".sidx", shp + ".sidx", true);
+            Assert.Equal(new[] { "f0", "f2" }, Names(Query(Open(shp).DataSourceVS, new BoundingBox(0, 0, 6, 6))));
+        }
+
+        [Fact]
+        public void ListingOrClosingAShapefileLeavesItsFilesFree()
+        {
+            string shp = Squares(Dir);
+
+            // as the explorer lists the folder, then a layer opened and closed
+            new VSShapeFileLayerInfo(shp).GetExplorerItem(null);
+            Open(shp).DataSource.Close();
+
+            foreach (string ext in new[] { ".shp", ".shx", ".dbf" })
+                File.Open(Path.ChangeExtension(shp, ext), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
         }
 
         [Fact]
@@ -108,6 +128,28 @@ namespace RenleVan.Tests.Core
             });
             Assert.Equal(new[] { "f0", "f2" }, seleccionados);
             Assert.Equal(new[] { "f2" }, Run(() => Names(p.ExecuteSelect("[NOME] LIKE '%2'", "").Tables[0])));
+        }
+
+        [Fact]
+        public void FastQueryServesEachFeatureOnceAndKeepsToItsWhereClause()
+        {
+            IVSVectorLayer layer = Open(Squares(Dir));
+            VSShapeFileProvider3 p = (VSShapeFileProvider3)layer.DataSourceVS;
+            p.GetFeature(0);
+
+            // the first pass serves what is cached (f0), the second reads the rest from the file
+            Func<string, string[]> fast = where =>
+            {
+                Assert.True(p.FastExecuteIntersectionQuery(null, where, "", layer.Envelope));
+                FeatureDataRow dr = p.GetNewTable().NewRow();
+                List<string> nomes = new List<string>();
+                while (p.FastRead(dr))
+                    nomes.Add((string)dr["NOME"]);
+                p.FastCloseQuery();
+                return nomes.ToArray();
+            };
+            Assert.Equal(new[] { "f0", "f1", "f2" }, fast(""));
+            Assert.Equal(new[] { "f1", "f2" }, Run(() => fast("[POP] > 0")));
         }
 
         [Fact]
