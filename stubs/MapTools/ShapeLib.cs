@@ -134,6 +134,17 @@ namespace MapTools
         }
 
         /// <summary>
+        /// Frees an SHPObject* from SHPReadObject or SHPCreateObject.
+        /// </summary>
+        public static void SHPDestroyObject(IntPtr psObject)
+        {
+            if (psObject != IntPtr.Zero)
+            {
+                Native.SHPDestroyObject(psObject);
+            }
+        }
+
+        /// <summary>
         /// Builds a native SHPObject* from the parts and coordinates (the arrays are copied).
         /// Null arrays are allowed: no parts, part types all rings, no Z or M.
         /// </summary>
@@ -165,6 +176,14 @@ namespace MapTools
         {
             CheckHandle(hTree, "hTree");
             Native.SHPTreeTrimExtraNodes(hTree);
+        }
+
+        public static void SHPDestroyTree(IntPtr hTree)
+        {
+            if (hTree != IntPtr.Zero)
+            {
+                Native.SHPDestroyTree(hTree);
+            }
         }
 
         /// <summary>
@@ -280,6 +299,52 @@ namespace MapTools
             return DateTime.MinValue;
         }
 
+        /// <summary>
+        /// The writes below return 1 on success and 0 on failure; writing record iShape equal to
+        /// the record count appends a record.
+        /// </summary>
+        public static int DBFWriteIntegerAttribute(IntPtr hDbf, int iShape, int iField, int value)
+        {
+            CheckHandle(hDbf, "hDbf");
+            return Native.DBFWriteIntegerAttribute(hDbf, iShape, iField, value);
+        }
+
+        public static int DBFWriteDoubleAttribute(IntPtr hDbf, int iShape, int iField, double value)
+        {
+            CheckHandle(hDbf, "hDbf");
+            return Native.DBFWriteDoubleAttribute(hDbf, iShape, iField, value);
+        }
+
+        /// <summary>
+        /// The text is encoded as DBFReadStringAttribute decodes it.
+        /// </summary>
+        public static int DBFWriteStringAttribute(IntPtr hDbf, int iShape, int iField, string value)
+        {
+            CheckHandle(hDbf, "hDbf");
+            return Native.DBFWriteStringAttribute(hDbf, iShape, iField, TextEncoding(hDbf).GetBytes(value + "\0"));
+        }
+
+        public static int DBFWriteLogicalAttribute(IntPtr hDbf, int iShape, int iField, bool value)
+        {
+            CheckHandle(hDbf, "hDbf");
+            return Native.DBFWriteLogicalAttribute(hDbf, iShape, iField, (byte)(value ? 'T' : 'F'));
+        }
+
+        /// <summary>
+        /// Written as YYYYMMDD: shapelib formats a date field as a number.
+        /// </summary>
+        public static int DBFWriteDateAttribute(IntPtr hDbf, int iShape, int iField, DateTime value)
+        {
+            CheckHandle(hDbf, "hDbf");
+            return Native.DBFWriteIntegerAttribute(hDbf, iShape, iField, value.Year * 10000 + value.Month * 100 + value.Day);
+        }
+
+        public static int DBFWriteNULLAttribute(IntPtr hDbf, int iShape, int iField)
+        {
+            CheckHandle(hDbf, "hDbf");
+            return Native.DBFWriteNULLAttribute(hDbf, iShape, iField);
+        }
+
         private static void CheckHandle(IntPtr handle, string name)
         {
             if (handle == IntPtr.Zero)
@@ -343,6 +408,12 @@ namespace MapTools
                 int nVertices, double[] padfX, double[] padfY, double[] padfZ, double[] padfM);
 
             [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+            internal static extern void SHPDestroyObject(IntPtr psObject);
+
+            [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+            internal static extern void SHPDestroyTree(IntPtr hTree);
+
+            [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
             internal static extern IntPtr SHPCreateTree(IntPtr hShp, int nDimension, int nMaxDepth, double[] minBounds, double[] maxBounds);
 
             [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
@@ -377,6 +448,21 @@ namespace MapTools
 
             [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
             internal static extern IntPtr DBFGetCodePage(IntPtr hDbf);
+
+            [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+            internal static extern int DBFWriteIntegerAttribute(IntPtr hDbf, int iShape, int iField, int value);
+
+            [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+            internal static extern int DBFWriteDoubleAttribute(IntPtr hDbf, int iShape, int iField, double value);
+
+            [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+            internal static extern int DBFWriteStringAttribute(IntPtr hDbf, int iShape, int iField, byte[] value);
+
+            [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+            internal static extern int DBFWriteLogicalAttribute(IntPtr hDbf, int iShape, int iField, byte value);
+
+            [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+            internal static extern int DBFWriteNULLAttribute(IntPtr hDbf, int iShape, int iField);
         }
     }
 }

@@ -47,7 +47,8 @@ namespace RenleVan.Core.Layers
           IntPtr pointer = ShapeLib.SHPCreateTree(pShp, 2, 0, null, null);
           // Removes empty nodes from the tree before it is searched.
           ShapeLib.SHPTreeTrimExtraNodes(pointer);
-          return pointer;
+          // Kept until Close, so the next Open builds it over the file as it is then.
+          return _pQuadTree = pointer;
         }
         else
           return _pQuadTree;
@@ -161,6 +162,8 @@ namespace RenleVan.Core.Layers
         {
           ShapeLib.SHPClose(pShp);
           ShapeLib.DBFClose(pDbf);
+          ShapeLib.SHPDestroyTree(_pQuadTree);
+          _pQuadTree = IntPtr.Zero;
           _IsOpen = false;
         }
       }
@@ -319,7 +322,7 @@ namespace RenleVan.Core.Layers
           {
             if (_FilterDelegate == null || _FilterDelegate(fdr) == true)
             {
-              if (fdr.Geometry.GetBoundingBox().Intersects(bbox))
+              if (fdr.Geometry != null && fdr.Geometry.GetBoundingBox().Intersects(bbox))
               {
                 features.AddRow(fdr);
               }
@@ -385,7 +388,9 @@ namespace RenleVan.Core.Layers
       var psShape = new ShapeLib.SHPObject();
       Marshal.PtrToStructure(hShape, psShape);
 
-      return ReadGeometryFromShapeLib(psShape);
+      Geometry geometry = ReadGeometryFromShapeLib(psShape);
+      ShapeLib.SHPDestroyObject(hShape);
+      return geometry;
     }
 
     ///<summary>
@@ -581,14 +586,17 @@ namespace RenleVan.Core.Layers
     }
 
     /// <summary>
-    /// Copies a fetched row into dr for the fast cursor.
+    /// Copies a fetched row into dr for the fast cursor. Returns false, leaving dr as it was, for a
+    /// row that FilterDelegate rejects.
     /// </summary>
-    private void GetFeature(long RowID, FeatureDataRow dr)
+    private bool GetFeature(long RowID, FeatureDataRow dr)
     {
       var f = GetFeature(RowID, (FeatureDataTable)null);
+      if (f == null) return false;
       dr.OID = f.OID;
       dr.Geometry = f.Geometry;
       dr.ItemArray = f.ItemArray;
+      return true;
     }
 
     /// <summary>
@@ -617,6 +625,7 @@ namespace RenleVan.Core.Layers
           Marshal.PtrToStructure(hShape, psShape);
           row.OID = RowID;
           row.Geometry = ReadGeometryFromShapeLib(psShape);
+          ShapeLib.SHPDestroyObject(hShape);
           // Column i is read from DBF field i. This relies on GetNewTable creating exactly one
           // column per field, in field order.
           for (var i = 0; i < dtt.Columns.Count; i++)
@@ -652,6 +661,8 @@ namespace RenleVan.Core.Layers
       {
         var adfMinBound = new double[4];
         var adfMaxBound = new double[4];
+        // GravaAlteracoesEmCache leaves the file closed, so it is opened again to read the header.
+        Open();
         ShapeLib.SHPGetInfo(pShp, ref _FeatureCount, ref _tipoShape, adfMinBound, adfMaxBound);
         _Envelope = new BoundingBox(adfMinBound[0], adfMinBound[1], adfMaxBound[0], adfMaxBound[1]);
       }
@@ -1071,15 +1082,13 @@ namespace RenleVan.Core.Layers
       {
         if (fastStringQuery)
         {
-          // Scalar mode walks record numbers 0 to fastFeatureCount - 1 in file order, one per
-          // call.
-          if (fastfiltroWhere != null && fastFeatureActual < fastFeatureCount)
+          // Scalar mode walks record numbers 0 to fastFeatureCount - 1 in file order, one row
+          // per call, passing over the rows the filters reject.
+          while (fastFeatureActual < fastFeatureCount)
           {
-            GetFeature(fastFeatureActual, dr);
-            if (dr != null)
-              if (!fastfiltroWhere.FuncaoQuery(dr))
-                dr = null;
+            bool passa = GetFeature(fastFeatureActual, dr) && (fastfiltroWhere == null || fastfiltroWhere.FuncaoQuery(dr));
             fastFeatureActual++;
+            if (passa) return true;
           }
         }
         else
@@ -1138,8 +1147,7 @@ namespace RenleVan.Core.Layers
         if (campos != null)
         {
           fastStringQuery = true;
-          if (whereClause != "")
-            fastfiltroWhere = CriaScriptQuery(whereClause);
+          fastfiltroWhere = (whereClause != "") ? CriaScriptQuery(whereClause) : null;
           fastFeatureCount = GetFeatureCount();
         }
         else
@@ -1198,8 +1206,10 @@ namespace RenleVan.Core.Layers
           // from the file.
           fastCollection[fastFeatureActual] = int.MaxValue;  //descarta os que estão em cache           
         }
-        if (!SoCache)
-          GetFeature(RowID, dr);
+        // In the cache pass a feature not cached is left for the second pass, and a row the
+        // filter rejects is not served.
+        else if (SoCache || !GetFeature(RowID, dr))
+          return false;
 
         if (dr != null)
           if (FilterDelegate == null || FilterDelegate(dr) == true)
@@ -1485,6 +1495,33 @@ namespace RenleVan.Core.Layers
       return ret;
     }
 
+    /// <summary>
+    /// Writes the row's values to record 'registo' of the .dbf, column i to field i as GetFeature
+    /// reads them. Returns false when a write fails.
+    /// </summary>
+    private bool GravaAtributos(int registo, FeatureDataRow dr)
+    {
+      bool ok = true;
+      for (var i = 0; i < dr.Table.Columns.Count; i++)
+      {
+        Type tipo = dr.Table.Columns[i].DataType;
+        if (dr.IsNull(i)) {
+          ok &= ShapeLib.DBFWriteNULLAttribute(pDbf, registo, i) != 0;
+        } else if (tipo == typeof(bool)) {
+          ok &= ShapeLib.DBFWriteLogicalAttribute(pDbf, registo, i, (bool)dr[i]) != 0;
+        } else if (tipo == typeof(string)) {
+          ok &= ShapeLib.DBFWriteStringAttribute(pDbf, registo, i, (string)dr[i]) != 0;
+        } else if (tipo == typeof(DateTime)) {
+          ok &= ShapeLib.DBFWriteDateAttribute(pDbf, registo, i, (DateTime)dr[i]) != 0;
+        } else if (tipo == typeof(double)) {
+          ok &= ShapeLib.DBFWriteDoubleAttribute(pDbf, registo, i, (double)dr[i]) != 0;
+        } else if (tipo == typeof(int)) {
+          ok &= ShapeLib.DBFWriteIntegerAttribute(pDbf, registo, i, (int)dr[i]) != 0;
+        }
+      }
+      return ok;
+    }
+
     public bool GravaAlteracoesEmCache()
     {
       // Becomes true as soon as any single write succeeds, and a later failure does not reset it.
@@ -1526,9 +1563,10 @@ namespace RenleVan.Core.Layers
                 IntPtr psOBod = CriaShapeObject(dr);
                 if (psOBod != IntPtr.Zero)
                 {
-                  // A shape id of -1 makes ShapeLib append a new record.
+                  // A shape id of -1 makes ShapeLib append a new record, and its attributes go to
+                  // the .dbf record of the same number.
                   int i1 = ShapeLib.SHPWriteObject(pShp, -1, psOBod);
-                  if (i1 >= -1)
+                  if (i1 >= 0 && GravaAtributos(i1, dr))
                     retorno = true;
                 }
                 break;
@@ -1542,7 +1580,7 @@ namespace RenleVan.Core.Layers
                 {
                   // An update overwrites the record whose number is the feature's OID.
                   int i1 = ShapeLib.SHPWriteObject(pShp, (int)dr.OID, psOBod);
-                  if (i1 >= dr.OID)
+                  if (i1 >= dr.OID && GravaAtributos(i1, dr))
                     retorno = true;
                 }
                 break;
