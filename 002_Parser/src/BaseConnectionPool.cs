@@ -24,8 +24,8 @@ namespace Parser
             string msg;
             try {
                 if (con == null) {
-                    // The connection type is picked only when the connection is first created;
-                    // later tipo_bd changes on this pool have no effect.
+                    // The connection type is picked from tipo_bd whenever the connection is created:
+                    // on first use and each time it is found closed.
                     switch (ti.tipo_bd) {
                         case 1: // Oracle
                             con = new OracleConnection("Data Source=" + ti.bd + "; User ID=" + ti.dbc_user + "; Password=" + ti.dbc_pass + ";");
@@ -53,9 +53,10 @@ namespace Parser
                             break;
                     }
                 } else if (con.State.ToString().CompareTo("Closed") == 0) {
-                    // A closed connection gets a SQL Server style connection string rebuilt from
-                    // the current settings, whatever its provider.
-                    con.ConnectionString = "Data Source = " + ti.path_bd + "; User ID =" + ti.dbc_user + "; Password =" + ti.dbc_pass + ";Initial Catalog =" + ti.bd + ";";
+                    // A closed connection (releaseCon disposes it) is made again from the current
+                    // settings, with its provider's connection string.
+                    con = null;
+                    return getCon(ti);
                 }
 
                 return con;

@@ -113,7 +113,7 @@ namespace Parser
         /// </summary>
         public void setNumberFormat(string fmt)
         {
-            fmt_dec.NumberDecimalDigits = fmt.Substring(6, 2).Length;
+            fmt_dec.NumberDecimalDigits = fmt.Substring(6).Length;
             fmt_dec.NumberDecimalSeparator = fmt.Substring(5, 1);
             fmt_dec.NumberGroupSeparator = fmt.Substring(1, 1);
             
@@ -273,7 +273,7 @@ namespace Parser
             if (lookup == null)
                 return "";
             string s =
-            "<select "+(displaySize == null ? "" : "size=\"" + displaySize + "\" ")
+            "<select "+(string.IsNullOrEmpty(displaySize) ? "" : "size=\"" + displaySize + "\" ")
             +"name=\"" + nome + "\" id=\"" + nome + "\" size=\"" + size + "\" " +
             (classe == null ? "" : "class=\"" + classe + "\" ")
             +">\n";
@@ -396,13 +396,14 @@ namespace Parser
             descricao = no.Attributes["descricao"].Value;
             displaySize = no.Attributes["displaySize"].Value;
             formato = no.Attributes["formato"].Value;
-            setFormato(formato);
             isDesc = UtilsTI.LeNoBoolean(no.Attributes["isDesc"].Value);
             isPK = UtilsTI.LeNoBoolean(no.Attributes["isPK"].Value);
             look = UtilsTI.LeNoInt(no.Attributes["look"].Value);
             nome = no.Attributes["nome"].Value;
-            perfil = no.Attributes["perfil"].Value;
+            // GravaProjecto writes a null profile as empty
+            perfil = no.Attributes["perfil"].Value.Length > 0 ? no.Attributes["perfil"].Value : null;
             tipoDados = UtilsTI.LeNoInt(no.Attributes["tipoDados"].Value);
+            setFormato(formato);
             tipoShow = UtilsTI.LeNoInt(no.Attributes["tipoShow"].Value);
             user_visivel = UtilsTI.LeNoBoolean(no.Attributes["user_visivel"].Value);
             visivel = UtilsTI.LeNoBoolean(no.Attributes["visivel"].Value);

@@ -82,7 +82,7 @@ namespace Parser
                     wax.Close();
                 }
             }
-            catch (Exception) { };
+            catch (Exception) { throw; };
         }
 
         public void endDocument()

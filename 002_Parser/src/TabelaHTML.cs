@@ -327,8 +327,8 @@ namespace Parser
                 catch (Exception e)
                 {
                     response.Write("<b>Erro ao actualizar</b>");
-                    response.Write("<br>" + sql);
-                    response.Write("<br>" + e.Message.ToString());
+                    response.Write("<br>" + HttpUtility.HtmlEncode(sql));
+                    response.Write("<br>" + HttpUtility.HtmlEncode(e.Message));
                 }
                 cmd = con.CreateCommand();
                 cmd.CommandText = ti.sql_select + " where " + ti.campoPK.nome + "=" + ti.campoPK.getValorSQL(valPK);
@@ -378,7 +378,7 @@ namespace Parser
                         String val = c.getValorSQL(req.Params[c.nome]);
                         if (c.tipoDados == CampoInfo.TIPO_DATA)
                         {
-                            val = "convert(datetime,'" + (getDateTime(val)[0] + "/" +
+                            val = val.Length == 0 ? "null" : "convert(datetime,'" + (getDateTime(val)[0] + "/" +
                                   getDateTime(val)[1] + "/" +
                                   getDateTime(val)[2]).Replace("'", "''") +
                                   "',105)";
@@ -412,8 +412,8 @@ namespace Parser
                 catch (Exception e)
                 {
                     rsp.Write("<b>Erro ao actualizar</b>");
-                    rsp.Write("<br>" + sql);
-                    rsp.Write("<br>" + e.Message.ToString());
+                    rsp.Write("<br>" + HttpUtility.HtmlEncode(sql));
+                    rsp.Write("<br>" + HttpUtility.HtmlEncode(e.Message));
                 }
                 cmd = con.CreateCommand();
                 cmd.CommandText = ti.sql_select + " where " + ti.campoPK.nome + "=" + ti.campoPK.getValorSQL(valPK);
@@ -546,8 +546,8 @@ namespace Parser
                 catch (Exception e)
                 {
                     rsp.Write("<b>Erro ao inserir</b>");
-                    rsp.Write("<br>" + sql);
-                    rsp.Write("<br>" + e.Message.ToString());
+                    rsp.Write("<br>" + HttpUtility.HtmlEncode(sql));
+                    rsp.Write("<br>" + HttpUtility.HtmlEncode(e.Message));
                 }
                 if (idInserido != null)
                 {
@@ -637,8 +637,8 @@ namespace Parser
                 catch (Exception e)
                 {
                     response.Write("<tr class='lista-cab'><td colspan='2'><b>Erro ao inserir</b></td></tr>\n");
-                    response.Write("<tr class='lista-cab'><td colspan='2'>" + sql + "</td></tr>\n");
-                    response.Write("<tr class='lista-cab'><td colspan='2'>" + e.Message.ToString() + "</td></tr>\n");
+                    response.Write("<tr class='lista-cab'><td colspan='2'>" + HttpUtility.HtmlEncode(sql) + "</td></tr>\n");
+                    response.Write("<tr class='lista-cab'><td colspan='2'>" + HttpUtility.HtmlEncode(e.Message) + "</td></tr>\n");
                 }
                 if (idInserido != null)
                 {
@@ -774,8 +774,8 @@ namespace Parser
                 catch (Exception e)
                 {
                     rsp.Write("<b>Erro ao apagar</b>");
-                    rsp.Write("<br>" + sql);
-                    rsp.Write("<br>" + e.Message.ToString());
+                    rsp.Write("<br>" + HttpUtility.HtmlEncode(sql));
+                    rsp.Write("<br>" + HttpUtility.HtmlEncode(e.Message));
                 }
 
                 rsp.Write("<input class=\"botao\" name=\"\" type=\"button\" onClick=\"window.location='" + urlVoltar + "';\" value=\"Voltar\"><br><br><br>");

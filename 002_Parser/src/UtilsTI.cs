@@ -52,7 +52,7 @@ namespace Parser
             int indexNome = schema.Columns.IndexOf("ColumnName");
             int indexIsKey = schema.Columns.IndexOf("IsKey");
             int indexTipoDados = schema.Columns.IndexOf("DataType");
-            StreamWriter wr = new StreamWriter(dirXML + "/" + nome + ".xml");
+            StreamWriter wr = new StreamWriter(dirXML + "/" + nome + ".xml", false, System.Text.Encoding.GetEncoding(Encoding));
             wr.WriteLine("<?xml version=\"1.0\" encoding=\""+Encoding+"\"?>");
 
             wr.WriteLine("<tabela\n" +
@@ -143,10 +143,10 @@ namespace Parser
 
         public static bool ValidaTI(TabelaInfo ti, IDbConnection con)
         {
+            IDataReader reader = null;
             try
             {
                 IDbCommand command = null;
-                IDataReader reader = null;
                 if (con.State != ConnectionState.Open)
                     con.Open();
 
@@ -199,6 +199,10 @@ namespace Parser
             catch (Exception)
             {
                 return false;
+            }
+            finally
+            {
+                if (reader != null) reader.Close();
             }
             return true;
          

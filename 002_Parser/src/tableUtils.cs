@@ -22,6 +22,7 @@ namespace Parser
             dgc.DataNavigateUrlField = campo_id;
             dgc.DataTextFormatString = "{0:c}";
             dgc.HeaderStyle.CssClass = "topo";
+            dg.Columns.Add(dgc);
             for (int i = 0; i < ti.campos.Count; i++)
             {
                 CampoInfo c = ti.campos[i];
@@ -114,6 +115,7 @@ namespace Parser
             }
             catch (System.Exception)
             {
+                throw;
             }
             finally
             {
