@@ -102,10 +102,10 @@ namespace RenleVan.Base
       catch (Exception e)
       {
         // After MAX_CONNECTIONS failed attempts the error is shown once and null (default) is
-        // returned; retryCount stays at the limit, so later calls return null at once until a
-        // success resets it.
-        if (retryCount == MAX_CONNECTIONS)
+        // returned; retryCount is reset, so the next call tries again.
+        if (retryCount == MAX_CONNECTIONS - 1)
         {
+          retryCount = 0;
           FrmException.Show("Erro ao obter connection:", e);
           return default(T);
         }

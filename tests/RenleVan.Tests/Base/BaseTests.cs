@@ -66,7 +66,28 @@ namespace RenleVan.Tests.Base
         }
 
         [Fact]
+        public void ConnectionManagerShowsFailureAndConnectsLater()
+        {
+            // no connection string yet: every attempt fails and the error is shown
+            ConnectionManager<SqliteConnection> cm = new ConnectionManager<SqliteConnection>();
+            SqliteConnection con = null;
+            Assert.StartsWith("Exception - Erro ao obter connection", Fecha(() => con = cm.GetConnection()));
+            Assert.Null(con);
+
+            cm.Init("Data Source=:memory:");
+            con = cm.GetConnection();
+            Assert.Equal(ConnectionState.Open, con.State);
+            cm.ReleaseConnection(con);
+        }
+
+        [Fact]
         public void ExceptionDialogOpensAndCloses()
+        {
+            Assert.StartsWith("Exception - teste|falhou", Fecha(() => FrmException.Show("teste", new InvalidOperationException("falhou"))));
+        }
+
+        /// <summary>Runs job, closing the first dialog it shows; returns that dialog's title and message.</summary>
+        static string Fecha(Action job)
         {
             string shown = null;
             Timer t = new Timer { Interval = 200 };
@@ -79,8 +100,9 @@ namespace RenleVan.Tests.Base
                 f.Close();
             };
             t.Start();
-            FrmException.Show("teste", new InvalidOperationException("falhou"));
-            Assert.StartsWith("Exception - teste|falhou", shown);
+            job();
+            t.Dispose();
+            return shown;
         }
     }
 }
