@@ -165,7 +165,7 @@ namespace Parser
                 s = "0";
             }
             else
-                s = aspas + val + aspas;
+                s = aspas + val.Replace("'", "''") + aspas;
             return s;
 		}
 		

@@ -193,14 +193,14 @@ namespace RenleVan.Tests.Parser
             nome.setAspas("'");
             ti.campos.AddRange(new[] { id, nome, data });
             id.isPK = true;
-            HttpRequest req = new HttpRequest("", "http://localhost/edita.aspx", "nome=Silva+%26+Filhos+<1990>&data=");
+            HttpRequest req = new HttpRequest("", "http://localhost/edita.aspx", "nome=Silva+%26+D'Avila+<1990>&data=");
             string[] paginas = {
                 Pagina(rsp => TabelaHTML.doUpdate(req, rsp, ti, "1", "lista.aspx", false)),
                 Pagina(rsp => TabelaHTML.doUpdate(req, rsp, ti, "1", "lista.aspx")),
                 Pagina(rsp => TabelaHTML.doInsert(req, rsp, ti, "lista.aspx")) };
             foreach (string pagina in paginas)
             {
-                Assert.Contains("Silva &amp; Filhos &lt;1990&gt;", pagina);
+                Assert.Contains("Silva &amp; D&#39;&#39;Avila &lt;1990&gt;", pagina);   // the quote doubled in the SQL
                 Assert.DoesNotContain("<1990>", pagina);
             }
             // an empty date is written as null
