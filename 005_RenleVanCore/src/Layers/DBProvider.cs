@@ -219,6 +219,7 @@ namespace RenleVan.Core.Layers
         private string _FeatureIDFilterClause = null;
         public void SetFeatureIDFilter(List<int> filtro)
         {
+            _FeatureIDFilterClause = null;
             if (filtro.Count > 0)
             {
                 foreach (int i in filtro)
@@ -242,6 +243,7 @@ namespace RenleVan.Core.Layers
                     {
                         using (IDbCommand cmd = con.CreateCommand())
                         {
+                            int coordsys = this.SRID;
                             cmd.CommandText = GetOpenSQL_1();
                             try
                             {
@@ -249,7 +251,7 @@ namespace RenleVan.Core.Layers
                                 {
                                     if (dr.Read())
                                     {
-                                        int coordsys = dr.GetInt32(0);
+                                        coordsys = dr.GetInt32(0);
                                         string geom_type = dr.GetString(1);
                                         if (_TipoGeometria == OSGeo.OGR.wkbGeometryType.wkbNone && !string.IsNullOrEmpty(geom_type))
                                         {
@@ -271,7 +273,7 @@ namespace RenleVan.Core.Layers
                                 {
                                     if (dr.Read())
                                     {
-                                        int coordsys = dr.GetInt32(0);
+                                        coordsys = dr.GetInt32(0);
                                         _CoordinateSystem = RenleVan.Core.SRID.SRID.GetCoordinateSystem(coordsys);
                                     }
                                 }
@@ -284,7 +286,7 @@ namespace RenleVan.Core.Layers
                                 {
                                     using (IDbCommand cmd2 = con.CreateCommand())
                                     {
-                                        cmd2.CommandText = "select srtext from spatial_ref_sys where srid=" + this.SRID;
+                                        cmd2.CommandText = "select srtext from spatial_ref_sys where srid=" + coordsys;
                                         using (IDataReader dr2 = cmd2.ExecuteReader())
                                         {
                                             if (dr2.Read())
@@ -636,6 +638,9 @@ namespace RenleVan.Core.Layers
                         {
                             FeatureDataRow fdr = dt.NewRow();
                             long oid = oid32 ? dr.GetInt32(idxObjIdColumn) : dr.GetInt64(idxObjIdColumn);
+                            // An edited feature comes from the edit list below, a deleted one not at all.
+                            if (_Cache.ListaEditados.ContainsKey(oid))
+                                continue;
                             if (_Cache.containsKey(oid))
                             {
                                 _Cache.get(oid).FillRow(fdr);
@@ -885,9 +890,12 @@ namespace RenleVan.Core.Layers
             {
                 if (fastConn != null && fastReader != null)
                 {
-                    if (fastReader.Read())
+                    while (!retorna && fastReader.Read())
                     {
                         long oid = fastoid32 ? fastReader.GetInt32(fastidxObjIdColumn) : fastReader.GetInt64(fastidxObjIdColumn);
+                        // An edited feature comes from the edit list below, a deleted one not at all.
+                        if (_Cache.ListaEditados.ContainsKey(oid))
+                            continue;
                         if (_Cache.containsKey(oid))
                         {
                             _Cache.get(oid).FillRow(fdr);
@@ -916,7 +924,7 @@ namespace RenleVan.Core.Layers
                         FeatureCacheItem item = fastCacheEnum.Current.Value;
                         if (item.status != FeatureCacheItem.OperacaoEdicao.Delete)
                         {
-                            if (fastBbox == null || (item.Geometry.GetBoundingBox().Intersects(fastBbox)))
+                            if (fastBbox == null || (item.Geometry != null && item.Geometry.GetBoundingBox().Intersects(fastBbox)))
                             {
                                 item.FillRow(fdr);
                                 retorna = true;
@@ -1046,6 +1054,8 @@ namespace RenleVan.Core.Layers
             }
             fastConn = null;
             fastReader = null;
+            fastFDT = null;
+            fastreferencia = null;
             fastBbox = null;
 
             return result;
@@ -1093,7 +1103,11 @@ namespace RenleVan.Core.Layers
             bool bFoundByID = FastRead(fdr, false);
             if (bFoundByID)
             {
-                wkb = (byte[])fastReader.GetValue(fastidxShape);
+                // an edited feature's geometry is the cached one, and the reader may be past its rows
+                if (_Cache.ListaEditados.ContainsKey(fdr.OID))
+                    wkb = fdr.Geometry != null ? fdr.Geometry.AsBinary() : null;
+                else
+                    wkb = (byte[])fastReader.GetValue(fastidxShape);
             }
             else
             {

@@ -51,7 +51,7 @@ namespace RenleVan.Core.Layers
 
         protected override string GetIntersectGeomExpression(SharpMap.Geometries.Geometry geom)
         {
-            string s = GeometryColumn + ".STIntersects(geometry::STGeomFromText('" +
+            string s = "ST_Intersects(" + GeometryColumn + ", GeomFromText('" +
                 geom.AsText() + "', " + this.SRID + "))";
             return s;
         }
@@ -67,7 +67,7 @@ namespace RenleVan.Core.Layers
         /// </summary>
         protected override string GetBoxFilterStr(SharpMap.Geometries.BoundingBox bbox)
         {
-            string whereClause1 = "MBRIntersects(" + this.GeometryColumn + ",GeomFromText('Polygon(({0} {1}, {2} {3},{0} {1}))'))";
+            string whereClause1 = "MBRIntersects(" + this.GeometryColumn + ",GeomFromText('Polygon(({0} {1}, {2} {1}, {2} {3}, {0} {3},{0} {1}))'))";
 
             string s=string.Format(whereClause1, bbox.Min.X.ToString(SharpMap.Map.numberFormat_EnUS),
                    bbox.Min.Y.ToString(SharpMap.Map.numberFormat_EnUS),

@@ -10,8 +10,8 @@ using Npgsql;
 namespace RenleVan.Core.Layers
 {
     /// <summary>
-    /// Describes one PostGIS geometry table as a map layer. Schema and SRID are set only by the
-    /// six-argument constructor or Init, so they stay empty and 0 otherwise.
+    /// Describes one PostGIS geometry table as a map layer. Schema and SRID are set by the
+    /// six-argument constructor, Init or a saved project, so they stay empty and 0 otherwise.
     /// </summary>
     public class VSPostGISLayerInfo : IVSLayerInfo2
     {
@@ -74,10 +74,6 @@ namespace RenleVan.Core.Layers
             return provider;
         }
 
-        /// <summary>
-        /// Schema and SRID are not written, so a layer reloaded by CarregaProjecto has an empty
-        /// schema and SRID 0.
-        /// </summary>
         public void GravaProjecto(System.Xml.XmlWriter wr, IVSVectorLayer layer)
         {
             wr.WriteStartElement("LayerInfo");
@@ -86,6 +82,8 @@ namespace RenleVan.Core.Layers
             wr.WriteAttributeString("LayerName", _LayerName);
             wr.WriteAttributeString("OIDColumn", _oidColumn);
             wr.WriteAttributeString("GeometryColumn", _geomColumn);
+            wr.WriteAttributeString("Schema", _schema);
+            wr.WriteAttributeString("SRID", _srid.ToString());
             wr.WriteEndElement();
         }
 
@@ -94,20 +92,23 @@ namespace RenleVan.Core.Layers
 
         public bool CarregaProjecto(System.Xml.XmlNode childnode, IApplicationUI app)
         {
-            // A missing attribute makes the indexer return null and this line throw. When the
-            // method does return, the result is always true.
+            // A missing attribute makes the indexer return null and this line throw, but for Schema
+            // and SRID, which older projects lack. When the method does return, the result is
+            // always true.
             _dbConStr = childnode.Attributes["DbConStr"].Value;
             _LayerName = childnode.Attributes["LayerName"].Value;
             _oidColumn = childnode.Attributes["OIDColumn"].Value;
             _geomColumn = childnode.Attributes["GeometryColumn"].Value;
+            _schema = childnode.Attributes["Schema"] != null ? childnode.Attributes["Schema"].Value : "";
+            _srid = childnode.Attributes["SRID"] != null ? Base.Utils.LeNoInt(childnode.Attributes["SRID"].Value) : 0;
 
             return true;
         }
         
         /// <summary>
         /// Lists every entry in geometry_columns reachable through this instance's connection
-        /// string. The coalesce falls back to the table's first column when key_column_usage has no
-        /// match for the table.
+        /// string. The coalesce falls back to the table's first column when the table has no
+        /// primary key.
         /// </summary>
         public List<IVSLayerInfo2> Listar()
         {
@@ -122,8 +123,9 @@ namespace RenleVan.Core.Layers
                     con.Open();
                     cmd = con.CreateCommand();
                     string se = "select gc.f_table_schema, gc.f_table_name, gc.f_geometry_column, coalesce(kcu.column_name,c.column_name) as column_name,gc.srid  from geometry_columns gc ";
-                    se += " left join information_schema.key_column_usage kcu on gc.f_table_name = kcu.table_name";
-                    se += " left join information_schema.columns c on gc.f_table_name = c.table_name";
+                    se += " left join (information_schema.key_column_usage kcu join information_schema.table_constraints tc on tc.constraint_schema = kcu.constraint_schema and tc.constraint_name = kcu.constraint_name and tc.constraint_type = 'PRIMARY KEY')";
+                    se += " on gc.f_table_schema = kcu.table_schema and gc.f_table_name = kcu.table_name";
+                    se += " left join information_schema.columns c on gc.f_table_schema = c.table_schema and gc.f_table_name = c.table_name";
                     se += " where c.ordinal_position=1";
                     se += " order by f_table_name";
 

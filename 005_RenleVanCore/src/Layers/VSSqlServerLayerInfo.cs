@@ -89,7 +89,7 @@ namespace RenleVan.Core.Layers
 
         /// <summary>
         /// The provider gets the SRID from this object, not from the database, so a layer restored
-        /// from a project starts with SRID 0 unless Init or a constructor set it.
+        /// from a project without one starts with SRID 0 unless Init or a constructor set it.
         /// </summary>
         public IVSProvider CreateDataSource()
         {
@@ -100,8 +100,7 @@ namespace RenleVan.Core.Layers
         }
 
         /// <summary>
-        /// Only the connection, layer name and key and geometry columns are written; schema and
-        /// SRID are not, so they are lost on reload.
+        /// Writes the connection, layer name, key and geometry columns, schema and SRID.
         /// </summary>
         public void GravaProjecto(XmlWriter wr, IVSVectorLayer layer)
         {
@@ -111,12 +110,15 @@ namespace RenleVan.Core.Layers
             wr.WriteAttributeString("LayerName", _LayerName);
             wr.WriteAttributeString("OIDColumn", _oidColumn);
             wr.WriteAttributeString("GeometryColumn", _geomColumn);
+            wr.WriteAttributeString("Schema", _schema);
+            wr.WriteAttributeString("SRID", _SRID.ToString());
             wr.WriteEndElement();
         }
 
         /// <summary>
-        /// Each attribute is read without a null check, so a LayerInfo element missing any of the
-        /// four attributes throws instead of returning false.
+        /// The first four attributes are read without a null check, so a LayerInfo element missing
+        /// any of them throws instead of returning false; a project without Schema or SRID gives ""
+        /// and 0.
         /// </summary>
         public bool CarregaProjecto(XmlNode childnode, IApplicationUI app)
         {
@@ -124,6 +126,8 @@ namespace RenleVan.Core.Layers
             _LayerName = childnode.Attributes["LayerName"].Value;
             _oidColumn = childnode.Attributes["OIDColumn"].Value;
             _geomColumn = childnode.Attributes["GeometryColumn"].Value;
+            _schema = childnode.Attributes["Schema"] != null ? childnode.Attributes["Schema"].Value : "";
+            _SRID = childnode.Attributes["SRID"] != null ? RenleVan.Base.Utils.LeNoInt(childnode.Attributes["SRID"].Value) : 0;
 
             return true;
         }

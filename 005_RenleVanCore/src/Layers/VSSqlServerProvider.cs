@@ -192,6 +192,7 @@ namespace RenleVan.Core.Layers
         private string _FeatureIDFilterClause = null;
         public void SetFeatureIDFilter(List<int> filtro)
         {
+            _FeatureIDFilterClause = null;
             if (filtro.Count > 0)
             {
                 foreach (int i in filtro)
@@ -286,7 +287,7 @@ namespace RenleVan.Core.Layers
                 {
                     if (dr[0] != DBNull.Value)
                     {
-                        long oid = (long)dr[0];
+                        long oid = Convert.ToInt64(dr[0]);
                         objectlist.Add(oid);
                     }
                 }
@@ -459,6 +460,9 @@ namespace RenleVan.Core.Layers
                 {
                     FeatureDataRow fdr = dt.NewRow();
                     long fid = oid32 ? dr.GetInt32(idx) : dr.GetInt64(idx);
+                    // An edited feature comes from the edit list below, a deleted one not at all.
+                    if (_Cache.ListaEditados.ContainsKey(fid))
+                        continue;
                     if(_Cache.containsKey(fid))
                         _Cache.get(fid).FillRow(fdr);
                     else
@@ -1059,9 +1063,12 @@ namespace RenleVan.Core.Layers
                 return res;
 
             // faz a leitura dos dados da BD
-            if (fastReader.Read())
+            while (fastReader.Read())
             {
                 long fid = fastoid32 ? fastReader.GetInt32(fastidxObjIdColumn) : fastReader.GetInt64(fastidxObjIdColumn);
+                // An edited feature comes from the edit list below, a deleted one not at all.
+                if (_Cache.ListaEditados.ContainsKey(fid))
+                    continue;
                 // ver se esta na cache , se estiver le da cache
                 if (_Cache.containsKey(fid))
                 {
@@ -1305,7 +1312,11 @@ namespace RenleVan.Core.Layers
         {
 
             bool res = FastRead(fdr, false);
-            wkb = res ? ((SqlGeometry)fastReader.GetValue(fastidxShape)).STAsBinary().Buffer : null;
+            // an edited feature's geometry is the cached one, and the reader may be past its rows
+            if (res && _Cache.ListaEditados.ContainsKey(fdr.OID))
+                wkb = fdr.Geometry != null ? fdr.Geometry.AsBinary() : null;
+            else
+                wkb = res ? ((SqlGeometry)fastReader.GetValue(fastidxShape)).STAsBinary().Buffer : null;
             return res;
 
         }

@@ -39,6 +39,7 @@ namespace RenleVan.Tests.Db
                 System.IO.File.Delete(vsig);
                 mapa = (FrmMapa)app.mapaActivo;
                 mapa.TOC.LayerActivo = mapa.TOC.lstLayers.Single();
+                Assert.Equal(3763, ((IVSVectorLayer)mapa.TOC.LayerActivo.Vslyr).DataSourceVS.SRID);   // kept in the project
                 Clica(app, Comando<EdicaoIniciar>(app));
                 E.Vista(mapa, -50, 100);
                 Clica(app, Comando<NovaGeom>(app));

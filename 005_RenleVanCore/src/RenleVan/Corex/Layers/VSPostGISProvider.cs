@@ -123,7 +123,8 @@ namespace RenleVan.Corex.Layers
 			{
 				try
 				{
-					using (NpgsqlCommand cmd = getCon().CreateCommand())
+					using (NpgsqlConnection conn = getCon())
+					using (NpgsqlCommand cmd = conn.CreateCommand())
 					{
 						cmd.CommandText = "select SRID,TYPE from geometry_columns g where f_table_name=@table and f_geometry_column=@column";
 						cmd.Parameters.AddWithValue("@table", Table);
@@ -308,7 +309,7 @@ namespace RenleVan.Corex.Layers
 			using (NpgsqlConnection conn = new NpgsqlConnection(_ConnectionString))
 			{
 				string strSQL = "SELECT " +
-					GeometryColumn + ".STAsBinary() AS Geom FROM " + this.Table + " WHERE " + this.ObjectIdColumn + "='" + oid.ToString() + "'";
+					"AsBinary(" + GeometryColumn + ") AS Geom FROM " + this.Table + " WHERE " + this.ObjectIdColumn + "='" + oid.ToString() + "'";
 				conn.Open();
 				using (NpgsqlCommand command = new NpgsqlCommand(strSQL, conn))
 				{
@@ -377,12 +378,12 @@ namespace RenleVan.Corex.Layers
 		/// <returns>FeatureDataTable</returns>
 		public void ExecuteIntersectionQuery(SharpMap.Geometries.Geometry geom, FeatureDataSet ds)
 		{
-			string filter = GeometryColumn + ".STIntersects(geometry::STGeomFromText('" +
-				geom.AsText() + "', " + this.SRID + ")) = 1";
+			string filter = "ST_Intersects(" + GeometryColumn + ", GeomFromText('" +
+				geom.AsText() + "', " + this.SRID + "))";
 
 			string strSQL = "SELECT " + FeatureColumns + ",AsBinary(" + GeometryColumn + ") as VSGeom";
 
-			strSQL += "FROM " + Table + " where " + filter;
+			strSQL += " FROM " + Table + " where " + filter;
 
 
 			// filtro para evitar linha nulo entre os resultados
@@ -601,8 +602,6 @@ namespace RenleVan.Corex.Layers
 
 					int idxGeometry = dr.FieldCount - 1;
 
-					object[] valores = new Object[dr.FieldCount];
-
 					while (dr.Read())
 					{
 						FeatureDataRow row = dt.NewRow();
@@ -610,7 +609,9 @@ namespace RenleVan.Corex.Layers
 
 						long oid = oid32 ? dr.GetInt32(idxObjIdColumn) : dr.GetInt64(idxObjIdColumn);
 
-
+						// An edited feature comes from the edit list below, a deleted one not at all.
+						if (_Cache.ListaEditados.ContainsKey(oid))
+							continue;
 						if (_Cache.containsKey(oid))
 						{
 							_Cache.get(oid).FillRow(row);
@@ -619,11 +620,11 @@ namespace RenleVan.Corex.Layers
 						{
 
 
-							dr.GetValues(valores);
+							// only the table's columns: Npgsql reads no geometry column
 							for (int i = 0; i < dt.Columns.Count; i++)
 							{
 
-								row[i] = valores[referencia[i]];
+								row[i] = dr.GetValue(referencia[i]);
 							}
 
 							if (!dr.IsDBNull(idxGeometry))
@@ -1099,11 +1100,13 @@ namespace RenleVan.Corex.Layers
 			{
 
 				// Le do banco
-				if (fastReader.Read())
+				while (fastReader.Read())
 				{
 
 					long oid = fastoid32 ? fastReader.GetInt32(fastidxObjIdColumn) : fastReader.GetInt64(fastidxObjIdColumn);
-
+					// An edited feature comes from the edit list below, a deleted one not at all.
+					if (_Cache.ListaEditados.ContainsKey(oid))
+						continue;
 
 					if (_Cache.containsKey(oid))
 					{
@@ -1145,7 +1148,7 @@ namespace RenleVan.Corex.Layers
 
 					if (item.status != FeatureCacheItem.OperacaoEdicao.Delete)
 					{
-						if (fastBbox == null || (item.Geometry.GetBoundingBox().Intersects(fastBbox)))
+						if (fastBbox == null || (item.Geometry != null && item.Geometry.GetBoundingBox().Intersects(fastBbox)))
 						{
 							item.FillRow(fdr);
 							ret = true;
@@ -1295,6 +1298,7 @@ namespace RenleVan.Corex.Layers
 
 		public void SetFeatureIDFilter(List<int> filtro)
 		{
+			_FeatureIDFilterClause = null;
 			if (filtro.Count > 0)
 			{
 
