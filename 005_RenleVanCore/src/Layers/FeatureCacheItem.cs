@@ -78,15 +78,17 @@ namespace RenleVan.Core.Layers
         {
             OID = info.GetInt64("OID");
             ItemArray = (object[])info.GetValue("ItemArray", typeof(object[]));
-            // Geometry travels as well-known text and is parsed back into a SharpMap geometry.
-            Geometry = GeometryFromWKT.Parse(info.GetString("Geometry"));
+            // Geometry travels as well-known text and is parsed back into a SharpMap geometry; a
+            // row without geometry travels as null.
+            string wkt = info.GetString("Geometry");
+            Geometry = wkt == null ? null : GeometryFromWKT.Parse(wkt);
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             info.AddValue("OID", OID);
             info.AddValue("ItemArray", ItemArray);
-            info.AddValue("Geometry", Geometry.ToString());
+            info.AddValue("Geometry", Geometry == null ? null : Geometry.ToString());
         }
 
         #endregion

@@ -74,6 +74,16 @@ namespace RenleVan.Tests.Core
             Assert.Equal(new BoundingBox(40, 0, 50, 10), lst.items[0].Geometry.GetBoundingBox());
             Assert.Equal(new[] { "NOME", "POP", "DATA" }, lst.campos);
             Assert.True(UtilsGeo.GeometriaCompativelOGR(wkbGeometryType.wkbMultiPolygon, lst.tipoDados));
+
+            // a row without geometry (a null shape) goes as well
+            IVSVectorLayer vazia = Open(Shapefile(Dir, "vazia", wkbGeometryType.wkbPolygon, (string)null));
+            vazia.Seleccao.Add(vazia.DataSourceVS.GetFeature(0));
+            ms = new MemoryStream();
+            new BinaryFormatter().Serialize(ms, vazia.Seleccao.GetClipboardData());
+            ms.Position = 0;
+            lst = (ListaSeleccaoClipboard)new BinaryFormatter().Deserialize(ms);
+            Assert.Equal("f0", lst.items[0].ItemArray[0]);
+            Assert.Null(lst.items[0].Geometry);
         }
     }
 }
