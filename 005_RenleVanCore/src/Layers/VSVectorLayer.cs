@@ -204,9 +204,9 @@ namespace RenleVan.Core.Layers
 
             // The layer's definition query is ANDed onto the caller's condition, so features
             // hidden by the filter cannot be selected. For example "AREA > 10" with filter "TIPO =
-            // 2" becomes "AREA > 10 AND TIPO = 2".
+            // 2" becomes "(AREA > 10) AND (TIPO = 2)".
             if (Filtro != "")
-                WhereClause += " AND " + Filtro;
+                WhereClause = "(" + WhereClause + ") AND (" + Filtro + ")";
             FeatureDataSet ds = DataSourceVS.ExecuteSelect(WhereClause, "");
 
             // With no result table the map and attribute table are not refreshed.
@@ -224,7 +224,8 @@ namespace RenleVan.Core.Layers
                         _Seleccao.Add(row);
                 }
 
-                app.mapaActivo.MapImage.Refresh();
+                if (app.mapaActivo != null)
+                    app.mapaActivo.MapImage.Refresh();
 
                 if (_TabelaAtributos != null)
                     _TabelaAtributos.Actualiza();

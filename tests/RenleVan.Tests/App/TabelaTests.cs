@@ -191,6 +191,27 @@ namespace RenleVan.Tests.App
         }
 
         [Fact]
+        public void QueryKeepsToTheLayersFilterAndSelectsWithNoActiveMap()
+        {
+            string shp = Squares(Dir);
+            Programa((app, mapa) =>
+            {
+                IVSVectorLayer lyr = Adiciona(mapa, shp);
+                // f0 edited and not saved yet, then hidden by the filter
+                IVSEditavel p = (IVSEditavel)lyr.DataSourceVS;
+                p.EmEdicao = true;
+                Assert.True(p.Update(0, p.GetCacheItem(0).Geometry, new object[] { "f0", 0, DBNull.Value }));
+                lyr.Filtro = "[NOME] <> 'f0'";
+                lyr.Seleciona("[POP] = 0 OR [POP] = 20", ComportamentoSelecao.Limpa);
+                Assert.Equal(new long[] { 2 }, Seleccao(lyr));
+
+                app.mapaActivo = null;
+                lyr.Seleciona("[POP] = 10", ComportamentoSelecao.Adiciona);
+                Assert.Equal(new long[] { 2, 1 }, Seleccao(lyr));
+            });
+        }
+
+        [Fact]
         public void UniqueValuesAskToGoOnAtTheThousandthRow()
         {
             string shp = Shapefile(Dir, "pontos", wkbGeometryType.wkbPoint, Enumerable.Range(0, 1001).Select(i => "POINT(" + i + " 0)").ToArray());
