@@ -604,6 +604,8 @@ namespace RenleVan.Core.MapControl
                     e.Graphics.Clear(this.BackColor);
                     // efeito de deslocamento inicial de hand, deslocaX e DeslocaY é setado no MouseMove
                     e.Graphics.DrawImageUnscaled(img, _BackBufferDeslocaX, _BackBufferDeslocaY, this.Width, this.Height);
+                    if (img != _BackBuffer)
+                        img.Dispose();
                     switch(_Tracking)
                     {
                         case TrackMode.Rectangle:
@@ -678,10 +680,11 @@ namespace RenleVan.Core.MapControl
             catch (ThreadAbortException ex)
             {
                 // On abort the image on screen is kept. The runtime rethrows ThreadAbortException
-                // at the end of this block.
+                // at the end of this block. The status bar is written on the UI thread.
                 mt_img = _BackBuffer;
 
-                app.stStrip.Items[0].Text = "Mapa Cancelado";
+                if (app != null)
+                    this.Invoke(new MethodInvoker(() => app.stStrip.Items[0].Text = "Mapa Cancelado"));
 
                 if (this.InvokeRequired)
                 {
@@ -1278,11 +1281,11 @@ namespace RenleVan.Core.MapControl
                                 // delta, in steps of 120 per notch.
                                 int x = (int)m.LParam & 0x0000ffff;
                                 int y = ((int)m.LParam >> 16) & 0x0000ffff;
-                                int delta = (int)m.WParam >> 16;
+                                int delta = (int)(long)m.WParam >> 16;
                                 System.Drawing.Point p = this.PointToClient(new System.Drawing.Point(x, y));
                                 if (p.X > 0 && p.Y > 0 && p.X < this.Width && p.Y < this.Height)
                                 {
-                                    this.OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, x, y, delta));
+                                    this.OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, delta));
                                 }
                                 // Returning false lets the message continue to its normal target.
                                 return false;

@@ -189,7 +189,12 @@ namespace RenleVan.Core.MapControl
                     rg.Clear(Color.Transparent);
                     PrintLayer(lyr, m, rg, rb.image);
                 }
+                // The image drawn for the old envelope is disposed once replaced.
+                RenderBuffer antigo;
+                RenderBuffers.TryGetValue(lyr, out antigo);
                 RenderBuffers[lyr] = rb;
+                if (antigo != null)
+                    antigo.image.Dispose();
             }
             // Drawn at the origin with no scaling, so the cached image must match the map size in
             // pixels.

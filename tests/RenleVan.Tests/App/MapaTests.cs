@@ -403,6 +403,68 @@ namespace RenleVan.Tests.App
             });
         }
 
+        /// <summary>A tool that keeps where the wheel turned.</summary>
+        class Roda : IMapTool
+        {
+            public System.Drawing.Point Local;
+            public void MouseWheel(IMapControl c, MouseEventArgs e, Point pt) { Local = e.Location; }
+            public void MouseDown(IMapControl c, MouseEventArgs e, Point pt) { }
+            public void MouseUp(IMapControl c, MouseEventArgs e, Point pt) { }
+            public void MouseMove(IMapControl c, MouseEventArgs e, Point pt) { }
+            public void MouseEnter(IMapControl c) { }
+            public void MouseLeave(IMapControl c) { }
+            public Cursor MapCursor { get { return Cursors.Default; } }
+        }
+
+        [Fact]
+        public void WheelTurnedDownOverTheMapZoomsOutAndTheToolGetsThePointInTheMap()
+        {
+            Programa((app, mapa) =>
+            {
+                Adiciona(mapa, Squares(Dir));
+                Espera(mapa);
+                GDIMapControl c = (GDIMapControl)mapa.MapImage;
+                Roda roda = new Roda();
+                c.ActiveTool = roda;
+                BoundingBox antes = c.Envelope;
+                // WM_MOUSEWHEEL as Windows hands it to a 64-bit process: one notch down (-120) in
+                // WParam's high word, the cursor's screen position in LParam
+                System.Drawing.Point ecra = c.PointToScreen(new System.Drawing.Point(100, 50));
+                Message m = Message.Create(c.Handle, 0x020A, new IntPtr(0xFF880000L), new IntPtr(ecra.Y << 16 | ecra.X));
+                ((IMessageFilter)c).PreFilterMessage(ref m);
+                Aguarda(700);
+                Espera(mapa);
+                Assert.True(c.Envelope.Width > antes.Width, c.Envelope.ToString());
+                Assert.Equal(new System.Drawing.Point(100, 50), roda.Local);
+            });
+        }
+
+        /// <summary>A layer that takes ten seconds to draw.</summary>
+        class Lento : SharpMap.Layers.Layer, SharpMap.Layers.IGdiRasterLayer
+        {
+            public override BoundingBox Envelope { get { return new BoundingBox(0, 0, 10, 10); } }
+            public override object Clone() { return this; }
+            public void DrawToGraphics(SharpMap.Map m, BoundingBox e, Graphics g, EventHandler parcial) { Thread.Sleep(10000); }
+        }
+
+        [Fact]
+        public void DrawingCancelledOnAMapControlOutsideTheProgramEnds()
+        {
+            using (Form f = new Form())
+            {
+                GDIMapControl c = new GDIMapControl { Dock = DockStyle.Fill };
+                f.Controls.Add(c);
+                f.Show();
+                c.Map.Layers.Add(new Lento());
+                c.ZoomToBox(new BoundingBox(0, 0, 10, 10));
+                Aguarda(300);
+                Assert.True(c.IsRenderering);
+                c.CancelRenderer();
+                Aguarda(1000);
+                Assert.False(c.IsRenderering);
+            }
+        }
+
         [Fact]
         public void LayerErrorsAreListedFromTheErrorIcon()
         {
