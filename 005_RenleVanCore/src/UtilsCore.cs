@@ -127,20 +127,15 @@ namespace RenleVan.Core
                 ci.look = 0;
 
                 int tipoDados = CampoInfo.TIPO_TEXTO;
-                // This is the type of the FieldDefn wrapper object, not the field's OGR type. The
-                // mapping below therefore depends only on that class name, and the result is the
-                // same for every field.
-                string dataType = dbf.GetType().ToString(); //String; double; int
-                //colocar nome da class apenas - retirar "System."
-                dataType = dataType.Substring(dataType.IndexOf('.') + 1);
-                // Double and Decimal are classed as TIPO_NUMERO here, not TIPO_DECIMAL.
-                if (    dataType.Equals("Decimal")
-                        || dataType.Equals("Double")
-                        || dataType.Equals("Int16")
-                        || dataType.Equals("Int32")
-                        || dataType.Equals("Byte"))
+                // The field's OGR type, read as the OGR provider types its columns: integers and
+                // reals are numbers, dates are dates and every other type is text.
+                OGR.FieldType dataType = dbf.GetFieldType();
+                // Reals are classed as TIPO_NUMERO here, not TIPO_DECIMAL.
+                if (    dataType == OGR.FieldType.OFTInteger
+                        || dataType == OGR.FieldType.OFTInteger64
+                        || dataType == OGR.FieldType.OFTReal)
                     tipoDados = CampoInfo.TIPO_NUMERO;
-                if (dataType.Equals("DateTime"))
+                if (dataType == OGR.FieldType.OFTDate || dataType == OGR.FieldType.OFTDateTime)
                     tipoDados = CampoInfo.TIPO_DATA;
                 ci.tipoDados = tipoDados;
                 ci.tipoShow = 1;

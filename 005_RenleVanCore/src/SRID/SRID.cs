@@ -37,7 +37,8 @@ namespace RenleVan.Core.SRID
                 if (csf == null)
                     csf = new CoordinateSystemFactory();
                 // The table is loaded once from SRID\SRID.csv next to the assembly. Each line is
-                // code;WKT, and a repeated code makes Add throw.
+                // code;WKT; a line without a code (a blank one) is skipped and a repeated code keeps
+                // its last WKT.
                 if (txtSRID == null)
                 {
                     txtSRID = new Dictionary<int, string>();
@@ -46,9 +47,11 @@ namespace RenleVan.Core.SRID
                     foreach (string item in a)
                     {
                         int pos = item.IndexOf(';');
-                        string val = item.Substring(0, pos);
+                        int val;
+                        if (pos < 0 || !int.TryParse(item.Substring(0, pos), out val))
+                            continue;
                         string wkt = item.Substring(pos + 1);
-                        txtSRID.Add(int.Parse(val), wkt);
+                        txtSRID[val] = wkt;
                     }
                 }
                 string srid;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -150,6 +151,21 @@ namespace RenleVan.Tests.Core
             Assert.Equal("ETRS89 / Portugal TM06", tm06.Name);
             Assert.Equal("WGS 84", Srid.GetCoordinateSystem("EPSG:4326").Name);
             Assert.Null(Srid.GetCoordinateSystem(999999));
+            // a blank line in the table does not stop the codes after it
+            string csv = Path.Combine(Path.GetDirectoryName(typeof(Srid).Assembly.Location), "SRID", "SRID.csv");
+            string[] linhas = File.ReadAllLines(csv);
+            FieldInfo tabela = typeof(Srid).GetField("txtSRID", BindingFlags.NonPublic | BindingFlags.Static);
+            try
+            {
+                File.WriteAllLines(csv, new[] { "" }.Concat(linhas));
+                tabela.SetValue(null, null);
+                Assert.Equal("ETRS89 / Portugal TM06", Srid.GetCoordinateSystem(3763).Name);
+            }
+            finally
+            {
+                File.WriteAllLines(csv, linhas);
+                tabela.SetValue(null, null);
+            }
 
             Assert.StartsWith("+proj=tmerc +lat_0=39.6682583333333 +lon_0=-8.13310833333333", ListaProjecoes.GetProj4Str(tm06, null));
             // a system the table does not name goes through OSR
@@ -190,6 +206,8 @@ namespace RenleVan.Tests.Core
                 Assert.Equal(mapa.TOC.lstLayers.Select(l => l.Vslyr.LayerName), lidos.Select(l => l.LayerName));
                 Assert.Equal(new[] { 1, 3, 3 }, lidos.OfType<IVSVectorLayer>().Select(l => Count(l.DataSourceVS)));
                 Assert.IsType<VSOgrProvider>(((IVSVectorLayer)lidos[1]).DataSourceVS);
+                // the OGR layer's fields keep their types: text, number, date
+                Assert.Equal(new[] { 0, 1, 2 }, ((IVSVectorLayer)lidos[1]).ti.campos.Select(c => c.tipoDados));
                 IVSRasterLayer lido = lidos.OfType<IVSRasterLayer>().Single();
                 Assert.Equal(Tif, lido.Caminho);
                 Assert.Equal(5000, lido.MaxVisible);
