@@ -123,6 +123,10 @@ namespace RenleVan.Core.Layers.CAD
             {
 
             }
+            finally
+            {
+                li.Close();
+            }
 
             // Column order must match the browser list columns: name, geometry, extent,
             // projection. Any failure above leaves blank strings.
