@@ -38,10 +38,26 @@ namespace RenleVan.Edicao
          
         }
 
+        /// <summary>
+        /// The point typed in the fields, or null when either is not a number.
+        /// </summary>
+        private Point PontoEscrito()
+        {
+            double x, y;
+            return Double.TryParse(txtX.Text, out x) && Double.TryParse(txtY.Text, out y) ? new Point(x, y) : null;
+        }
+
         private void btnOK_Click(object sender, EventArgs e)
         {
+            Point escrito = PontoEscrito();
+            // A field that is not a number is reported, and the panel stays open to correct it.
+            if (escrito == null)
+            {
+                MessageBox.Show(Mensagens.CoordenadasInvalidas);
+                return;
+            }
             //aplicar directamente sobre o ponteiro
-            PointF img = motor.owner.mapControl1.WorldToImage(new Point(Double.Parse(txtX.Text), Double.Parse(txtY.Text)));
+            PointF img = motor.owner.mapControl1.WorldToImage(escrito);
             // p is the typed point after a pass through image coordinates. The event below carries
             // that same pixel, truncated to int.
             Point p = motor.owner.mapControl1.ImageToWorld(img);
@@ -52,7 +68,13 @@ namespace RenleVan.Edicao
 
         private void btnPan_Click(object sender, EventArgs e)
         {
-            PointF img = motor.owner.mapControl1.WorldToImage(new Point(Double.Parse(txtX.Text), Double.Parse(txtY.Text)));
+            Point escrito = PontoEscrito();
+            if (escrito == null)
+            {
+                MessageBox.Show(Mensagens.CoordenadasInvalidas);
+                return;
+            }
+            PointF img = motor.owner.mapControl1.WorldToImage(escrito);
             Point p = motor.owner.mapControl1.ImageToWorld(img);
             motor.MostraCoordenada(p);
         }
@@ -65,7 +87,8 @@ namespace RenleVan.Edicao
         private void button1_Click(object sender, EventArgs e)
         {
             FrmCoordenadas f = new FrmCoordenadas();
-            f.pt = new Point(Double.Parse(txtX.Text), Double.Parse(txtY.Text));
+            // Fields that are not numbers open the dialog empty.
+            f.pt = PontoEscrito();
             // The fields change only when the dialog returns true.
             if (f.Mostra(motor.app))
             {

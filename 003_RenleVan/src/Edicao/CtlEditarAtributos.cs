@@ -74,11 +74,16 @@ namespace RenleVan.Edicao
                             control.Format = DateTimePickerFormat.Custom;
                             control.CustomFormat = "d-M-yyyy HH:mm";
                             c = control;
-                            // A null date leaves the picker at its default value, and Gravar
-                            // writes whatever the picker holds.
+                            // A null date leaves the picker unticked, and Gravar writes only a
+                            // ticked picker's value.
                             if (!row.IsNull(campo.nome))
                             {
                                 control.Value = (DateTime)row[campo.nome];
+                            }
+                            else
+                            {
+                                control.ShowCheckBox = true;
+                                control.Checked = false;
                             }
                         }
                         else if (campo.tipoShow == 1)
@@ -200,7 +205,7 @@ namespace RenleVan.Edicao
                                         valorCampo = lucp.Chave;
                                     }
                                 }
-                                else if (campo.Tag is DateTimePicker)
+                                else if (campo.Tag is DateTimePicker && ((DateTimePicker)campo.Tag).Checked)
                                 {
                                     dtValue = ((DateTimePicker)campo.Tag).Value;
                                 }

@@ -154,9 +154,9 @@ namespace RenleVan.Edicao {
             // empty.
             if (gc.Collection.Count > 1) {
               gc.Collection.Remove(geom);
-              // With one part left, the feature is stored as that single geometry instead of a
-              // one-item collection.
-              if(gc.Collection.Count==1)
+              // With one part left, a collection that is the whole feature is stored as that
+              // single geometry instead of a one-item collection; a nested one stays in place.
+              if(gc.Collection.Count==1 && geom1 == row.Geometry)
                 row.Geometry = gc.Collection[0];
             }
             break;
@@ -166,7 +166,7 @@ namespace RenleVan.Edicao {
               if (geom is Point) {
                 mp.Points.Remove(geom as Point);
               }
-              if(mp.Points.Count==1)
+              if(mp.Points.Count==1 && geom1 == row.Geometry)
                 row.Geometry = mp.Points[0];
             }
             break;
@@ -176,7 +176,7 @@ namespace RenleVan.Edicao {
               if (geom is LineString) {
                 ml.LineStrings.Remove(geom as LineString);
               }
-              if(ml.LineStrings.Count==1)
+              if(ml.LineStrings.Count==1 && geom1 == row.Geometry)
                 row.Geometry = ml.LineStrings[0];
             }
             break;
@@ -186,7 +186,7 @@ namespace RenleVan.Edicao {
               if (geom is Polygon) {
                 pg.Polygons.Remove(geom as Polygon);
               }
-              if(pg.Polygons.Count==1)
+              if(pg.Polygons.Count==1 && geom1 == row.Geometry)
                 row.Geometry = pg.Polygons[0];
             }
             break;
@@ -194,10 +194,12 @@ namespace RenleVan.Edicao {
             MessageBox.Show(Mensagens.GeometriaInvalida);
             break;
         }
-        // The tree is rebuilt from row.Geometry because the root may now be a different geometry.
+        // The tree is rebuilt from row.Geometry because the root may now be a different geometry;
+        // its root is selected, as in DoEdit, so the list and buttons follow it.
         trvGeometrias.Nodes.Clear();
         trvGeometrias.Nodes.Add(CriaNo(row.Geometry));
         lstVertices.Items.Clear();
+        trvGeometrias.SelectedNode = trvGeometrias.Nodes[0];
         app.mapaActivo.MapImage.Refresh(true);
         (vslyr.DataSourceVS as IVSEditavel).Update(row.OID, row.Geometry, row.ItemArray);
       }
@@ -212,9 +214,14 @@ namespace RenleVan.Edicao {
           switch (geom.GeometryType) {
             case GeometryType2.LineString:
               LineString ls = geom as LineString;
-              // Same two-vertex minimum as the button state in AfterSelect.
-              if (ls.Vertices.Count > 2) {
+              // Same two-vertex minimum as the button state in AfterSelect. A polygon's hole, a
+              // ring, keeps four and stays closed, its closing vertex moved onto its first.
+              if (ls.Vertices.Count > (ls is LinearRing ? 4 : 2)) {
                 ls.Vertices.Remove(pt);
+                if (ls is LinearRing) {
+                  ls.EndPoint.X = ls.StartPoint.X;
+                  ls.EndPoint.Y = ls.StartPoint.Y;
+                }
                 lstVertices.Items.Remove(pt);
               }
               break;
@@ -273,11 +280,12 @@ namespace RenleVan.Edicao {
             break;
           case GeometryType2.LineString:
             index = (geom as LineString).Vertices.IndexOf(lstVertices.SelectedItem as Point);
-            if (index >= 0 && index < (geom as LineString).Vertices.Count - 2) {
+            if (index >= 0 && index < (geom as LineString).Vertices.Count - 1) {
               (geom as LineString).Vertices.Insert(++index, frm.pt);
             } else {
-              (geom as LineString).Vertices.Add(frm.pt);
-              index = (geom as LineString).Vertices.Count - 1;
+              // A polygon's hole, a ring, keeps its closing vertex last.
+              index = (geom as LineString).Vertices.Count - (geom is LinearRing ? 1 : 0);
+              (geom as LineString).Vertices.Insert(index, frm.pt);
             }
             break;
           default:

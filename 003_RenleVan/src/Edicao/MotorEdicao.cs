@@ -134,10 +134,10 @@ namespace RenleVan.Edicao
         {
             LayerEdicao = itemTOC.Vslyr as IVSVectorLayer;
             // The layer is set before the handlers run, so a handler can inspect it. If a handler
-            // refuses, LayerEdicao stays assigned and EmEdicao reads true even though IniciaEdicao
-            // returns false.
+            // refuses, the layer is cleared again and EmEdicao stays false.
             if (iniciaEdicao != null && !(iniciaEdicao(this, itemTOC, caller, false)))
             {
+                _LayerEdicao = null;
                 return false;
             }
             this.app = app as ApplicationUI;
@@ -181,13 +181,14 @@ namespace RenleVan.Edicao
                 beforeTerminaEdicao(this, itemTOC, null, Grava);
             }
             
-            // If saving fails, the error is shown but teardown still continues, so the session
-            // ends either way.
+            // If saving fails, the error is shown and the session stays open with its edits, to be
+            // saved again or discarded.
             if (Grava)
             {
                 if(!_DSEdicao.GravaAlteracoesEmCache())
                 {
                     MessageBox.Show(Mensagens.ErroGravarAlteracoes + "\n" + _DSEdicao.MensagemErro);
+                    return;
                 }
             }
 

@@ -12,6 +12,7 @@ using OSGeo.OSR;
 using RenleVan.Core.Layers;
 using RenleVan.Edicao;
 using RenleVan.Edicao.Botoes;
+using RenleVan.Edicao.Funcoes;
 using RenleVan.Toolbox;
 using Xunit;
 using Point = SharpMap.Geometries.Point;
@@ -237,17 +238,31 @@ namespace RenleVan.Tests.App
                 Assert.Equal(new[] { "f0 POINT (50 50)", "f1 POINT (150 50)" }, Le(shp));
             }, Responde(false));
 
+            // a start refused by a handler edits nothing; a save that fails keeps editing on, with the edits
+            string bloqueio = Directory.CreateDirectory(Path.Combine(Dir, "pontos_tmp.dbf")).FullName;
+            List<string> mensagens = new List<string>();
             Programa((app, mapa) =>
             {
-                Edita(app, mapa, shp);
+                EdicaoHandler recusa = (me, item, quem, grava) => false;
+                mapa.mEdicao.OnIniciaEdicao += recusa;
+                Adiciona(mapa, shp);
+                Clica(app, Comando<EdicaoIniciar>(app));
+                Assert.False(mapa.mEdicao.EmEdicao);
+                mapa.mEdicao.OnIniciaEdicao -= recusa;
+                Clica(app, Comando<EdicaoIniciar>(app));
+                Vista(mapa, -50, 150);
                 Escolhe(app, mapa, 50, 50, 50, 50);
                 Clica(app, Comando<ApagaGeom>(app));
+                Clica(app, Comando<EdicaoIniciar>(app));
+                Assert.True(mapa.mEdicao.EmEdicao);
+                Assert.StartsWith(Mensagens.ErroGravarAlteracoes, mensagens.Last());
+                Directory.Delete(bloqueio);
                 Termina(app, mapa);
                 Assert.Equal(new[] { "f1 POINT (150 50)" }, Le(shp));
                 using (DataSource ds = Ogr.Open(shp, 0))
                     Assert.Equal(FieldType.OFTInteger, ds.GetLayerByIndex(0).GetLayerDefn().GetFieldDefn(1).GetFieldType());   // POP stays a number
                 Assert.Equal(1, ((FrmMain)app.MainForm).pbStatus.Maximum);   // the rewrite's progress went to the status bar
-            }, Responde(true));
+            }, Responde(true, mensagens));
         }
 
         [Fact]
@@ -276,11 +291,22 @@ namespace RenleVan.Tests.App
             Programa((app, mapa) =>
             {
                 Edita(app, mapa, shp);
+                Escolhe(app, mapa, 52, 51, 52, 51);
                 Clica(app, Comando<NovaGeom>(app));
+                // the tool moves an existing point first, and then draws a new one
+                ((FNovaGeom)mapa.mEdicao.FuncaoActiva).EditaFeatureExistente((SharpMap.Data.FeatureDataRow)mapa.mEdicao.Selecionados[0]);
+                Clique(mapa, 60, 60);
                 Clique(mapa, 150, 100);
                 Assert.True(Ctl<Control>((Form)app.MainForm).Enabled);   // the attributes form gave the window back
                 Termina(app, mapa);
-                Assert.Equal(new[] { "f0 POINT (50 50)", "novo POINT (150 100)" }, Le(shp));
+                Assert.Equal(new[] { "f0 POINT (60 60)", "novo POINT (150 100)" }, Le(shp));
+                using (DataSource ds = Ogr.Open(shp, 0))
+                {
+                    OSGeo.OGR.Layer l = ds.GetLayerByIndex(0);
+                    l.SetAttributeFilter("NOME = 'novo'");
+                    using (Feature f = l.GetNextFeature())
+                        Assert.False(f.IsFieldSetAndNotNull(f.GetFieldIndex("DATA")));   // its date, not given, stays empty
+                }
             }, Responde(true, null, Atributos("NOME", "novo")));
         }
 
@@ -295,6 +321,8 @@ namespace RenleVan.Tests.App
                 Clique(mapa, 0, 50);
                 Clique(mapa, 100, 50);
                 Clique(mapa, 150, 120);
+                Rato(mapa, "Move", 180, 100, MouseButtons.None);
+                Assert.Equal(new[] { "0 50", "100 50", "150 120", "180 100" }, ((SharpMap.Geometries.LineString)mapa.mEdicao.GeomsEdit.Collection.Single()).Vertices.Select(v => v.X + " " + v.Y));   // the sketch shown
                 Menu(mapa, "removerUltimoVertToolStripMenuItem", 150, 120);
                 Clique(mapa, 200, 80);
                 Clica(app, Comando<Concluir>(app));
@@ -318,6 +346,7 @@ namespace RenleVan.Tests.App
                 Clica(app, Comando<NovaGeom>(app));
                 Clique(mapa, 200, 0);
                 Clique(mapa, 300, 0);
+                Assert.False(Comando<Concluir>(app).Enabled);   // a polygon needs three vertices
                 Clique(mapa, 250, 100);
                 Menu(mapa, "concluirToolStripMenuItem", 250, 100);
                 Termina(app, mapa);
@@ -344,7 +373,8 @@ namespace RenleVan.Tests.App
         public void VertexDraggedInsertedAndRemoved()
         {
             string shp = Shapefile(Dir, "quadrados", wkbGeometryType.wkbPolygon, Quadrados);
-            string linhas = Shapefile(Dir, "linhas", wkbGeometryType.wkbLineString, "LINESTRING(0 -100,100 -100)");
+            string linhas = Shapefile(Dir, "linhas", wkbGeometryType.wkbLineString, "LINESTRING(0 -100,100 -100)", "MULTILINESTRING((0 -180,100 -180),(0 -140,100 -140))");
+            string dois = Shapefile(Dir, "dois", wkbGeometryType.wkbPolygon, Quadrados, Quadrado2);
             Programa((app, mapa) =>
             {
                 Edita(app, mapa, shp);
@@ -357,13 +387,24 @@ namespace RenleVan.Tests.App
                 Termina(app, mapa);
                 Assert.Equal(new[] { "f0 POLYGON ((0 0,120 130,100 0,50 0,0 0))" }, Le(shp));
 
-                // a plain line takes a new vertex too
+                // a plain line takes a new vertex too, and a line of two parts on its second
                 Edita(app, mapa, linhas);
-                Escolhe(app, mapa, 30, -100, 30, -100);
+                Escolhe(app, mapa, -10, -90, 110, -190);
                 Clica(app, Comando<Vertice>(app));
                 Menu(mapa, "adicionarVérticeToolStripMenuItem", 30, -100);
+                Menu(mapa, "adicionarVérticeToolStripMenuItem", 30, -140);
                 Termina(app, mapa);
-                Assert.Equal(new[] { "f0 LINESTRING (0 -100,30 -100,100 -100)" }, Le(linhas));
+                Assert.Equal(new[] { "f0 LINESTRING (0 -100,30 -100,100 -100)", "f1 MULTILINESTRING ((0 -180,100 -180),(0 -140,30 -140,100 -140))" }, Le(linhas));
+
+                // a vertex dragged onto another feature's is shared: removed, it leaves both
+                Edita(app, mapa, dois);
+                Escolhe(app, mapa, -10, 120, 250, -10);
+                Clica(app, Comando<Vertice>(app));
+                Arrasta(mapa, 101, 1, 199, 1);
+                Rato(mapa, "Move", 200, 1, MouseButtons.None);
+                Menu(mapa, "removerVérticeToolStripMenuItem", 200, 1);
+                Termina(app, mapa);
+                Assert.Equal(new[] { "f0 POLYGON ((0 0,0 100,100 100,0 0))", "f1 POLYGON ((200 100,300 100,300 0,200 100))" }, Le(dois));
             }, Responde(true));
         }
 
@@ -405,7 +446,10 @@ namespace RenleVan.Tests.App
                 Clica(app, Comando<Reshape>(app));
                 // the top side pushed up: from near its left end to near its right end
                 Clique(mapa, 1, 101);
-                Clique(mapa, 50, 150);
+                Menu(mapa, "coordenadaXYToolStripMenuItem", 150, 150);   // a vertex typed, the cursor away from it
+                Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtX").Text = "50";
+                Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtY").Text = "150";
+                Ctl<Button>(mapa.ctlCoordenada1, b => b.Name == "btnOK").PerformClick();
                 Clique(mapa, 99, 101);
                 Rato(mapa, "Move", 150, 150, MouseButtons.None);
                 Clica(app, Comando<Concluir>(app));
@@ -497,6 +541,10 @@ namespace RenleVan.Tests.App
 
                 Menu(mapa, "coordenadaXYToolStripMenuItem", 10, 10);
                 Assert.True(mapa.ctlCoordenada1.Visible);
+                Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtX").Text = "vinte";   // a mistake: said, and the panel stays
+                Ctl<Button>(mapa.ctlCoordenada1, b => b.Name == "btnOK").PerformClick();
+                Ctl<Button>(mapa.ctlCoordenada1, b => b.Name == "button1").PerformClick();   // the coordinates form opens empty
+                Assert.True(mapa.ctlCoordenada1.Visible);
                 Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtX").Text = "20";
                 Ctl<TextBox>(mapa.ctlCoordenada1, t => t.Name == "txtY").Text = "30";
                 Ctl<Button>(mapa.ctlCoordenada1, b => b.Name == "btnOK").PerformClick();
@@ -508,15 +556,76 @@ namespace RenleVan.Tests.App
                 Assert.True(mapa.ctlAzimute1.Visible);
                 Ctl<TextBox>(mapa.ctlAzimute1, t => t.Name == "txtDistancia").Text = "50";
                 Ctl<Button>(mapa.ctlAzimute1, b => b.Name == "btnOK").PerformClick();
-                Assert.Equal(2, mensagens.Count);
-                Assert.StartsWith(Mensagens.ErroCalcularAzimute, mensagens[1]);
+                Assert.Equal(new[] { Mensagens.SemCoordenadaGPS, Mensagens.CoordenadasInvalidas, "FrmCoordenadas " }, mensagens.Take(3));
+                Assert.StartsWith(Mensagens.ErroCalcularAzimute, mensagens[3]);
 
                 mapa.pt_gps = new Point(60, 70);
                 Clica(app, Comando<CoordenadaFromGPS>(app));
                 Clica(app, Comando<Concluir>(app));
                 Termina(app, mapa);
                 Assert.Equal(new[] { "f0 LINESTRING (0 0,100 0)", "nova LINESTRING (20 30,20 80,60 70)" }, Le(shp));
-            }, Responde(true, mensagens, Atributos("NOME", "nova")));
+            }, Responde(true, mensagens, f =>
+            {
+                if (!(f is FrmCoordenadas))
+                    return Atributos("NOME", "nova")(f);
+                mensagens.Add("FrmCoordenadas " + Ctl<TextBox>(f).Text);
+                f.Close();
+                return true;
+            }));
+        }
+
+        [Fact]
+        public void GeometryTabAddsAVertexAfterTheChosenOneAndDeletesANestedPart()
+        {
+            string shp = Shapefile(Dir, "linhas", wkbGeometryType.wkbLineString, "LINESTRING(0 0,100 0,200 0)");
+            Queue<string> pontos = new Queue<string>(new[] { "150", "3", "9" });
+            Programa((app, mapa) =>
+            {
+                IVSVectorLayer lyr = Edita(app, mapa, shp);
+                Escolhe(app, mapa, 50, 0, 50, 0);
+                SharpMap.Data.FeatureDataRow row = (SharpMap.Data.FeatureDataRow)mapa.mEdicao.Selecionados[0];
+                using (Form f = new Form())
+                {
+                    CtlEditarGeometria g = new CtlEditarGeometria();
+                    f.Controls.Add(g);
+                    f.Show();
+                    g.DoEdit(lyr, row);
+                    ListBox vertices = Ctl<ListBox>(g, l => l.Name == "lstVertices");
+                    TreeView partes = Ctl<TreeView>(g);
+                    Action<string> clica = nome => Ctl<Button>(g, b => b.Name == nome).PerformClick();
+                    vertices.SelectedIndex = 1;   // the last but one
+                    clica("btnAdicionar");
+                    Assert.Equal("LINESTRING (0 0, 100 0, 150 0, 200 0)", row.Geometry.AsText());
+
+                    // a polygon's hole takes it before its closing vertex, and stays closed when its first goes
+                    row.Geometry = SharpMap.Converters.WellKnownText.GeometryFromWKT.Parse("POLYGON((0 0,0 10,10 10,10 0,0 0),(2 2,2 4,4 4,2 2))");
+                    g.DoEdit(lyr, row);
+                    partes.SelectedNode = partes.Nodes[0].Nodes[0];
+                    clica("btnAdicionar");
+                    vertices.SelectedIndex = 0;
+                    clica("btnApagar");
+                    Assert.Equal("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0), (2 4, 4 4, 3 3, 2 4))", row.Geometry.AsText());
+
+                    // a part of a multi-polygon in a collection: the collection keeps its other parts
+                    row.Geometry = SharpMap.Converters.WellKnownText.GeometryFromWKT.Parse("GEOMETRYCOLLECTION(MULTIPOLYGON(((0 0,0 1,1 1,0 0)),((5 5,5 6,6 6,5 5))),LINESTRING(0 0,1 1))");
+                    g.DoEdit(lyr, row);
+                    partes.SelectedNode = partes.Nodes[0].Nodes[0].Nodes[1];
+                    clica("btnApagarGeometria");
+                    Assert.Equal("GEOMETRYCOLLECTION (MULTIPOLYGON (((0 0, 0 1, 1 1, 0 0))), LINESTRING (0 0, 1 1))", row.Geometry.AsText());
+                    clica("btnAdicionar");   // no part chosen: nothing to add to
+                    Assert.Single(pontos);
+                }
+                Termina(app, mapa);
+            }, Responde(false, null, f =>
+            {
+                if (!(f is FrmCoordenadas))
+                    return f.Controls.OfType<CtlEditarGeometria>().Any();   // the tab's own window
+                string v = pontos.Dequeue();
+                Ctl<TextBox>(f).Text = v;
+                Ctl<TextBox>(f, t => t != Ctl<TextBox>(f)).Text = v == "150" ? "0" : v;
+                ((Button)f.AcceptButton).PerformClick();
+                return true;
+            }));
         }
 
         [Fact]

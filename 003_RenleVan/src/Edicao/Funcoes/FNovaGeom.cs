@@ -78,10 +78,12 @@ namespace RenleVan.Edicao.Funcoes
                     {
                         linhaEdit = new LineString();
                         me.GeomsEdit.Collection.Add(linhaEdit);
+                        // The preview line ends with the cursor point, which MouseMove moves.
+                        linhaEdit.Vertices.Add(NovoPto);
                     }
 
-                    linhaEdit.Vertices.Add(NovoPto);
-                    MotorEdicao.cmdConcluir.Enable(linhaEdit.Vertices.Count > 1);
+                    linhaEdit.Vertices.Insert(linhaEdit.Vertices.Count - 1, NovoPto);
+                    MotorEdicao.cmdConcluir.Enable(linhaEdit.Vertices.Count > 2);
                     MotorEdicao.cmdCancelar.Enable(linhaEdit.Vertices.Count > 0);
                     break;
 
@@ -118,9 +120,9 @@ namespace RenleVan.Edicao.Funcoes
                     // New vertices go in before the cursor and closing points. For example [A, A,
                     // cursor] becomes [A, B, A, cursor].
                     polyEdit.ExteriorRing.Vertices.Insert(polyEdit.ExteriorRing.Vertices.Count - 2, NovoPto);
-                    // Enabled once the preview ring holds more than two points; it is always true
-                    // after the first click.
-                    MotorEdicao.cmdConcluir.Enable(polyEdit.ExteriorRing.Vertices.Count > 2);
+                    // Enabled once three vertices are clicked, when the preview ring holds them and
+                    // the cursor and closing points.
+                    MotorEdicao.cmdConcluir.Enable(polyEdit.ExteriorRing.Vertices.Count > 4);
                     MotorEdicao.cmdCancelar.Enable(polyEdit.ExteriorRing.Vertices.Count > 0);
 
                     break;
@@ -217,11 +219,11 @@ namespace RenleVan.Edicao.Funcoes
             {
                 case wkbGeometryType.wkbLineString:
                 case wkbGeometryType.wkbMultiLineString:
-                    // Undo always keeps at least two vertices, so the line never falls below one
-                    // fixed point plus the cursor point.
-                    if (linhaEdit != null && linhaEdit.Vertices.Count > 2)
+                    // Undo always keeps at least two vertices, so the line never falls below two
+                    // fixed points plus the cursor point; it removes the one before the cursor.
+                    if (linhaEdit != null && linhaEdit.Vertices.Count > 3)
                     {
-                        linhaEdit.Vertices.RemoveAt(linhaEdit.Vertices.Count - 1);
+                        linhaEdit.Vertices.RemoveAt(linhaEdit.Vertices.Count - 2);
 
                         LineString linha = novoRegisto.Geometry as LineString;
                         if (linha != null && linha.Vertices.Count > 2) linha.Vertices.RemoveAt(linha.Vertices.Count - 1);
@@ -253,9 +255,10 @@ namespace RenleVan.Edicao.Funcoes
 
         public void Cancelar(MotorEdicao me)
         {
-            // Resetting the preview references makes the next click start a new geometry;
-            // modoUpdate is reset only in Iniciar.
+            // Resetting the preview references and modoUpdate makes the next click start a new
+            // geometry, to be inserted.
             novoRegisto = null;
+            modoUpdate = false;
             linhaEdit = null;
             polyEdit = null;
             MotorEdicao.cmdConcluir.Enable(false);

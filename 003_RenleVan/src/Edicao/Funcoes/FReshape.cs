@@ -34,8 +34,10 @@ namespace RenleVan.Edicao.Funcoes
             if (ImagePos.Button == MouseButtons.Left)
             {
                 MotorEdicao.cmdCancelar.Enable(true);
-                // Two copies are added: the first fixes the clicked vertex and the second becomes
-                // the rubber-band point that MouseMove drags.
+                // The rubber-band point gives way to two copies: the first fixes the clicked vertex
+                // and the second becomes the rubber-band point that MouseMove drags.
+                if (me.LinhaTemp.Vertices.Count > 1)
+                    me.LinhaTemp.Vertices.RemoveAt(me.LinhaTemp.Vertices.Count - 1);
                 me.LinhaTemp.Vertices.Add(WorldPos);
                 me.LinhaTemp.Vertices.Add(WorldPos);
                 // After the double add this is always true, so finishing is enabled from the first
@@ -67,7 +69,7 @@ namespace RenleVan.Edicao.Funcoes
         {
             try
             {
-                // The last vertex is the rubber-band copy, and each click adds its vertex twice.
+                // The last vertex is the rubber-band copy; a vertex clicked twice is kept once.
                 List<Point> esboco = new List<Point>();
                 for (int i = 0; i < me.LinhaTemp.Vertices.Count - 1; i++)
                 {

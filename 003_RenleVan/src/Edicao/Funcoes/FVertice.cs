@@ -218,13 +218,11 @@ namespace RenleVan.Edicao.Funcoes {
                         ls.Vertices.RemoveAt(innerIdx);
 
                         me._DSEdicao.Update(r.OID, r.Geometry, r.ItemArray);                        
-
-                        // Cleared inside the loop, after the first feature whose geometry contains
-                        // the vertex.
-                        me.VerticeActivo = null;
                     }
                 }
 
+                // Cleared after the loop, once every feature holding the vertex has lost it.
+                me.VerticeActivo = null;
                 me.mapBox.Refresh(me.LayerEdicao);
             }
         }
@@ -246,14 +244,15 @@ namespace RenleVan.Edicao.Funcoes {
             if (g is Polygon) {
                 return AddPointToLineString((g as Polygon).ExteriorRing as LineString, pt);
             } else if (g is MultiPolygon) {
-                // Returns on the first member, so only the first polygon or first line of a
-                // multi-geometry is ever tried.
+                // Each member is tried in turn, and the first one near the click takes the vertex.
                 foreach (Polygon p in (g as MultiPolygon).Polygons) {
-                    return AddPointToLineString(p.ExteriorRing as LineString, pt);
+                    if (AddPointToLineString(p.ExteriorRing as LineString, pt))
+                        return true;
                 }
             } else if (g is MultiLineString) {
                 foreach (LineString linha in (g as MultiLineString).LineStrings) {
-                    return AddPointToLineString(linha, pt);
+                    if (AddPointToLineString(linha, pt))
+                        return true;
                 }
             } else if (g is LineString) {
                 return AddPointToLineString(g as LineString, pt);
