@@ -160,7 +160,7 @@ namespace RenleVan
         private void btnMapDown_Click(object sender, EventArgs e)
         {
             int current = lstMapas.SelectedIndex;
-            if (current < lstMapas.Items.Count - 1)
+            if (current >= 0 && current < lstMapas.Items.Count - 1)
             {
                 object o = lstMapas.Items[current];
                 lstMapas.Items.RemoveAt(current);

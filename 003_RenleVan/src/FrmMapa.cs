@@ -784,7 +784,7 @@ namespace RenleVan
 				{
 					// The view is re-centred only when the fix falls outside this box. Inside it
 					// the view stays put and only the arrow is repainted.
-					BoundingBox boundingBox = this.mapControl1.Envelope.Grow(-this.mapControl1.Envelope.Width / 4.0, this.mapControl1.Envelope.Height / 4.0);
+					BoundingBox boundingBox = this.mapControl1.Envelope.Grow(-this.mapControl1.Envelope.Width / 4.0, -this.mapControl1.Envelope.Height / 4.0);
 					if (!boundingBox.Contains(pt_gps))
 					{
 						this.mapControl1.CenterAt(this.pt_gps);

@@ -236,6 +236,7 @@ namespace RenleVan.Tests.App
         public void MapPropertiesApplyTheSelectionColourTheNameTheOrderAndTheRibbon()
         {
             IVSVectorLayer q = null;
+            Exception descer = null;
             Programa((app, mapa) =>
             {
                 q = Adiciona(mapa, Squares(Dir));
@@ -244,6 +245,7 @@ namespace RenleVan.Tests.App
                 app.mapaActivo = mapa;
                 mapa.ctxMapa.Items["propriedadesToolStripMenuItem"].PerformClick();
 
+                Assert.Null(descer);
                 Assert.Equal(new IFrmMapa[] { segundo, mapa }, app.Mapas);
                 Assert.Equal("Vista", segundo.Nome);
                 Assert.Equal(Color.FromArgb(128, Color.Red).ToArgb(), q.LyrLeg.Legends[0].corSel.ToArgb());
@@ -258,6 +260,8 @@ namespace RenleVan.Tests.App
                 // the maps: the first one's selection colour, then the second one up and renamed
                 Controlo<TabControl>(f, "tcConfig").SelectedTab = Controlo<TabPage>(f, "tpMapas");
                 ListBox mapas = Controlo<ListBox>(f, "lstMapas");
+                mapas.SelectedIndex = -1;
+                descer = Record.Exception(() => Controlo<Button>(f, "btnMapDown").PerformClick());   // no map chosen: none moves
                 mapas.SelectedIndex = 0;
                 Controlo<Panel>(f, "pnlCorSeleccao").BackColor = Color.Red;
                 Controlo<NumericUpDown>(f, "nmOpacidade").Value = 50;
@@ -379,6 +383,16 @@ namespace RenleVan.Tests.App
                     Assert.InRange(mapa.pt_gps.X, -87592.5, -87590.5);
                     Assert.InRange(mapa.pt_gps.Y, -107014.8, -107012.8);
                     Assert.Contains(mapa.pt_gps.X.ToString("F2"), ((FrmMain)app.MainForm).lblGPS.Text);
+
+                    // following the GPS, a fix just above the view brings the view to it
+                    Point fixo = mapa.pt_gps;
+                    mapa.GPSPan = true;
+                    mapa.MapImage.CenterAt(new Point(fixo.X, fixo.Y - 0.6 * mapa.MapImage.Envelope.Height));
+                    Espera(mapa);
+                    fim = DateTime.Now.AddSeconds(5);
+                    while (mapa.MapImage.Center.Y < fixo.Y - 1 && DateTime.Now < fim)
+                        Aguarda(100);
+                    Assert.Equal(fixo.Y, mapa.MapImage.Center.Y, 1);
                 });
             }
             finally
