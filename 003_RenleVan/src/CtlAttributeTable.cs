@@ -90,18 +90,19 @@ namespace RenleVan
 		}
 
 		/// <summary>
-		/// Only the last menu entry is toggled, and its state is recomputed each time the menu
-		/// opens, from whether the layer's data source is editable at that moment.
+		/// Only the edit entry (the one before the export, last) is toggled, and its state is
+		/// recomputed each time the menu opens, from whether the layer's data source is editable
+		/// and being edited at that moment.
 		/// </summary>
 		private void ContextMenuStrip_Opening(object sender, CancelEventArgs e)
 		{
 			if (this.LayerBase.DataSourceVS is RenleVan.Core.Layers.IVSEditavel && (this.LayerBase.DataSourceVS as RenleVan.Core.Layers.IVSEditavel).Editavel)
 			{
-				ctxMenu.getContextMenu().Items[ctxMenu.getContextMenu().Items.Count - 1].Enabled = true;
+				ctxMenu.getContextMenu().Items[ctxMenu.getContextMenu().Items.Count - 2].Enabled = (this.LayerBase.DataSourceVS as RenleVan.Core.Layers.IVSEditavel).EmEdicao;
 			}
 			else
 			{
-				ctxMenu.getContextMenu().Items[ctxMenu.getContextMenu().Items.Count - 1].Enabled = false;
+				ctxMenu.getContextMenu().Items[ctxMenu.getContextMenu().Items.Count - 2].Enabled = false;
 			}
 		}
 

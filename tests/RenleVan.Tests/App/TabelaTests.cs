@@ -135,6 +135,11 @@ namespace RenleVan.Tests.App
                 Espera(mapa);
                 Controlo<ComboBox>(tabela, "cbMostra").SelectedIndex = 1;
                 imagem = mapa.MapImage.Image.Size;
+                // a layer not open to editing is exported all the same
+                ((IVSEditavel)lyr.DataSourceVS).Editavel = false;
+                tabela.ctxMenu.getContextMenu().Show(tabela, System.Drawing.Point.Empty);
+                Assert.True(Item<ExportaTabelaXLS>(tabela).Enabled);
+                tabela.ctxMenu.getContextMenu().Close();
                 Item<ExportaTabelaXLS>(tabela).PerformClick();
             }, f => Ficheiro(f, xls));
 
