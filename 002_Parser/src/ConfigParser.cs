@@ -30,40 +30,40 @@ namespace Parser
             {
                 ati.xmlFile = uri;
                 Console.Out.WriteLine(uri);
-                XmlTextReader wax =
+                XmlTextReader reader =
                     new XmlTextReader(uri);
-                wax.XmlResolver = null;
+                reader.XmlResolver = null;
                 try
                 {
-                    ConfigParser wap = new ConfigParser(ati, cti);
-                    while (wax.Read())
+                    ConfigParser parser = new ConfigParser(ati, cti);
+                    while (reader.Read())
                     {
-                        switch (wax.NodeType)
+                        switch (reader.NodeType)
                         {
                             case XmlNodeType.Document:
                                 {
-                                    wap.startDocument(ati);
+                                    parser.startDocument(ati);
                                     break;
                                 }
                             case XmlNodeType.Element:
                                 {
-                                    string uri2 = wax.NamespaceURI;
-                                    string name = wax.Name;
+                                    string uri2 = reader.NamespaceURI;
+                                    string name = reader.Name;
                                     Dictionary<string, string> attr = new Dictionary<string, string>();
-                                    if (wax.HasAttributes)
+                                    if (reader.HasAttributes)
                                     {
-                                        for (int i = 0; i < wax.AttributeCount; i++)
+                                        for (int i = 0; i < reader.AttributeCount; i++)
                                         {
-                                            wax.MoveToAttribute(i);
-                                            attr.Add(wax.Name, wax.Value);
+                                            reader.MoveToAttribute(i);
+                                            attr.Add(reader.Name, reader.Value);
                                         }
                                     }
-                                    wap.startElement(uri2, name, name, attr, ati);
+                                    parser.startElement(uri2, name, name, attr, ati);
                                     break;
                                 }
                             case XmlNodeType.EndElement:
                                 {
-                                    wap.endElement(wax.NamespaceURI, wax.Name, wax.Name);
+                                    parser.endElement(reader.NamespaceURI, reader.Name, reader.Name);
                                     break;
                                 }
                             case XmlNodeType.EndEntity:
@@ -79,7 +79,7 @@ namespace Parser
                 }
                 finally
                 {
-                    wax.Close();
+                    reader.Close();
                 }
             }
             catch (Exception) { throw; };
