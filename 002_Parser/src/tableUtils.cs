@@ -48,7 +48,7 @@ namespace Parser
         public static void criaTabelaInfoDB(string nome_tabela, IDataReader dr_tabela, IDbConnection config_con)
         {
             int tipoDados = CampoInfo.TIPO_TEXTO;
-            IDataReader dr2 = null;
+            IDataReader dr_config = null;
             try
             {
                 dr_tabela.Read();
@@ -63,10 +63,10 @@ namespace Parser
                     "SELECT * FROM tabela WHERE nome = '" + nome_sql + "'";
                 if (config_con.State != ConnectionState.Open)
                     config_con.Open();
-                dr2 = createCommand.ExecuteReader();
-                if (!dr2.Read())
+                dr_config = createCommand.ExecuteReader();
+                if (!dr_config.Read())
                 {
-                    dr2.Close();
+                    dr_config.Close();
 
                     createCommand.CommandText = "INSERT INTO tabela(nome,descricao,sql_select,sql_update,sql_insert,sql_delete,versao) " +
                         "VALUES('" + nome_sql + "','" + nome_sql + "','select * from " + nome_sql + "'," +
@@ -119,8 +119,8 @@ namespace Parser
             }
             finally
             {
-                if (dr2 != null)
-                    dr2.Close();
+                if (dr_config != null)
+                    dr_config.Close();
             }
         }
     }
