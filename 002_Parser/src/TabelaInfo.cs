@@ -134,11 +134,11 @@ namespace Parser
 
 		public CampoInfo getCampo(string nome){
 			CampoInfo ci = null;
-			CampoInfo aux;
+			CampoInfo atual;
 			for (int i=0; i < campos.Count; i++) {
-				aux = campos[i];
-				if (String.Compare(nome,aux.nome,true) == 0) {
-					ci = aux;
+				atual = campos[i];
+				if (String.Compare(nome,atual.nome,true) == 0) {
+					ci = atual;
 					break;
 				}
 			}
@@ -148,11 +148,11 @@ namespace Parser
 
 		public CampoInfo getCampoByDesc(string desc){
 			CampoInfo ci = null;
-			CampoInfo aux;
+			CampoInfo atual;
 			for (int i=0; i < campos.Count; i++) {
-				aux = campos[i];
-				if (String.Compare(desc,aux.descricao,true) == 0) {
-					ci = aux;
+				atual = campos[i];
+				if (String.Compare(desc,atual.descricao,true) == 0) {
+					ci = atual;
 					break;
 				}
 			}
@@ -192,10 +192,10 @@ namespace Parser
 			int clmnType = schema.Columns.IndexOf("DataType");
 
 			validado = true;
-			foreach (CampoInfo opp in campos) {
+			foreach (CampoInfo campo in campos) {
 				// Flags are reset first so fields left over from an earlier run do not count as
 				// matched.
-				opp.validado = false;
+				campo.validado = false;
 			}
 			foreach (DataRow row in schema.Rows) {
 				colName = row.ItemArray[clmnName].ToString();
@@ -207,9 +207,9 @@ namespace Parser
 					ci.validado = true;
 				}
 			}
-			foreach (CampoInfo opp in campos) {
-				if (opp.validado == false) {
-					msg += "\nCampo do XML " + opp.nome + " não existe na tabela";
+			foreach (CampoInfo campo in campos) {
+				if (campo.validado == false) {
+					msg += "\nCampo do XML " + campo.nome + " não existe na tabela";
 					validado = false;
 				}
 			}
