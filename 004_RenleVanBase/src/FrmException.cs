@@ -16,24 +16,24 @@ namespace RenleVan.Base
         public static void Show(Exception ex)
         {
 
-            String esg = ex.Message + "\n" + ex.StackTrace;
+            String msg = ex.Message + "\n" + ex.StackTrace;
 
             // Only the first inner exception is added. Deeper causes in the chain are not shown.
             if (ex.InnerException != null)
-                esg += "\n\tOrigem:\n\t" + ex.InnerException.Message + "\n\t" + ex.InnerException.StackTrace;
+                msg += "\n\tOrigem:\n\t" + ex.InnerException.Message + "\n\t" + ex.InnerException.StackTrace;
 
             // In web mode no dialog is shown. The text goes to the console and to a new temp file
             // named by TickCount.
             if (VSUtils.ModoWEB)
             {
-                Console.WriteLine(esg);
+                Console.WriteLine(msg);
                 string path = System.IO.Path.GetTempPath() + "\\RenleVan_" + System.Environment.TickCount + ".txt";
-                System.IO.File.WriteAllText(path, esg); 
+                System.IO.File.WriteAllText(path, msg); 
             }
             else
             {
                 FrmException frm = new FrmException();
-                frm.lblMessage.Text = esg;
+                frm.lblMessage.Text = msg;
                 // ShowDialog blocks the caller until the user closes the form. Both buttons return
                 // DialogResult.OK, so the mail button also closes it.
                 frm.ShowDialog();
@@ -43,16 +43,16 @@ namespace RenleVan.Base
 
         public static void Show(String titulo, Exception ex)
         {
-            String esg = ex.Message + "\n" + ex.StackTrace;
+            String msg = ex.Message + "\n" + ex.StackTrace;
 
             if (ex.InnerException != null)
-                esg += "\n\tOrigem:\n\t" + ex.InnerException.Message + "\n\t" + ex.InnerException.StackTrace;
+                msg += "\n\tOrigem:\n\t" + ex.InnerException.Message + "\n\t" + ex.InnerException.StackTrace;
 
             if (VSUtils.ModoWEB)
             {
-                Console.WriteLine(esg);
+                Console.WriteLine(msg);
                 string path = System.IO.Path.GetTempPath() + "\\RenleVan_" + System.Environment.TickCount + ".txt";
-                System.IO.File.WriteAllText(path, esg);
+                System.IO.File.WriteAllText(path, msg);
 
             }
             else
@@ -60,7 +60,7 @@ namespace RenleVan.Base
 
                 FrmException frm = new FrmException();
                 frm.Text = "Exception - " + titulo;
-                frm.lblMessage.Text = esg;
+                frm.lblMessage.Text = msg;
 
                 frm.ShowDialog();
 
@@ -70,21 +70,21 @@ namespace RenleVan.Base
         public static void Show(String titulo, String texto, Exception ex)
         {
 
-            String esg = ex.Message + "\n" + texto + "\n" + ex.StackTrace;
+            String msg = ex.Message + "\n" + texto + "\n" + ex.StackTrace;
             if (ex.InnerException != null)
-                esg += "\n\tOrigem:\n\t" + ex.InnerException.Message + "\n\t" + ex.InnerException.StackTrace;
+                msg += "\n\tOrigem:\n\t" + ex.InnerException.Message + "\n\t" + ex.InnerException.StackTrace;
 
             if (VSUtils.ModoWEB)
             {
-                Console.WriteLine(esg);
+                Console.WriteLine(msg);
                 string path = System.IO.Path.GetTempPath() + "\\RenleVan_" + System.Environment.TickCount + ".txt";
-                System.IO.File.WriteAllText(path, esg);
+                System.IO.File.WriteAllText(path, msg);
             }
             else
             {
                 FrmException frm = new FrmException();
                 frm.Text = "Exception - " + titulo;
-                frm.lblMessage.Text = esg;
+                frm.lblMessage.Text = msg;
 
                 frm.ShowDialog();
             }
