@@ -230,9 +230,7 @@ public enum tagNCSCellSizeUnits
 			m_ConnectionPointContainer.FindConnectionPoint(ref g, out
 				pConnectionPoint);
 
-			m_ConnectionPoint = (
-				System.Runtime.InteropServices.ComTypes.IConnectionPoint)
-				pConnectionPoint;
+			m_ConnectionPoint = pConnectionPoint;
 
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}  //end Init

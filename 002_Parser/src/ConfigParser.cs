@@ -199,7 +199,7 @@ namespace Parser
                         cp.setFormato(GetAtributo(attributes,"formato"));
                     if (GetAtributo(attributes,"visivel") != null)
                     {
-                        cp.visivel = GetAtributo(attributes,"visivel").ToString().Equals("1");
+                        cp.visivel = GetAtributo(attributes,"visivel").Equals("1");
                     }
 
 

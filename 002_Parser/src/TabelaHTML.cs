@@ -485,7 +485,7 @@ namespace Parser
                 }
                 catch (Exception e)
                 {
-                    result = "Erro ao actualizar:" + e.Message.ToString();
+                    result = "Erro ao actualizar:" + e.Message;
                 }
             }
             finally
