@@ -82,7 +82,7 @@ namespace Parser
                     reader.Close();
                 }
             }
-            catch (Exception) { throw; };
+            catch (Exception) { throw; }
         }
 
         public void endDocument()
@@ -149,10 +149,8 @@ namespace Parser
                     Console.WriteLine("startElement uri:" + uri + " localName:" + localName + " qName:" + qName);
                 if (qName.Equals("tabela"))
                 {
-                    ti.identificavel =
-                        ((GetAtributo(attributes,"identificavel") == "0") ? 0 : 1) != 0 ? true:false;
-                    ti.editavel = ((GetAtributo(attributes,"editavel") == "1") ?
-						1 : 0) != 0 ? true:false;
+                    ti.identificavel = GetAtributo(attributes,"identificavel") != "0";
+                    ti.editavel = GetAtributo(attributes,"editavel") == "1";
                     ti.nome = GetAtributo(attributes,"nome");
                     ti.descricao = GetAtributo(attributes,"descricao");
                     if (ti.descricao == null || ti.descricao.Length == 0)
