@@ -124,10 +124,8 @@ namespace Parser
             // Expects the "campo" node itself, not its "lookup" child.
             if (childnode.Name != "campo") return;
 
-            XmlNode LookupNode;
-            foreach (XmlNode node in childnode)
+            foreach (XmlNode LookupNode in childnode)
             {
-                LookupNode = node;
                 if (LookupNode.Name == "lookup")
                 {
                     foreach (XmlNode instance in LookupNode.ChildNodes)

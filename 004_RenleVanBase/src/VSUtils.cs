@@ -73,8 +73,7 @@ namespace RenleVan.Base
         if (italic)
           fs |= FontStyle.Italic;
 
-        Font f = new Font(name, size, fs);
-        return f;
+        return new Font(name, size, fs);
       }
       // Used for null or any element not named "Fonte".
       return new Font(FontFamily.GenericSansSerif, 10.0f);
