@@ -137,7 +137,7 @@ namespace Parser
                             // missing attribute reads as an empty string.
                             if (instance.Attributes["nome"] != null)
                             { 
-                                //ler vers§o perante
+                                //ler versão anterior
                                 Chave = (instance.Attributes["nome"] != null ? instance.Attributes["nome"].Value : "");
                                 Texto = (instance.Attributes["valor"] != null ? instance.Attributes["valor"].Value : "");
                             }
