@@ -223,8 +223,8 @@ namespace Parser
 							if ((!dr.IsDBNull(dr.GetOrdinal("pk"))) && (dr.GetInt32(dr.GetOrdinal("pk"))==1)) ci.isPK = true;
 							if (!dr.IsDBNull(dr.GetOrdinal("formato"))) ci.setFormato(dr.GetString(dr.GetOrdinal("formato")));
 							if (!dr.IsDBNull(dr.GetOrdinal("visivel"))) ci.visivel = dr.GetInt32(dr.GetOrdinal("visivel")).ToString().Equals("1");
-							// tipoDados 0 gets single quotes for its values in SQL.
-							if (ci.tipoDados == 0)
+							// Text fields get single quotes for their values in SQL.
+							if (ci.tipoDados == CampoInfo.TIPO_TEXTO)
 							{
 								ci.setAspas("'");
 							}

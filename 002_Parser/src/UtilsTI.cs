@@ -223,7 +223,7 @@ namespace Parser
             ti.sql_delete = "delete from "+Nome;
             ti.sql_insert = "insert into "+Nome;
             ti.sql_update = "insert into "+Nome;
-            ti.tipo_bd = 0;
+            ti.tipo_bd = TabelaInfo.TIPO_SQL_SERVER;
 
             for (int x = 0; x < dr.FieldCount; x++)
             {
