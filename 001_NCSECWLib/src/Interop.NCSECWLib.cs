@@ -223,10 +223,10 @@ public enum tagNCSCellSizeUnits
 
 			// Guid(byte[]) requires exactly 16 bytes. This id chooses which connection point of
 			// the container is used.
-			byte[] da = { 0xF2, 0x91, 0x38, 0xD6, 0x26, 0xE0, 
+			byte[] guidBytes = { 0xF2, 0x91, 0x38, 0xD6, 0x26, 0xE0, 
 				0xD3, 0x11, 0xA6, 0xC3, 0x00, 0x50, 
 				0x04, 0x05, 0x5C, 0x6C };
-			System.Guid g = new System.Guid(da);
+			System.Guid g = new System.Guid(guidBytes);
 			m_ConnectionPointContainer.FindConnectionPoint(ref g, out
 				pConnectionPoint);
 
