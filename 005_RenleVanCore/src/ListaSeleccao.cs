@@ -83,7 +83,7 @@ namespace RenleVan.Core
                 // Rows in the table sit at the same positions as their OIDs in the list, so the
                 // OID's index finds its row. The row must go before the OID, because removing the
                 // OID first would lose that index.
-                _seleccaoTabela.RemoveRow((FeatureDataRow)_seleccaoTabela[_seleccaoLista.IndexOf(OID)]);
+                _seleccaoTabela.RemoveRow(_seleccaoTabela[_seleccaoLista.IndexOf(OID)]);
             }
             return _seleccaoLista.Remove(OID);
         }

@@ -164,7 +164,7 @@ namespace RenleVan.Core
         {
             // Checks the map's layer collection, not lstLayers. A new layer is not in the map yet
             // when its name is checked.
-            return mapImage.GetLayerByName(nome) != null ? true : false;
+            return mapImage.GetLayerByName(nome) != null;
         }
         public CtlLayerTOC AddData(IVSLayer lyr,bool FazRefresh)
         {

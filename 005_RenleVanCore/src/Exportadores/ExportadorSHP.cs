@@ -218,7 +218,7 @@ namespace RenleVan.Core.Exportadores
                     }
                     else
                     {
-                        dt = (FeatureDataTable)dados.LyrOrigem.Seleccao.DataTable;
+                        dt = dados.LyrOrigem.Seleccao.DataTable;
                     }
                 }
                 if (dt != null)

@@ -54,7 +54,7 @@ namespace RenleVan.Core.Exportadores
             {
                 // The connection is kept only when a destination was chosen, so a cancelled dialog
                 // leaves any earlier connection in place.
-                this.con = (SqlConnection)f.connection;
+                this.con = f.connection;
             }
             return s;
         }
@@ -89,7 +89,7 @@ namespace RenleVan.Core.Exportadores
             }
             else
             {
-                data = (FeatureDataTable)dados.LyrOrigem.Seleccao.DataTable;
+                data = dados.LyrOrigem.Seleccao.DataTable;
                 // The selection path assumes a selection exists and uses its own row count for the
                 // step.
                 incr = (int)Math.Round(9000.0 / dados.LyrOrigem.Seleccao.DataTable.Rows.Count);
@@ -100,7 +100,7 @@ namespace RenleVan.Core.Exportadores
                 // table is used as is, whatever its columns.
                 VerificaTabela(dados.LyrInfoDestino.LayerName, data);
                 //verifica e ajusta 
-                using (SqlCommand cmd = (SqlCommand)con.CreateCommand())               
+                using (SqlCommand cmd = con.CreateCommand())               
                 InsereNaGeometryColumns(cmd);
                 // Replacing empties the table with a delete, keeping its structure and identity
                 // seed, rather than dropping it.
@@ -117,7 +117,7 @@ namespace RenleVan.Core.Exportadores
                 foreach (FeatureDataRow row in data.Rows)
                 {
                     // A new command for each row keeps parameters from one row out of the next.
-                    SqlCommand sqlCommand = (SqlCommand)con.CreateCommand();
+                    SqlCommand sqlCommand = con.CreateCommand();
                     try
                     {                      
                         Insert(row, sqlCommand, dados.LyrOrigem.SRID, dados.LyrOrigem.DataSourceVS.ColunaOID, dados.LyrInfoDestino.LayerName);
@@ -127,7 +127,7 @@ namespace RenleVan.Core.Exportadores
                     }
                     finally
                     {
-                        if (sqlCommand != null) ((IDisposable)sqlCommand).Dispose();
+                        if (sqlCommand != null) sqlCommand.Dispose();
                     }
                 }
             }
@@ -401,7 +401,7 @@ namespace RenleVan.Core.Exportadores
                 SqlCommand command = null;
                 try
                 {
-                    command = (SqlCommand)con.CreateCommand();
+                    command = con.CreateCommand();
                     command.CommandText = "select * from " + NomeSql(NomeTabela) + " where 1=0";
                     command.ExecuteScalar();
                 }

@@ -24,8 +24,8 @@ namespace RenleVan.Core.MapControl
             // in pixels. The quotient is millimetres per screen pixel, for example 340 mm / 1280
             // px ≈ 0.266 mm. GetEscala and GetZoomFromEscala depend on it.
             IntPtr hdc = Win32API.GetDC(IntPtr.Zero);
-            double w_mm = Win32API.GetDeviceCaps(hdc, (int)Win32API.HORZSIZE);
-            double w_px = Win32API.GetDeviceCaps(hdc, (int)Win32API.HORZRES);
+            double w_mm = Win32API.GetDeviceCaps(hdc, Win32API.HORZSIZE);
+            double w_px = Win32API.GetDeviceCaps(hdc, Win32API.HORZRES);
             w_px_mon = w_mm / w_px;
         }
 
@@ -134,7 +134,7 @@ namespace RenleVan.Core.MapControl
 
             // obtém a ratio dos dois mapas para tornar proporcional a bb do novo zoom
             double mapRatio = (double)Map.Size.Width / (double)Map.Size.Height;
-            double ratio = (double)bbox.Width / (double)bbox.Height;
+            double ratio = bbox.Width / bbox.Height;
             double newWidth = bbox.Width;
             double newHeight = bbox.Height;
             if (mapRatio > ratio)
@@ -1249,7 +1249,7 @@ namespace RenleVan.Core.MapControl
         {
             mt_DoRefresh = new RefreshHandler(this.DoRefresh);
             mt_DoRefreshPartial = new RefreshPartialHandler(DoRefreshPartial);
-            Application.AddMessageFilter((IMessageFilter)this);
+            Application.AddMessageFilter(this);
 
             this.Map.MapViewOnChange += new SharpMap.Map.MapViewChangedHandler(Map_MapViewOnChange);
         }
@@ -1384,7 +1384,7 @@ namespace RenleVan.Core.MapControl
         public void MapaDescarregado()
         {
             // Unregisters the filter added in GDIMapControl_Load.
-            Application.RemoveMessageFilter((IMessageFilter)this);
+            Application.RemoveMessageFilter(this);
         }
 
         #endregion
