@@ -8,7 +8,6 @@ using RenleVan.Core.MapControl;
 
 namespace RenleVan.Core.Renderer
 {
-    using Win32API = Win32API;
     /// <summary>
     /// Default image renderer
     /// </summary>
@@ -24,8 +23,8 @@ namespace RenleVan.Core.Renderer
             IntPtr hDC = Win32API.GetDC(IntPtr.Zero);
             // Index 4 of GetDeviceCaps is the screen width in millimetres and index 8 is its width
             // in pixels. For example, 300 mm over 1000 px gives 0.3 mm per pixel.
-            double HorzSizeInMilimeters = Win32API.GetDeviceCaps(hDC, 4);
-            double HorzResInPixels = Win32API.GetDeviceCaps(hDC, 8);
+            double HorzSizeInMilimeters = Win32API.GetDeviceCaps(hDC, Win32API.HORZSIZE);
+            double HorzResInPixels = Win32API.GetDeviceCaps(hDC, Win32API.HORZRES);
             w_px_mon = HorzSizeInMilimeters / HorzResInPixels;
         }
         /// <summary>
