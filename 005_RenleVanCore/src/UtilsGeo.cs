@@ -83,7 +83,6 @@ namespace RenleVan.Core
         /// </summary>
         public static bool GeometriaCompativelOGR(OSGeo.OGR.wkbGeometryType g1, string tipoGeom)
         {
-            bool rb = false;
             switch (g1)
             {
                 case OSGeo.OGR.wkbGeometryType.wkbMultiPoint: case OSGeo.OGR.wkbGeometryType.wkbPoint:
@@ -102,7 +101,7 @@ namespace RenleVan.Core
                 default: return false;
 
             }
-            return rb;
+            return false;
         }
 
         /// <summary>

@@ -510,7 +510,6 @@ namespace RenleVan.Core.Exportadores
                 }
                 OSGeo.OGR.Geometry o = OSGeo.OGR.Geometry.CreateFromWkb(dr.Geometry.AsBinary());
                 feature.SetGeometry(o);
-                Int64 oid = dr.OID;
                 layer.CreateFeature(feature);
             }
             catch (Exception exp)

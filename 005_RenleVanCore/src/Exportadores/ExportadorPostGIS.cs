@@ -561,8 +561,6 @@ namespace RenleVan.Core.Exportadores
 
                 feature.SetGeometry(g);
 
-                object oid = dr.OID;
-
                 layer.CreateFeature(feature);
                    
                 

@@ -334,7 +334,6 @@ namespace RenleVan.Core.Exportadores
             feature.SetGeometry(geom);
 
 
-            long oid = System.Convert.ToInt64(dr.OID);
             layer.CreateFeature(feature); //converte geometrias
 
         }

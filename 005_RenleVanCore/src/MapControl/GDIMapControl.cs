@@ -306,8 +306,7 @@ namespace RenleVan.Core.MapControl
             // Map units per pixel divided by millimetres per pixel, times 1000, gives the scale
             // denominator when map units are metres. Example: 2 m per pixel over 0.25 mm per pixel
             // gives 2 / 0.25 * 1000 = 8000, that is 1:8000.
-            double ret = PixelWidth / w_px_mon * 1000d;
-            return ret;
+            return PixelWidth / w_px_mon * 1000d;
         }
 
         public double GetZoomFromEscala(int escala)
