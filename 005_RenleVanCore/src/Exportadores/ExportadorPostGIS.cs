@@ -96,16 +96,16 @@ namespace RenleVan.Core.Exportadores
             t.Start();
             this.dados = dados;
             FeatureDataTable data=null;
-            int n =0;
+            int passo =0;
             if (dados.TodosOsDados)
             {
-                SharpMap.Data.FeatureDataSet data1 = dados.LyrOrigem.DataSourceVS.ExecuteSelect("", "");
-                if (data1.Tables.Count > 0)
+                SharpMap.Data.FeatureDataSet ds = dados.LyrOrigem.DataSourceVS.ExecuteSelect("", "");
+                if (ds.Tables.Count > 0)
                 {
-                    data = data1.Tables[0];
+                    data = ds.Tables[0];
                     // Spreads about 9000 progress units over the rows, e.g. 300 rows give 30 per
                     // row; the remaining units up to the maximum are set after the loop.
-                    n = (int)Math.Round(9000.0 / data.Rows.Count);
+                    passo = (int)Math.Round(9000.0 / data.Rows.Count);
                 }
 
             }
@@ -114,7 +114,7 @@ namespace RenleVan.Core.Exportadores
                 data = dados.LyrOrigem.Seleccao.DataTable;
                 // With an empty selection this is a division by zero in double, giving infinity,
                 // and the cast to int gives an unspecified value.
-                n = (int)Math.Round(9000.0 / dados.LyrOrigem.Seleccao.DataTable.Rows.Count);
+                passo = (int)Math.Round(9000.0 / dados.LyrOrigem.Seleccao.DataTable.Rows.Count);
             }
            
 
@@ -146,7 +146,7 @@ namespace RenleVan.Core.Exportadores
                         Insert(dr, cmd,dados.LyrOrigem.DataSourceVS.ColunaOID,dados.LyrInfoDestino.LayerName);
                         // Capped at 10000 so that adding the step never pushes the value past that
                         // limit.
-                        dados.Progress.Value = ((n + dados.Progress.Value) > 10000) ? 10000 : (dados.Progress.Value + n);
+                        dados.Progress.Value = ((passo + dados.Progress.Value) > 10000) ? 10000 : (dados.Progress.Value + passo);
                         dados.Progress.Refresh();
 
                     }                    
@@ -248,18 +248,18 @@ namespace RenleVan.Core.Exportadores
         {
             try
             {
-                string lstValores = "geom";
-                string push = "";
+                string colunas = "geom";
+                string nomeParametro = "";
                 string cmdStr = "";
                 bool res = false;
-                push = "@geom";                
+                nomeParametro = "@geom";                
                 // The command is reused for every row, so the parameters of the previous row must
                 // be cleared first.
                 cmd.Parameters.Clear();
-                cmd.Parameters.AddWithValue(push, SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(dr.Geometry));
+                cmd.Parameters.AddWithValue(nomeParametro, SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(dr.Geometry));
                 // The source SRID is attached to the WKB so the geometry matches the SRID
                 // registered for the geom column.
-                string strvalues = "GeomFromWKB(" + push + "," + InsertSRID + ")";
+                string strvalues = "GeomFromWKB(" + nomeParametro + "," + InsertSRID + ")";
                 if (MultiGeom)
                 {
                     strvalues = "multi(" + strvalues + ")";
@@ -269,15 +269,15 @@ namespace RenleVan.Core.Exportadores
                     //ignora o oid
                     if (!col.ColumnName.Equals(oid, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        push = "@p" + col.Ordinal;
+                        nomeParametro = "@p" + col.Ordinal;
 
-                        lstValores += "," + IdentificadorSql(col.ColumnName);
-                        strvalues += " ," + push;
+                        colunas += "," + IdentificadorSql(col.ColumnName);
+                        strvalues += " ," + nomeParametro;
 
                         AdicionaParametro(cmd, dr, col);
                     }                   
                 }
-                cmdStr="insert into " + NomeTabelaSql(tabName) + "(" + lstValores + ") values (" + strvalues + ")";             
+                cmdStr="insert into " + NomeTabelaSql(tabName) + "(" + colunas + ") values (" + strvalues + ")";             
                 cmd.CommandText = cmdStr;
                 res = (cmd.ExecuteNonQuery() > 0);
                 if (!res)
@@ -352,10 +352,10 @@ namespace RenleVan.Core.Exportadores
                        ProjApi.Projection proj = new ProjApi.Projection(proj4Str);
                        SpatialReference spr = new SpatialReference("");                       
                        spr.ImportFromProj4(proj4Str);
-                       string addwkt;
+                       string proj4Normalizado;
                        // Converting proj4 to OGR and back normalises the string, so it can match
                        // the proj4text stored by an earlier export.
-                       spr.ExportToProj4(out addwkt);
+                       spr.ExportToProj4(out proj4Normalizado);
                        bool b_novoSRID = false;
                        bool buscapor_proj = false;
                        cmd.Parameters.Clear();
@@ -370,7 +370,7 @@ namespace RenleVan.Core.Exportadores
                            buscapor_proj=true;
                            cmd.CommandText = "select srid from spatial_ref_sys where srtext=@srtext or proj4text=@proj4text";
                            cmd.Parameters.AddWithValue("@srtext", wkt);
-                           cmd.Parameters.AddWithValue("@proj4text", addwkt);
+                           cmd.Parameters.AddWithValue("@proj4text", proj4Normalizado);
                        }
                        using (NpgsqlDataReader dr = cmd.ExecuteReader())
                        {
@@ -399,7 +399,7 @@ namespace RenleVan.Core.Exportadores
                            cmd.CommandText = "insert into spatial_ref_sys(srid, auth_name, auth_srid, srtext, proj4text) values(" +
                                InsertSRID + ",'RenleVan'," + InsertSRID + ",@srtext,@proj4text)";
                            cmd.Parameters.AddWithValue("@srtext", wkt);
-                           cmd.Parameters.AddWithValue("@proj4text", addwkt);
+                           cmd.Parameters.AddWithValue("@proj4text", proj4Normalizado);
                            cmd.ExecuteNonQuery();
                            cmd.Parameters.Clear();
                        }
@@ -407,43 +407,43 @@ namespace RenleVan.Core.Exportadores
                     }
                     if (n_existe && data != null)
                     {
-                        string oid = "";
+                        string campos = "";
                         //da create a tabela com base na informação do FeaturedataRow                    
                         foreach (DataColumn dc in data.Columns)
                         {
                             if (!dc.ColumnName.Equals("oid", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                oid = oid + " " + IdentificadorSql(dc.ColumnName);
+                                campos = campos + " " + IdentificadorSql(dc.ColumnName);
                                 if (dc.DataType == typeof(int))
                                 {
-                                    oid = oid + " int";
+                                    campos = campos + " int";
                                 }
                                 else if (dc.DataType == typeof(string))
                                 {
-                                    oid = oid + " varchar(255)";
+                                    campos = campos + " varchar(255)";
                                 }
                                 else if (dc.DataType == typeof(double) || dc.DataType == typeof(decimal))
                                 {
-                                    oid = oid + " decimal(18, 6)";
+                                    campos = campos + " decimal(18, 6)";
                                 }
                                 else if (dc.DataType == typeof(DateTime))
                                 {
-                                    oid = oid + " timestamp";
+                                    campos = campos + " timestamp";
                                 }
                                 else
                                 {
-                                    oid = oid + " varchar(255)";
+                                    campos = campos + " varchar(255)";
                                 }
 
-                                oid = oid + " NULL,";
+                                campos = campos + " NULL,";
                             }
                         }                                
                        
                         // Every column from the source is nullable; a serial oid is always added
                         // as the primary key, which is why the source oid column is skipped.
-                        oid = oid + "oid serial NOT NULL , PRIMARY KEY (oid) ";
+                        campos = campos + "oid serial NOT NULL , PRIMARY KEY (oid) ";
 
-                        cmd.CommandText = "CREATE TABLE " + NomeTabelaSql(NomeTabela) + "(" + oid + ") ";
+                        cmd.CommandText = "CREATE TABLE " + NomeTabelaSql(NomeTabela) + "(" + campos + ") ";
                         cmd.ExecuteNonQuery();
 
                         string gtype = dados.LyrOrigem.DataSourceVS.TipoGeometria.ToString();
