@@ -200,19 +200,19 @@ namespace RenleVan.Core.Exportadores
             {
 
                 string colunas = "geom";
-                string valores = "";
+                string nomeParametro = "";
                 string sql = "";
                 bool success = false;
 
 
                 //PREENCHE PARAMETROS
-                valores = "@geom";
-                cmd.Parameters.AddWithValue(valores, SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(dr.Geometry));
+                nomeParametro = "@geom";
+                cmd.Parameters.AddWithValue(nomeParametro, SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(dr.Geometry));
                 // The geometry is sent as WKB and built on the server with the layer's SRID, the
                 // one registered in geometry_columns (0 for a layer without one, -1, since SQL
                 // Server takes no negative SRID). MakeValid repairs invalid shapes so the insert
                 // is not rejected.
-                string geom = "geometry::STGeomFromWKB(" + valores + ", " + Math.Max(SRID, 0) + ").MakeValid()";
+                string valores = "geometry::STGeomFromWKB(" + nomeParametro + ", " + Math.Max(SRID, 0) + ").MakeValid()";
 
                 foreach (DataColumn column in dr.Table.Columns)
                 {
@@ -220,15 +220,15 @@ namespace RenleVan.Core.Exportadores
                     // own identity oid.
                     if (!column.ColumnName.Equals(oid, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        valores = "@p" + column.Ordinal;
+                        nomeParametro = "@p" + column.Ordinal;
                         colunas += "," + NomeSql(column.ColumnName);
                         // The geometry expression stays first, lining up with the leading "geom"
                         // in the column list.
-                        geom += " ," + valores;
+                        valores += " ," + nomeParametro;
                         AdicionaParametro(cmd, dr, column);
                     }
                 }
-                sql = "insert into " + NomeSql(tabName) + "(" + colunas + ") values (" + geom + ")";
+                sql = "insert into " + NomeSql(tabName) + "(" + colunas + ") values (" + valores + ")";
 
 
                 cmd.CommandText = sql;
@@ -281,7 +281,7 @@ namespace RenleVan.Core.Exportadores
                         da.Fill(ds);
                         string col="";
                         string tabela="";
-                        string sql3 = "INSERT INTO geometry_columns(TABLE_SCHEMA,TABLE_NAME,geometry_column,SRID,GEOMETRY_TYPE)VALUES(@TABLE_SCHEMA,@TABLE_NAME,@geometry_column,0,@geometry_type)";                        
+                        string insereSql = "INSERT INTO geometry_columns(TABLE_SCHEMA,TABLE_NAME,geometry_column,SRID,GEOMETRY_TYPE)VALUES(@TABLE_SCHEMA,@TABLE_NAME,@geometry_column,0,@geometry_type)";                        
                         using (System.Data.IDataReader dr = ds.CreateDataReader(ds.Tables[0]))
                         {
                             while (dr.Read())
@@ -306,7 +306,7 @@ namespace RenleVan.Core.Exportadores
                                     // A column with no non-null values is registered as POLYGON.
                                     geomType = "POLYGON";                                    
                                 }
-                                cmd.CommandText = sql3;
+                                cmd.CommandText = insereSql;
                                 cmd.Parameters.AddWithValue("TABLE_SCHEMA", dr.GetString(0));
                                 cmd.Parameters.AddWithValue("TABLE_NAME", tabela);
                                 cmd.Parameters.AddWithValue("geometry_column", col);
