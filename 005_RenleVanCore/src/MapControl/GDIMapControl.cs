@@ -150,7 +150,7 @@ namespace RenleVan.Core.MapControl
             Point ptCenterPoint = bbox.GetCentroid();
 
             // cria a bb de destino
-            BoundingBox bb1 = new BoundingBox(ptCenterPoint.X - newWidth / 2d,
+            BoundingBox bbDestino = new BoundingBox(ptCenterPoint.X - newWidth / 2d,
                 ptCenterPoint.Y - newHeight / 2d,
                 ptCenterPoint.X + newWidth / 2d,
                 ptCenterPoint.Y + newHeight / 2d);
@@ -160,7 +160,7 @@ namespace RenleVan.Core.MapControl
             {
                 throw new Exception("BoundingBox inválida");
             }
-            return bb1;
+            return bbDestino;
         }
 
         #endregion Properties
@@ -452,7 +452,7 @@ namespace RenleVan.Core.MapControl
             }
         }
 
-        private BoundingBox _bbMouseWheeel = null;
+        private BoundingBox _bbMouseWheel = null;
 
         /// <summary>
         /// Every notch changes the pending box by a tenth of its width and height, as passed to
@@ -485,22 +485,22 @@ namespace RenleVan.Core.MapControl
                 tmrMouseWheel.Start();
 
                 // calcula a nova bounding box - bounding box resultante do zoom
-                BoundingBox bbOld = (_bbMouseWheeel == null) ? Map.Envelope : _bbMouseWheeel;
+                BoundingBox bbOld = (_bbMouseWheel == null) ? Map.Envelope : _bbMouseWheel;
                 if (e.Delta < 0)
                 {
-                    _bbMouseWheeel = bbOld.Grow(bbOld.Width / 10, bbOld.Height / 10);
+                    _bbMouseWheel = bbOld.Grow(bbOld.Width / 10, bbOld.Height / 10);
                 }
                 else
                 {
-                    _bbMouseWheeel = bbOld.Grow(-bbOld.Width / 10, -bbOld.Height / 10);
+                    _bbMouseWheel = bbOld.Grow(-bbOld.Width / 10, -bbOld.Height / 10);
                 }
 
                 // valida a bounding box que é gerada - deve ser corrigida para manter em formato retangular
-                _bbMouseWheeel = ValidaBoundingBox(_bbMouseWheeel);
+                _bbMouseWheel = ValidaBoundingBox(_bbMouseWheel);
 
                 if (_BackBuffer != null)
                 {
-                    _BackBuffer = GeraImagemZoom(_BackBuffer, bbOld, _bbMouseWheeel);
+                    _BackBuffer = GeraImagemZoom(_BackBuffer, bbOld, _bbMouseWheel);
                     Invalidate();
                     Application.DoEvents();
                 }
@@ -519,10 +519,10 @@ namespace RenleVan.Core.MapControl
         {
             tmrMouseWheel.Stop();
 
-            if (_bbMouseWheeel != null)
+            if (_bbMouseWheel != null)
             {
-                ZoomToBox(_bbMouseWheeel, false);
-                _bbMouseWheeel = null;
+                ZoomToBox(_bbMouseWheel, false);
+                _bbMouseWheel = null;
             }
         }
 
@@ -610,7 +610,7 @@ namespace RenleVan.Core.MapControl
                         case TrackMode.Rectangle:
                             // The tracking rectangle is drawn over the image, and only when a back
                             // buffer exists.
-                            DrawBoundingBox(e.Graphics, _TrackRectangle, TrackingBruh, TrackingPen);
+                            DrawBoundingBox(e.Graphics, _TrackRectangle, TrackingBrush, TrackingPen);
                             break;
                         case TrackMode.Line:
                             DrawLineString(e.Graphics, _TrackLine, TrackingPen);
@@ -1066,7 +1066,7 @@ namespace RenleVan.Core.MapControl
 
         #region Draw Métodos
 
-        private SolidBrush TrackingBruh = new SolidBrush(Color.FromArgb(127, Color.Gray));
+        private SolidBrush TrackingBrush = new SolidBrush(Color.FromArgb(127, Color.Gray));
         private Pen TrackingPen = Pens.Red;
         private SolidBrush BrushDrawString = new SolidBrush(Color.FromArgb(200, Color.LightGray));
 

@@ -171,9 +171,9 @@ namespace RenleVan.Core.MapControl
             RenderBuffer rb = null;
             if (RenderBuffers.ContainsKey(lyr))
             {
-                RenderBuffer x = RenderBuffers[lyr];
-                if (x.Envelope.Equals(m.Envelope))
-                    rb = x;
+                RenderBuffer guardado = RenderBuffers[lyr];
+                if (guardado.Envelope.Equals(m.Envelope))
+                    rb = guardado;
             }
 
             if (rb == null)
