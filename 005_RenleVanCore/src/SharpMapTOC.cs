@@ -335,12 +335,12 @@ namespace RenleVan.Core
         /// <summary>
         /// Retorna uma layer dado o seu nome
         /// </summary>
-        public IVSLayer GetLayer(string _SelectedLayer)
+        public IVSLayer GetLayer(string nome)
         {
             foreach (CtlLayerTOC c in lstLayers)
             {
                 // Exact, case-sensitive comparison. The first matching row wins.
-                if (c.Vslyr.LayerName == _SelectedLayer)
+                if (c.Vslyr.LayerName == nome)
                     return c.Vslyr;
             }
             return null;

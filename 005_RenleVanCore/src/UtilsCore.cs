@@ -114,8 +114,8 @@ namespace RenleVan.Core
             for (int i = 0; i < def.GetFieldCount(); i++)
             {
                 CampoInfo ci = new CampoInfo(ti);
-                OSGeo.OGR.FieldDefn dbf = def.GetFieldDefn(i);
-                ci.nome = dbf.GetName();
+                OSGeo.OGR.FieldDefn fieldDefn = def.GetFieldDefn(i);
+                ci.nome = fieldDefn.GetName();
 
                 // Same "1" suffix rule as in criaTabelaInfo, but the names keep their underscores
                 // and are checked against the fields already added.
@@ -129,7 +129,7 @@ namespace RenleVan.Core
                 int tipoDados = CampoInfo.TIPO_TEXTO;
                 // The field's OGR type, read as the OGR provider types its columns: integers and
                 // reals are numbers, dates are dates and every other type is text.
-                OGR.FieldType dataType = dbf.GetFieldType();
+                OGR.FieldType dataType = fieldDefn.GetFieldType();
                 // Reals are classed as TIPO_NUMERO here, not TIPO_DECIMAL.
                 if (    dataType == OGR.FieldType.OFTInteger
                         || dataType == OGR.FieldType.OFTInteger64

@@ -110,7 +110,7 @@ namespace RenleVan.Core.Plugin
         /// <returns>true encontrou e adicionou um ou mais plugins</returns>
         public bool ValidaPlugin(String fn)
         {
-            bool val=false;
+            bool encontrou=false;
             Assembly DLL = Assembly.LoadFrom(fn);
             // GetTypes throws if any type in the DLL cannot be loaded, rejecting the whole file.
             Type[] DLLTypes = DLL.GetTypes();
@@ -130,11 +130,11 @@ namespace RenleVan.Core.Plugin
                         plugins.Add(plugin);
                         app.MainForm.AdicionaVersaoSplash(plugin.Name, t);
                     }
-                    val = true;//valido
+                    encontrou = true;//valido
                 }
             }
 
-            return val;
+            return encontrou;
         }
 
         /// <summary>

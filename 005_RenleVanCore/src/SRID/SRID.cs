@@ -42,16 +42,16 @@ namespace RenleVan.Core.SRID
                 if (txtSRID == null)
                 {
                     txtSRID = new Dictionary<int, string>();
-                    string[] a = File.ReadAllLines(
+                    string[] linhas = File.ReadAllLines(
                         Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\SRID\SRID.csv");
-                    foreach (string item in a)
+                    foreach (string item in linhas)
                     {
                         int pos = item.IndexOf(';');
-                        int val;
-                        if (pos < 0 || !int.TryParse(item.Substring(0, pos), out val))
+                        int codigo;
+                        if (pos < 0 || !int.TryParse(item.Substring(0, pos), out codigo))
                             continue;
                         string wkt = item.Substring(pos + 1);
-                        txtSRID[val] = wkt;
+                        txtSRID[codigo] = wkt;
                     }
                 }
                 string srid;
