@@ -22,18 +22,18 @@ namespace RenleVan.Core
         /// Valida se a geometria é compativel com o tipo de geometria
         /// </summary>
         /// <param name="g1">geometria em questao</param>
-        /// <param name="g2">tipo de geometria pretendido</param>
-        public static bool GeometriaCompativel(Geometry g1, GeometryType2 g2)
+        /// <param name="tipo">tipo de geometria pretendido</param>
+        public static bool GeometriaCompativel(Geometry g1, GeometryType2 tipo)
         {
             if (g1 == null)
                 return false;
             switch(g1.GeometryType)
             {
-                case GeometryType2.LineString: if (g2 == GeometryType2.LineString || g2 == GeometryType2.MultiLineString) return true;
+                case GeometryType2.LineString: if (tipo == GeometryType2.LineString || tipo == GeometryType2.MultiLineString) return true;
                     break;
-                case GeometryType2.Polygon: if (g2 == GeometryType2.MultiPolygon || g2 == GeometryType2.Polygon) return true;
+                case GeometryType2.Polygon: if (tipo == GeometryType2.MultiPolygon || tipo == GeometryType2.Polygon) return true;
                     break;
-                case GeometryType2.Point: if (g2 == GeometryType2.Point || g2 == GeometryType2.MultiPoint) return true;
+                case GeometryType2.Point: if (tipo == GeometryType2.Point || tipo == GeometryType2.MultiPoint) return true;
                     break;
                 default: return false;
             }

@@ -307,7 +307,7 @@ namespace RenleVan.Core.Exportadores
                         da.Fill(ds);
                         string col;
                         string tab;
-                        string inserCmd = "INSERT INTO geometry_columns(TABLE_SCHEMA,TABLE_NAME,geometry_column,SRID,GEOMETRY_TYPE)" +
+                        string insereSql = "INSERT INTO geometry_columns(TABLE_SCHEMA,TABLE_NAME,geometry_column,SRID,GEOMETRY_TYPE)" +
                                             "VALUES(@TABLE_SCHEMA,@TABLE_NAME,@geometry_column,0,@geometry_type)";
                         using (IDataReader dr = ds.CreateDataReader(ds.Tables[0]))
                         {
@@ -334,7 +334,7 @@ namespace RenleVan.Core.Exportadores
                                 // The parameters are added after the type query has cleared them,
                                 // and that query clears them again on the next row, so they never
                                 // accumulate.
-                                cmd.CommandText = inserCmd;
+                                cmd.CommandText = insereSql;
                                 cmd.Parameters.AddWithValue("TABLE_SCHEMA", dr.GetString(0));
                                 cmd.Parameters.AddWithValue("TABLE_NAME", tab);
                                 cmd.Parameters.AddWithValue("geometry_column", col);

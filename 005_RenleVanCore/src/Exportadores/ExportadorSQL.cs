@@ -471,8 +471,8 @@ namespace RenleVan.Core.Exportadores
             if (valor != null)
             {
                 byte[] blob = SharpMap.Converters.WellKnownBinary.GeometryToWKB.Write(valor);
-                SqlBytes x = new SqlBytes(blob);
-                geom = SqlGeometry.STGeomFromWKB(x, 0);
+                SqlBytes wkb = new SqlBytes(blob);
+                geom = SqlGeometry.STGeomFromWKB(wkb, 0);
             }
 
             SqlParameter param = scmd.Parameters.Add("@geom", SqlDbType.Udt);
