@@ -361,7 +361,7 @@ namespace RenleVan.Core.Exportadores
                 cmd.CommandText = "select * from geometry_columns";
                 cmd.ExecuteNonQuery();
             }
-            catch (MySqlException ex)
+            catch (MySqlException)
             {
                 CriaTabelaGeometryColumns(cmd);
                 ActualizaTabelaGeometryColumns(cmd);
@@ -425,7 +425,7 @@ namespace RenleVan.Core.Exportadores
                     cmd.CommandText = "select * from "+NomeTabela+" where 1=0";
                     cmd.ExecuteScalar();
                 }
-                catch (MySqlException ex)
+                catch (MySqlException)
                 {
                     if (data != null)
                     {

@@ -676,7 +676,7 @@ namespace RenleVan.Core.MapControl
                     DoRefresh();
                 }
             }
-            catch (ThreadAbortException ex)
+            catch (ThreadAbortException)
             {
                 // On abort the image on screen is kept. The runtime rethrows ThreadAbortException
                 // at the end of this block. The status bar is written on the UI thread.
@@ -1292,7 +1292,7 @@ namespace RenleVan.Core.MapControl
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return false;
@@ -1326,7 +1326,7 @@ namespace RenleVan.Core.MapControl
             {
                 lyr = this.Layers[nome];
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // nao faz nada, apenas devolve null
             }
