@@ -307,7 +307,7 @@ namespace RenleVan.Core.Exportadores
                         da.Fill(ds);
                         string col;
                         string tab;
-                        string inserCmd = "INSERT INTO geometry_columns(TABLE_SCHEMA,TABLE_NAME,geometry_column,SRID,GEOMETRY_TYPE)" +
+                        string insereSql = "INSERT INTO geometry_columns(TABLE_SCHEMA,TABLE_NAME,geometry_column,SRID,GEOMETRY_TYPE)" +
                                             "VALUES(@TABLE_SCHEMA,@TABLE_NAME,@geometry_column,0,@geometry_type)";
                         using (IDataReader dr = ds.CreateDataReader(ds.Tables[0]))
                         {
@@ -334,7 +334,7 @@ namespace RenleVan.Core.Exportadores
                                 // The parameters are added after the type query has cleared them,
                                 // and that query clears them again on the next row, so they never
                                 // accumulate.
-                                cmd.CommandText = inserCmd;
+                                cmd.CommandText = insereSql;
                                 cmd.Parameters.AddWithValue("TABLE_SCHEMA", dr.GetString(0));
                                 cmd.Parameters.AddWithValue("TABLE_NAME", tab);
                                 cmd.Parameters.AddWithValue("geometry_column", col);
@@ -361,7 +361,7 @@ namespace RenleVan.Core.Exportadores
                 cmd.CommandText = "select * from geometry_columns";
                 cmd.ExecuteNonQuery();
             }
-            catch (MySqlException ex)
+            catch (MySqlException)
             {
                 CriaTabelaGeometryColumns(cmd);
                 ActualizaTabelaGeometryColumns(cmd);
@@ -425,7 +425,7 @@ namespace RenleVan.Core.Exportadores
                     cmd.CommandText = "select * from "+NomeTabela+" where 1=0";
                     cmd.ExecuteScalar();
                 }
-                catch (MySqlException ex)
+                catch (MySqlException)
                 {
                     if (data != null)
                     {
@@ -510,7 +510,6 @@ namespace RenleVan.Core.Exportadores
                 }
                 OSGeo.OGR.Geometry o = OSGeo.OGR.Geometry.CreateFromWkb(dr.Geometry.AsBinary());
                 feature.SetGeometry(o);
-                Int64 oid = dr.OID;
                 layer.CreateFeature(feature);
             }
             catch (Exception exp)

@@ -218,7 +218,7 @@ namespace RenleVan.Core.Exportadores
                     }
                     else
                     {
-                        dt = (FeatureDataTable)dados.LyrOrigem.Seleccao.DataTable;
+                        dt = dados.LyrOrigem.Seleccao.DataTable;
                     }
                 }
                 if (dt != null)
@@ -334,7 +334,6 @@ namespace RenleVan.Core.Exportadores
             feature.SetGeometry(geom);
 
 
-            long oid = System.Convert.ToInt64(dr.OID);
             layer.CreateFeature(feature); //converte geometrias
 
         }

@@ -24,8 +24,8 @@ namespace RenleVan.Core.MapControl
             // in pixels. The quotient is millimetres per screen pixel, for example 340 mm / 1280
             // px ≈ 0.266 mm. GetEscala and GetZoomFromEscala depend on it.
             IntPtr hdc = Win32API.GetDC(IntPtr.Zero);
-            double w_mm = Win32API.GetDeviceCaps(hdc, (int)Win32API.HORZSIZE);
-            double w_px = Win32API.GetDeviceCaps(hdc, (int)Win32API.HORZRES);
+            double w_mm = Win32API.GetDeviceCaps(hdc, Win32API.HORZSIZE);
+            double w_px = Win32API.GetDeviceCaps(hdc, Win32API.HORZRES);
             w_px_mon = w_mm / w_px;
         }
 
@@ -134,7 +134,7 @@ namespace RenleVan.Core.MapControl
 
             // obtém a ratio dos dois mapas para tornar proporcional a bb do novo zoom
             double mapRatio = (double)Map.Size.Width / (double)Map.Size.Height;
-            double ratio = (double)bbox.Width / (double)bbox.Height;
+            double ratio = bbox.Width / bbox.Height;
             double newWidth = bbox.Width;
             double newHeight = bbox.Height;
             if (mapRatio > ratio)
@@ -150,7 +150,7 @@ namespace RenleVan.Core.MapControl
             Point ptCenterPoint = bbox.GetCentroid();
 
             // cria a bb de destino
-            BoundingBox bb1 = new BoundingBox(ptCenterPoint.X - newWidth / 2d,
+            BoundingBox bbDestino = new BoundingBox(ptCenterPoint.X - newWidth / 2d,
                 ptCenterPoint.Y - newHeight / 2d,
                 ptCenterPoint.X + newWidth / 2d,
                 ptCenterPoint.Y + newHeight / 2d);
@@ -160,7 +160,7 @@ namespace RenleVan.Core.MapControl
             {
                 throw new Exception("BoundingBox inválida");
             }
-            return bb1;
+            return bbDestino;
         }
 
         #endregion Properties
@@ -306,8 +306,7 @@ namespace RenleVan.Core.MapControl
             // Map units per pixel divided by millimetres per pixel, times 1000, gives the scale
             // denominator when map units are metres. Example: 2 m per pixel over 0.25 mm per pixel
             // gives 2 / 0.25 * 1000 = 8000, that is 1:8000.
-            double ret = PixelWidth / w_px_mon * 1000d;
-            return ret;
+            return PixelWidth / w_px_mon * 1000d;
         }
 
         public double GetZoomFromEscala(int escala)
@@ -453,7 +452,7 @@ namespace RenleVan.Core.MapControl
             }
         }
 
-        private BoundingBox _bbMouseWheeel = null;
+        private BoundingBox _bbMouseWheel = null;
 
         /// <summary>
         /// Every notch changes the pending box by a tenth of its width and height, as passed to
@@ -486,22 +485,22 @@ namespace RenleVan.Core.MapControl
                 tmrMouseWheel.Start();
 
                 // calcula a nova bounding box - bounding box resultante do zoom
-                BoundingBox bbOld = (_bbMouseWheeel == null) ? Map.Envelope : _bbMouseWheeel;
+                BoundingBox bbOld = (_bbMouseWheel == null) ? Map.Envelope : _bbMouseWheel;
                 if (e.Delta < 0)
                 {
-                    _bbMouseWheeel = bbOld.Grow(bbOld.Width / 10, bbOld.Height / 10);
+                    _bbMouseWheel = bbOld.Grow(bbOld.Width / 10, bbOld.Height / 10);
                 }
                 else
                 {
-                    _bbMouseWheeel = bbOld.Grow(-bbOld.Width / 10, -bbOld.Height / 10);
+                    _bbMouseWheel = bbOld.Grow(-bbOld.Width / 10, -bbOld.Height / 10);
                 }
 
                 // valida a bounding box que é gerada - deve ser corrigida para manter em formato retangular
-                _bbMouseWheeel = ValidaBoundingBox(_bbMouseWheeel);
+                _bbMouseWheel = ValidaBoundingBox(_bbMouseWheel);
 
                 if (_BackBuffer != null)
                 {
-                    _BackBuffer = GeraImagemZoom(_BackBuffer, bbOld, _bbMouseWheeel);
+                    _BackBuffer = GeraImagemZoom(_BackBuffer, bbOld, _bbMouseWheel);
                     Invalidate();
                     Application.DoEvents();
                 }
@@ -520,10 +519,10 @@ namespace RenleVan.Core.MapControl
         {
             tmrMouseWheel.Stop();
 
-            if (_bbMouseWheeel != null)
+            if (_bbMouseWheel != null)
             {
-                ZoomToBox(_bbMouseWheeel, false);
-                _bbMouseWheeel = null;
+                ZoomToBox(_bbMouseWheel, false);
+                _bbMouseWheel = null;
             }
         }
 
@@ -611,7 +610,7 @@ namespace RenleVan.Core.MapControl
                         case TrackMode.Rectangle:
                             // The tracking rectangle is drawn over the image, and only when a back
                             // buffer exists.
-                            DrawBoundingBox(e.Graphics, _TrackRectangle, TrackingBruh, TrackingPen);
+                            DrawBoundingBox(e.Graphics, _TrackRectangle, TrackingBrush, TrackingPen);
                             break;
                         case TrackMode.Line:
                             DrawLineString(e.Graphics, _TrackLine, TrackingPen);
@@ -677,7 +676,7 @@ namespace RenleVan.Core.MapControl
                     DoRefresh();
                 }
             }
-            catch (ThreadAbortException ex)
+            catch (ThreadAbortException)
             {
                 // On abort the image on screen is kept. The runtime rethrows ThreadAbortException
                 // at the end of this block. The status bar is written on the UI thread.
@@ -1067,7 +1066,7 @@ namespace RenleVan.Core.MapControl
 
         #region Draw Métodos
 
-        private SolidBrush TrackingBruh = new SolidBrush(Color.FromArgb(127, Color.Gray));
+        private SolidBrush TrackingBrush = new SolidBrush(Color.FromArgb(127, Color.Gray));
         private Pen TrackingPen = Pens.Red;
         private SolidBrush BrushDrawString = new SolidBrush(Color.FromArgb(200, Color.LightGray));
 
@@ -1249,7 +1248,7 @@ namespace RenleVan.Core.MapControl
         {
             mt_DoRefresh = new RefreshHandler(this.DoRefresh);
             mt_DoRefreshPartial = new RefreshPartialHandler(DoRefreshPartial);
-            Application.AddMessageFilter((IMessageFilter)this);
+            Application.AddMessageFilter(this);
 
             this.Map.MapViewOnChange += new SharpMap.Map.MapViewChangedHandler(Map_MapViewOnChange);
         }
@@ -1293,7 +1292,7 @@ namespace RenleVan.Core.MapControl
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return false;
@@ -1327,7 +1326,7 @@ namespace RenleVan.Core.MapControl
             {
                 lyr = this.Layers[nome];
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // nao faz nada, apenas devolve null
             }
@@ -1384,7 +1383,7 @@ namespace RenleVan.Core.MapControl
         public void MapaDescarregado()
         {
             // Unregisters the filter added in GDIMapControl_Load.
-            Application.RemoveMessageFilter((IMessageFilter)this);
+            Application.RemoveMessageFilter(this);
         }
 
         #endregion
