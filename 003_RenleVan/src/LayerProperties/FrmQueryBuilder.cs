@@ -177,7 +177,7 @@ namespace RenleVan.LayerProperties
                         if (valfield is string)
                             //adiciona os delimitadores de string
                             //nunca poe wildcards que isso ofusca o resultado
-                            primarykeyval = (vsprovider as IVSProvider).CaracterString + valfield.ToString().Trim() + (vsprovider as IVSProvider).CaracterString;
+                            primarykeyval = vsprovider.CaracterString + valfield.ToString().Trim() + vsprovider.CaracterString;
                         else if (valfield is double)//estas conversoes garantem que a query fica no formato correcto dos EN-US por causa da virgula.
                             primarykeyval = (valfield as double?).Value.ToString(SharpMap.Map.numberFormat_EnUS);
                         else

@@ -169,7 +169,7 @@ namespace RenleVan.UI
 
                 }
                 // The layer is refreshed once, after all items have been written.
-                me.mapBox.Refresh((ILayer)me.LayerEdicao);
+                me.mapBox.Refresh(me.LayerEdicao);
                 MessageBox.Show(Mensagens.Concluido, Mensagens.Colar, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
