@@ -172,7 +172,7 @@ namespace RenleVan.UI
                 me.mapBox.Refresh(me.LayerEdicao);
                 MessageBox.Show(Mensagens.Concluido, Mensagens.Colar, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show(Mensagens.ErroAoColarRegisto);
             }
