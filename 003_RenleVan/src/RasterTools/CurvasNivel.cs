@@ -55,7 +55,7 @@ namespace RenleVan.RasterTools
                 // command instead of throwing from the getter.
                 try
                 {
-                    base.Enabled = (app.mapaActivo.TOC.LayerActivo.Vslyr is VSRasterLayer) ? true : false;
+                    base.Enabled = app.mapaActivo.TOC.LayerActivo.Vslyr is VSRasterLayer;
                 }
                 catch (Exception)
                 {
