@@ -158,7 +158,7 @@ namespace RenleVan.LayerProperties
                 FeatureDataTable dt = ds.Tables[0];
                 int cont = 0;
                 object valfield;
-                string primarykeyval;
+                string literal;
                 // Each value is stored as a ready-to-insert literal, and the dictionary collapses
                 // repeats. Strings are trimmed first, so "Lisboa" and "Lisboa " become one quoted
                 // entry. A double 1.5 becomes "1.5" rather than "1,5" under a comma-decimal
@@ -177,15 +177,15 @@ namespace RenleVan.LayerProperties
                         if (valfield is string)
                             //adiciona os delimitadores de string
                             //nunca poe wildcards que isso ofusca o resultado
-                            primarykeyval = vsprovider.CaracterString + valfield.ToString().Trim() + vsprovider.CaracterString;
+                            literal = vsprovider.CaracterString + valfield.ToString().Trim() + vsprovider.CaracterString;
                         else if (valfield is double)//estas conversoes garantem que a query fica no formato correcto dos EN-US por causa da virgula.
-                            primarykeyval = (valfield as double?).Value.ToString(SharpMap.Map.numberFormat_EnUS);
+                            literal = (valfield as double?).Value.ToString(SharpMap.Map.numberFormat_EnUS);
                         else
-                            primarykeyval = valfield.ToString();
+                            literal = valfield.ToString();
 
                         //adiciona a chave no valoresunicos, embora seja um dictionary nao da erro
                         //se a chave ja existir
-                        valoresunicos[primarykeyval] = primarykeyval;
+                        valoresunicos[literal] = literal;
 
                         //pergunta se continua cada 1000 registos
                         if ((cont % 1000 == 0) && (cont != 0))
