@@ -53,7 +53,7 @@ namespace RenleVan.LayerProperties
         {
             InitializeComponent();
 
-            // Gives the action combo a valid index before its value is cast in btnFechar_Click.
+            // Gives the action combo a valid index before its value is cast in btnAplicar_Click.
             comboBoxAccao.SelectedIndex = 0;
         }
 
@@ -213,7 +213,7 @@ namespace RenleVan.LayerProperties
             }
         }
 
-        private void btnFechar_Click(object sender, System.EventArgs e)
+        private void btnAplicar_Click(object sender, System.EventArgs e)
         {
             // This is wired to btnAplicar. In Constroi mode it only closes the dialog, so Mostra
             // returns the text. In Executa mode it applies the selection and leaves the form open
@@ -593,7 +593,7 @@ namespace RenleVan.LayerProperties
             this.btnAplicar.Font = null;
             this.btnAplicar.Name = "btnAplicar";
             this.btnAplicar.UseVisualStyleBackColor = true;
-            this.btnAplicar.Click += new EventHandler(this.btnFechar_Click);
+            this.btnAplicar.Click += new EventHandler(this.btnAplicar_Click);
             // 
             // nValsPesq
             // 
