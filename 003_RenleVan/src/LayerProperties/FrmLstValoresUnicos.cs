@@ -38,9 +38,9 @@ namespace RenleVan.LayerProperties
                 // A row whose field cannot be read is skipped and the scan goes on.
                 try
                 {
-                    string x = fdr[Campo].ToString();
+                    string valor = fdr[Campo].ToString();
                     // Keys are unique, so repeated values are kept once.
-                    valUnicos[x] = x;
+                    valUnicos[valor] = valor;
                     // Every 1000 rows the user may stop the scan. Values found so far are still
                     // listed.
                     if (qtT % 1000 == 0 && qtT != 0)
