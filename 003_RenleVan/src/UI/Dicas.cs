@@ -19,8 +19,8 @@ namespace RenleVan.UI
         private Timer t;
         private int x;
         private int y;
-        private double xx;
-        private double yy;
+        private double xMapa;
+        private double yMapa;
         public Dicas()
             : base()
         {
@@ -84,7 +84,7 @@ namespace RenleVan.UI
                                     // example, a pixel width of 0.5 gives a box 2 units wide
                                     // around the cursor.
                                     double tolerance = frmm.mapControl1.PixelWidth * 2;
-                                    SharpMap.Geometries.BoundingBox bb = new SharpMap.Geometries.BoundingBox(new Point(xx - tolerance, yy - tolerance), new Point(xx + tolerance, yy + tolerance));
+                                    SharpMap.Geometries.BoundingBox bb = new SharpMap.Geometries.BoundingBox(new Point(xMapa - tolerance, yMapa - tolerance), new Point(xMapa + tolerance, yMapa + tolerance));
                                     // The data source is opened before the intersection query
                                     // runs.
                                     ilyr.DataSourceVS.Open();
@@ -92,14 +92,14 @@ namespace RenleVan.UI
                                     if (ds.Tables.Count > 0)
                                     {
                                         FeatureDataTable fdt = ds.Tables[0];
-                                        bool p = true;
+                                        bool primeiro = true;
                                         foreach (FeatureDataRow row in fdt.Rows)
                                         {
                                             // The layer name is written once, only when the layer
                                             // has at least one hit.
-                                            if (p)
+                                            if (primeiro)
                                             {
-                                                p = false;
+                                                primeiro = false;
                                                 texto += ilyr.LayerName + "\n";
                                             }
                                             texto += " - " + ilyr.ti.campoDesc.descricao + " : " + row[ilyr.ti.campoDesc.nome] + "\n";
@@ -147,8 +147,8 @@ namespace RenleVan.UI
                 t.Start();
                 x = ImagePos.X;
                 y = ImagePos.Y;
-                xx = WorldPos.X;
-                yy = WorldPos.Y;
+                xMapa = WorldPos.X;
+                yMapa = WorldPos.Y;
             }
             
         }
