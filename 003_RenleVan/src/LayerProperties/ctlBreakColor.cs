@@ -112,11 +112,11 @@ namespace RenleVan.LayerProperties
             {
                 Rectangle rec = new Rectangle(new Point(0, 0), this.Size);
                 // fundo
-                LinearGradientBrush bkVert = new LinearGradientBrush(rec, frm.OutlineStartColor, frm.OutlineEndColor,
+                LinearGradientBrush bkMargem = new LinearGradientBrush(rec, frm.OutlineStartColor, frm.OutlineEndColor,
                     LinearGradientMode.Horizontal);
 
 
-                g.FillRectangle(bkVert, rec);
+                g.FillRectangle(bkMargem, rec);
                 // The outline shows as a border at most 4 px wide. OutlineWidth 10 on the default
                 // 510x220 size leaves an inner ramp at (4,4) sized 502x212, and 0 leaves no
                 // border.
