@@ -54,9 +54,9 @@ namespace RenleVan.LayerProperties
             this.nmTransparenciaMargem.Value = OpacidadeMargem;
             this.nmTransparenciaFundo.Value = OpacidadeFundo;
 
-            // The handler is called directly, with null arguments, so the range layout matches
+            // Called directly, with null arguments, so the range layout matches
             // StartText and EndText before the dialog shows.
-            chkCorFinal_CheckedChanged(null, null);
+            MostraCoresFinais(null, null);
 
             var resultado = this.ShowDialog();
 
@@ -324,7 +324,7 @@ namespace RenleVan.LayerProperties
         private Label label6;
         private NumericUpDown nmTransparenciaFundo;
 
-        private void chkCorFinal_CheckedChanged(object sender, EventArgs e)
+        private void MostraCoresFinais(object sender, EventArgs e)
         {
             btnCorFundoFinal.Visible =
                 btnCorMargemFinal.Visible =
