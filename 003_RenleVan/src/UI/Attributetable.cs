@@ -11,16 +11,16 @@ namespace RenleVan.UI
                 && app.mapaActivo.TOC.LayerActivo != null
                 && (app.mapaActivo.TOC.LayerActivo.Vslyr as RenleVan.Core.Layers.IVSVectorLayer != null))
             {
-                RenleVan.Core.Layers.IVSVectorLayer tabela = app.mapaActivo.TOC.LayerActivo.Vslyr as RenleVan.Core.Layers.IVSVectorLayer;
+                RenleVan.Core.Layers.IVSVectorLayer lyr = app.mapaActivo.TOC.LayerActivo.Vslyr as RenleVan.Core.Layers.IVSVectorLayer;
                 // Works as a toggle: a null table means it is closed, so the click opens it,
                 // otherwise it closes it.
-                if (tabela.TabelaAtributos == null)
+                if (lyr.TabelaAtributos == null)
                 {
-                    tabela.MostraTabelaAtributos();
+                    lyr.MostraTabelaAtributos();
                 }
                 else
                 {
-                    tabela.FechaTabelaAtributos();
+                    lyr.FechaTabelaAtributos();
                 }
             }
         }
