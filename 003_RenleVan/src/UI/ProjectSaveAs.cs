@@ -28,12 +28,12 @@ namespace RenleVan.UI
                         // The project takes the new file name before writing, so it stays assigned
                         // even if the write fails.
                         app.FicheiroProjecto = d.FileName;
-                        System.Xml.XmlWriterSettings s = new XmlWriterSettings();
-                        s.Indent = true;
+                        System.Xml.XmlWriterSettings definicoes = new XmlWriterSettings();
+                        definicoes.Indent = true;
                         // CloseOutput makes closing the writer also close the file stream it
                         // opened.
-                        s.CloseOutput = true;
-                        xmlWriter = XmlTextWriter.Create(app.FicheiroProjecto, s);
+                        definicoes.CloseOutput = true;
+                        xmlWriter = XmlTextWriter.Create(app.FicheiroProjecto, definicoes);
 
                         // GravaProjecto writes the contents inside this single root element.
                         xmlWriter.WriteStartElement("RenleVan");
