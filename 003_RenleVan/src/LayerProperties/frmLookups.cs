@@ -10,7 +10,7 @@ namespace RenleVan.LayerProperties
         /// Set only by Mostra, and btnAplicar reads it, so this dialog must be opened through
         /// Mostra.
         /// </summary>
-        ctlAtributo ct;
+        ctlAtributo atributo;
         public frmLookups()
         {
             InitializeComponent();
@@ -35,26 +35,26 @@ namespace RenleVan.LayerProperties
         }
         private void btnAplicar_Click(object sender, EventArgs e)
         {
-            if (ct.lookItemns == null)
-                ct.lookItemns = new List<LookItem>();
+            if (atributo.lookItemns == null)
+                atributo.lookItemns = new List<LookItem>();
             // The list is rebuilt from the panel, so items removed in the dialog also drop out of
             // the attribute.
-            ct.lookItemns.Clear();
-            ct.sqlExpression = txtExpressaoSQL.Text;
+            atributo.lookItemns.Clear();
+            atributo.sqlExpression = txtExpressaoSQL.Text;
             foreach (LookItem l in pnlItems.Controls)
             {
                 // Stores the panel's own LookItem controls, which Mostra puts back into the panel
                 // when the dialog reopens.
-                ct.lookItemns.Add(l);
+                atributo.lookItemns.Add(l);
             }
         }
 
         internal void Mostra(ctlAtributo ctlAtributo)
         {
-            ct = ctlAtributo;
-            if (ct.lookItemns != null)
+            atributo = ctlAtributo;
+            if (atributo.lookItemns != null)
             {
-                foreach (LookItem l in ct.lookItemns)
+                foreach (LookItem l in atributo.lookItemns)
                 {
                     l.Anchor = AnchorStyles.Left | AnchorStyles.Right;
                     l.Dock = DockStyle.Top;
@@ -62,7 +62,7 @@ namespace RenleVan.LayerProperties
                     pnlItems.Controls.Add(l);
                 }
             }
-            txtExpressaoSQL.Text = ct.sqlExpression;
+            txtExpressaoSQL.Text = atributo.sqlExpression;
             btnMenos.Enabled = pnlItems.Controls.Count > 0;
             ShowDialog();
         }
