@@ -31,10 +31,10 @@ namespace RenleVan.LayerProperties
 
             FeatureDataTable dt = ds.Tables[0];
 
-            int qtT = 0;
+            int lidas = 0;
             foreach (FeatureDataRow fdr in dt.Rows)
             {
-                qtT++;
+                lidas++;
                 // A row whose field cannot be read is skipped and the scan goes on.
                 try
                 {
@@ -43,8 +43,8 @@ namespace RenleVan.LayerProperties
                     valUnicos[valor] = valor;
                     // Every 1000 rows the user may stop the scan. Values found so far are still
                     // listed.
-                    if (qtT % 1000 == 0 && qtT != 0)
-                        if (MessageBox.Show(string.Format(Mensagens.ConfirmaContinuar, qtT), Mensagens.PesquisaValoresUnicos, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+                    if (lidas % 1000 == 0 && lidas != 0)
+                        if (MessageBox.Show(string.Format(Mensagens.ConfirmaContinuar, lidas), Mensagens.PesquisaValoresUnicos, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
                             break;
                 }
                 catch (Exception)
