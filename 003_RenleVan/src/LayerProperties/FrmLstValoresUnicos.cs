@@ -31,20 +31,20 @@ namespace RenleVan.LayerProperties
 
             FeatureDataTable dt = ds.Tables[0];
 
-            int qtT = 0;
+            int lidas = 0;
             foreach (FeatureDataRow fdr in dt.Rows)
             {
-                qtT++;
+                lidas++;
                 // A row whose field cannot be read is skipped and the scan goes on.
                 try
                 {
-                    string x = fdr[Campo].ToString();
+                    string valor = fdr[Campo].ToString();
                     // Keys are unique, so repeated values are kept once.
-                    valUnicos[x] = x;
+                    valUnicos[valor] = valor;
                     // Every 1000 rows the user may stop the scan. Values found so far are still
                     // listed.
-                    if (qtT % 1000 == 0 && qtT != 0)
-                        if (MessageBox.Show(string.Format(Mensagens.ConfirmaContinuar, qtT), Mensagens.PesquisaValoresUnicos, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+                    if (lidas % 1000 == 0 && lidas != 0)
+                        if (MessageBox.Show(string.Format(Mensagens.ConfirmaContinuar, lidas), Mensagens.PesquisaValoresUnicos, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
                             break;
                 }
                 catch (Exception)
