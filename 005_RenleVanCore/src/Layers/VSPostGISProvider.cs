@@ -100,15 +100,15 @@ namespace RenleVan.Core.Layers
         {
             // A command that is not an NpgsqlCommand gives null here, and the first Add throws.
             NpgsqlCommand cmd = cmd1 as NpgsqlCommand;
-            System.Type t = (Type)cc.DataType;
+            System.Type t = cc.DataType;
             string nome = "@" + cc.ColumnName;
-            if (row.IsNull(cc)) { cmd.Parameters.AddWithValue(nome, (object)DBNull.Value); return; }
-            if (t.Equals(typeof(int))) { cmd.Parameters.AddWithValue(nome, (object)(int)row[cc]); return; }
-            if (t.Equals(typeof(long))) { cmd.Parameters.AddWithValue(nome, (object)(long)row[cc]); return; }
-            if (t.Equals(typeof(short))) { cmd.Parameters.AddWithValue(nome, (object)(short)row[cc]); return; }
-            if (t.Equals(typeof(double))) { cmd.Parameters.AddWithValue(nome, (object)(double)row[cc]); return; }
-            if (t.Equals(typeof(DateTime))) { cmd.Parameters.AddWithValue(nome, (object)(DateTime)row[cc]); return; }
-            if (t.Equals(typeof(string))) { cmd.Parameters.AddWithValue(nome, (object)(string)row[cc]); return; }
+            if (row.IsNull(cc)) { cmd.Parameters.AddWithValue(nome, DBNull.Value); return; }
+            if (t.Equals(typeof(int))) { cmd.Parameters.AddWithValue(nome, (int)row[cc]); return; }
+            if (t.Equals(typeof(long))) { cmd.Parameters.AddWithValue(nome, (long)row[cc]); return; }
+            if (t.Equals(typeof(short))) { cmd.Parameters.AddWithValue(nome, (short)row[cc]); return; }
+            if (t.Equals(typeof(double))) { cmd.Parameters.AddWithValue(nome, (double)row[cc]); return; }
+            if (t.Equals(typeof(DateTime))) { cmd.Parameters.AddWithValue(nome, (DateTime)row[cc]); return; }
+            if (t.Equals(typeof(string))) { cmd.Parameters.AddWithValue(nome, (string)row[cc]); return; }
             cmd.Parameters.AddWithValue(nome, row[cc]);
         }
 
