@@ -68,7 +68,7 @@ namespace RenleVan.Core.Layers
 
         public IVSProvider CreateDataSource()
         {
-            IVSProvider provider = new VSPostGISProvider(_dbConStr, _LayerName, _geomColumn, _oidColumn, (IVSLayerInfo)this);
+            IVSProvider provider = new VSPostGISProvider(_dbConStr, _LayerName, _geomColumn, _oidColumn, this);
             provider.LayerInfo = this;
             provider.SRID = this.SRID;
             return provider;
