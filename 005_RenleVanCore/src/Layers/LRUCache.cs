@@ -140,10 +140,8 @@ namespace RenleVan.Core.Layers
             // Features marked for deletion are handed out with their Geometry set to null.
             if (this.status(node.item) == FeatureCacheItem.OperacaoEdicao.Delete)
             {                
-                Node auxNode = new Node();
-                auxNode.item = node.item;
-                ((FeatureCacheItem)(object)auxNode.item).Geometry = null;
-                return auxNode.item;
+                ((FeatureCacheItem)(object)node.item).Geometry = null;
+                return node.item;
             }
             else
             {

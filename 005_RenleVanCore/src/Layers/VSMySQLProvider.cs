@@ -51,9 +51,8 @@ namespace RenleVan.Core.Layers
 
         protected override string GetIntersectGeomExpression(SharpMap.Geometries.Geometry geom)
         {
-            string s = "ST_Intersects(" + GeometryColumn + ", GeomFromText('" +
+            return "ST_Intersects(" + GeometryColumn + ", GeomFromText('" +
                 geom.AsText() + "', " + this.SRID + "))";
-            return s;
         }
 
         protected override string GetEnvelopeExpression()
@@ -69,11 +68,10 @@ namespace RenleVan.Core.Layers
         {
             string whereClause1 = "MBRIntersects(" + this.GeometryColumn + ",GeomFromText('Polygon(({0} {1}, {2} {1}, {2} {3}, {0} {3},{0} {1}))'))";
 
-            string s=string.Format(whereClause1, bbox.Min.X.ToString(SharpMap.Map.numberFormat_EnUS),
+            return string.Format(whereClause1, bbox.Min.X.ToString(SharpMap.Map.numberFormat_EnUS),
                    bbox.Min.Y.ToString(SharpMap.Map.numberFormat_EnUS),
                    bbox.Max.X.ToString(SharpMap.Map.numberFormat_EnUS),
                    bbox.Max.Y.ToString(SharpMap.Map.numberFormat_EnUS));
-            return s;
         }
 
         /// <summary>

@@ -73,14 +73,7 @@ namespace RenleVan.Core.Layers.CAD
 
         public IVSProvider CreateDataSource()
         {
-            IVSProvider res = null;
-            
-            res = new VSCADProvider(FileName, SubType, this);
-
-     
-            
-
-            return res;
+            return new VSCADProvider(FileName, SubType, this);
         }
 
         #endregion

@@ -29,9 +29,7 @@ namespace RenleVan.Core.Layers.LayerFactory
         public bool IsLayer(string FileName)
         {
             // Only the ending is checked. The file is not required to exist here.
-            bool r = FileName.EndsWith(".shp", StringComparison.CurrentCultureIgnoreCase);
-            
-            return r;
+            return FileName.EndsWith(".shp", StringComparison.CurrentCultureIgnoreCase);
         }
 
         #endregion
