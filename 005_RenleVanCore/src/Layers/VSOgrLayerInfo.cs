@@ -85,21 +85,21 @@ namespace RenleVan.Core.Layers
 
         public ListViewItem GetExplorerItem(IApplicationUI app)
         {
-            IVSProvider li = CreateDataSource();
-            li.Open();
+            IVSProvider prov = CreateDataSource();
+            prov.Open();
 
             string ext = "";
             string geotype = "";
             string proj = "";
             try
             {
-                SharpMap.Geometries.BoundingBox ext2 = li.GetExtents();
-                ext = string.Format("{0:F}:{1:F} {2:F}:{3:F}", ext2.Left, ext2.Bottom, ext2.Right, ext2.Top);
+                SharpMap.Geometries.BoundingBox bbox = prov.GetExtents();
+                ext = string.Format("{0:F}:{1:F} {2:F}:{3:F}", bbox.Left, bbox.Bottom, bbox.Right, bbox.Top);
                 // "wkbPolygon" shows as "Polygon".
-                geotype = li.TipoGeometria.ToString().Replace("wkb", "");
+                geotype = prov.TipoGeometria.ToString().Replace("wkb", "");
                 try
                 {
-                    proj = li.CoordinateSystem.Name;
+                    proj = prov.CoordinateSystem.Name;
                 }
                 catch (Exception)
                 {
@@ -111,7 +111,7 @@ namespace RenleVan.Core.Layers
             }
             finally
             {
-                li.Close();
+                prov.Close();
             }
 
             // Same columns as the other explorer rows: name, geometry, extent, projection.

@@ -82,20 +82,20 @@ namespace RenleVan.Core.Layers.CAD
 
         public ListViewItem GetExplorerItem(IApplicationUI app)
         {
-            IVSProvider li = CreateDataSource();
+            IVSProvider prov = CreateDataSource();
 
             // Open runs outside the try below, so a file that cannot be opened throws out of this
             // method instead of giving a blank row.
-            li.Open();
+            prov.Open();
 
             string ext = "";
             string geotype = "";
             string proj = "";
             try
             {
-                SharpMap.Geometries.BoundingBox ext2 = li.GetExtents();
-              ext=  string.Format("{0:F}:{1:F} {2:F}:{3:F}", ext2.Left, ext2.Bottom, ext2.Right, ext2.Top);
-                geotype = li.TipoGeometria.ToString();
+                SharpMap.Geometries.BoundingBox bbox = prov.GetExtents();
+              ext=  string.Format("{0:F}:{1:F} {2:F}:{3:F}", bbox.Left, bbox.Bottom, bbox.Right, bbox.Top);
+                geotype = prov.TipoGeometria.ToString();
                 // Drops the "wkb" prefix from the geometry type name, e.g. "wkbPoint" shows as
                 // "Point".
                 geotype = geotype.Replace("wkb", "");
@@ -103,22 +103,22 @@ namespace RenleVan.Core.Layers.CAD
                 {
                     // A layer without a coordinate system can throw here; it is caught separately
                     // so extent and geometry type still appear.
-                    proj = li.CoordinateSystem.Name;
+                    proj = prov.CoordinateSystem.Name;
                 }
-                catch (Exception errr)
+                catch (Exception)
                 {
                     proj = "Não definido";
                 }
 
 
             }
-            catch (Exception err)
+            catch (Exception)
             {
 
             }
             finally
             {
-                li.Close();
+                prov.Close();
             }
 
             // Column order must match the browser list columns: name, geometry, extent,
