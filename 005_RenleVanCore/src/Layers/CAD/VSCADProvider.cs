@@ -30,10 +30,10 @@ namespace RenleVan.Core.Layers.CAD
                     case wkbGeometryType.wkbMultiPoint:
                     case wkbGeometryType.wkbPoint25D:
                     case wkbGeometryType.wkbMultiPoint25D:
-                        string Layer = _OgrFeature.GetFieldAsString(_OgrFeature.GetFieldIndex("SubClasses"));
+                        string subClasses = _OgrFeature.GetFieldAsString(_OgrFeature.GetFieldIndex("SubClasses"));
                         // Point features whose SubClasses field ends in "Text" go to the Text
                         // layer, and every other point goes to the Point layer.
-                        if (Layer.EndsWith("Text"))
+                        if (subClasses.EndsWith("Text"))
                             return SubType == CADSubType.Text;
                         else
                             return SubType == CADSubType.Point;
