@@ -82,49 +82,49 @@ namespace RenleVan.Core.Layers
         protected override void AdicionaParametro(IDbCommand cmd, SharpMap.Data.FeatureDataRow row, DataColumn cc)
         {
 
-            MySqlCommand pgcmd = cmd as MySqlCommand;
-            if (pgcmd != null)
+            MySqlCommand mySqlCmd = cmd as MySqlCommand;
+            if (mySqlCmd != null)
             {
-                Type firstType = cc.DataType;
+                Type type = cc.DataType;
                 string name = "@" + cc.ColumnName;
                     if (row.IsNull(cc))
                 {
-                    pgcmd.Parameters.AddWithValue(name, DBNull.Value);
+                    mySqlCmd.Parameters.AddWithValue(name, DBNull.Value);
                     return;
                 }
-                if (firstType.Equals(typeof(int)))
+                if (type.Equals(typeof(int)))
                 {
-                    pgcmd.Parameters.AddWithValue(name, (int)row[cc]);
+                    mySqlCmd.Parameters.AddWithValue(name, (int)row[cc]);
                     return;
                 }
-                if (firstType.Equals(typeof(Int64)))
+                if (type.Equals(typeof(Int64)))
                 {
-                    pgcmd.Parameters.AddWithValue(name, (long)row[cc]);
+                    mySqlCmd.Parameters.AddWithValue(name, (long)row[cc]);
                     return;
                 }
-                if (firstType.Equals(typeof(Int16)))
+                if (type.Equals(typeof(Int16)))
                 {
-                    pgcmd.Parameters.AddWithValue(name, (short)row[cc]);
+                    mySqlCmd.Parameters.AddWithValue(name, (short)row[cc]);
                     return;
                 }
-                if (firstType.Equals(typeof(double)))
+                if (type.Equals(typeof(double)))
                 {
-                    pgcmd.Parameters.AddWithValue(name, (double)row[cc]);
+                    mySqlCmd.Parameters.AddWithValue(name, (double)row[cc]);
                     return;
                 }
-                if (firstType.Equals(typeof(DateTime)))
+                if (type.Equals(typeof(DateTime)))
                 {
-                    pgcmd.Parameters.AddWithValue(name, (DateTime)row[cc]);
+                    mySqlCmd.Parameters.AddWithValue(name, (DateTime)row[cc]);
                     return;
                 }
-                if (firstType.Equals(typeof(string)))
+                if (type.Equals(typeof(string)))
                 {
-                    pgcmd.Parameters.AddWithValue(name, (string)row[cc]);
+                    mySqlCmd.Parameters.AddWithValue(name, (string)row[cc]);
                     return;
                 }
 
 
-                pgcmd.Parameters.AddWithValue(name, row[cc]);
+                mySqlCmd.Parameters.AddWithValue(name, row[cc]);
                 return;
             }
 
