@@ -122,14 +122,14 @@ namespace RenleVan.Core.Layers
                 {
                     con.Open();
                     cmd = con.CreateCommand();
-                    string se = "select gc.f_table_schema, gc.f_table_name, gc.f_geometry_column, coalesce(kcu.column_name,c.column_name) as column_name,gc.srid  from geometry_columns gc ";
-                    se += " left join (information_schema.key_column_usage kcu join information_schema.table_constraints tc on tc.constraint_schema = kcu.constraint_schema and tc.constraint_name = kcu.constraint_name and tc.constraint_type = 'PRIMARY KEY')";
-                    se += " on gc.f_table_schema = kcu.table_schema and gc.f_table_name = kcu.table_name";
-                    se += " left join information_schema.columns c on gc.f_table_schema = c.table_schema and gc.f_table_name = c.table_name";
-                    se += " where c.ordinal_position=1";
-                    se += " order by f_table_name";
+                    string sql = "select gc.f_table_schema, gc.f_table_name, gc.f_geometry_column, coalesce(kcu.column_name,c.column_name) as column_name,gc.srid  from geometry_columns gc ";
+                    sql += " left join (information_schema.key_column_usage kcu join information_schema.table_constraints tc on tc.constraint_schema = kcu.constraint_schema and tc.constraint_name = kcu.constraint_name and tc.constraint_type = 'PRIMARY KEY')";
+                    sql += " on gc.f_table_schema = kcu.table_schema and gc.f_table_name = kcu.table_name";
+                    sql += " left join information_schema.columns c on gc.f_table_schema = c.table_schema and gc.f_table_name = c.table_name";
+                    sql += " where c.ordinal_position=1";
+                    sql += " order by f_table_name";
 
-                    cmd.CommandText = se;
+                    cmd.CommandText = sql;
                     rdr = cmd.ExecuteReader();
                     while (rdr.Read())
                     {
