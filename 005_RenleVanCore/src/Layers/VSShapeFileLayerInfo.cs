@@ -74,7 +74,7 @@ namespace RenleVan.Core.Layers
             foreach (DataColumn dc in tableInicial.Columns) {
                 // A string column named "Location", matched ignoring case, marks the layer as a
                 // catalog; the flag stays set and is written out by GravaProjecto.
-                if (dc.DataType == typeof(String) && dc.ColumnName.Equals("Location", StringComparison.CurrentCultureIgnoreCase)) {
+                if (dc.DataType == typeof(String) && dc.ColumnName.Equals(VSCatalogLayer.ColunaLocalizacao, StringComparison.CurrentCultureIgnoreCase)) {
                     this.IsCatalogo = true;
                     break;
                 }
