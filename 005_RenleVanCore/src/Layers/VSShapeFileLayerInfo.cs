@@ -80,9 +80,9 @@ namespace RenleVan.Core.Layers
                 }
             }
 
-            String text1 = "";
-            String text2 = "";
-            String text3 = "";
+            String ext = "";
+            String geotype = "";
+            String proj = "";
 
             // If the extent or the geometry type cannot be read, the geometry and extent columns
             // stay empty; a coordinate system error only replaces its name with "Não definido".
@@ -90,15 +90,15 @@ namespace RenleVan.Core.Layers
                 SharpMap.Geometries.BoundingBox bbox = prov.GetExtents();
                 // Two decimals per value in the current culture, e.g. "10.00:20.00 30.00:40.00" as
                 // left:bottom right:top.
-                text1 = String.Format("{0:F}:{1:F} {2:F}:{3:F}", bbox.Left, bbox.Bottom, bbox.Right, bbox.Top);
-                text2 = prov.TipoGeometria.ToString();
+                ext = String.Format("{0:F}:{1:F} {2:F}:{3:F}", bbox.Left, bbox.Bottom, bbox.Right, bbox.Top);
+                geotype = prov.TipoGeometria.ToString();
                 // Drops the enum prefix, e.g. "wkbPolygon" becomes "Polygon".
-                text2 = text2.Replace("wkb", "");
+                geotype = geotype.Replace("wkb", "");
                 try {
-                    text3 = prov.CoordinateSystem.Name;
+                    proj = prov.CoordinateSystem.Name;
                 }
                 catch (Exception) {
-                    text3 = "Não definido";
+                    proj = "Não definido";
                 }
 
             }
@@ -108,7 +108,7 @@ namespace RenleVan.Core.Layers
             }
 
             // Column order is name, geometry type, extent, coordinate system.
-            String[] items = new String[] { LayerName, text2, text1, text3 };
+            String[] items = new String[] { LayerName, geotype, ext, proj };
             ListViewItem item = new ListViewItem(items);
             item.Tag = this;
 
