@@ -162,9 +162,9 @@ namespace RenleVan.Core.Layers.LayerFactory
             if (fileFactories == null)
                 LoadFileLayerFactories();
 
-            foreach (ILayerFactory layer in fileFactories)
+            foreach (ILayerFactory factory in fileFactories)
             {
-                RenleVan.Core.Layers.IVSLayer aLayer = layer.GetLayer(FileName, app);
+                RenleVan.Core.Layers.IVSLayer aLayer = factory.GetLayer(FileName, app);
                 if (aLayer != null)
                     return aLayer;
             }
@@ -179,9 +179,9 @@ namespace RenleVan.Core.Layers.LayerFactory
             if (fileFactories == null)
                 LoadFileLayerFactories();
 
-            foreach (ILayerFactory layer in fileFactories)
+            foreach (ILayerFactory factory in fileFactories)
             {
-                if (layer.IsLayer(FileName))
+                if (factory.IsLayer(FileName))
                     return true;
             }
             return false;
