@@ -19,9 +19,9 @@ namespace RenleVan.Core.Layers.VSDB
         public static IVSLayerInfo2 GetInstance(string vsdbStr)
         {
             //Dividir 
-            int firstDots=vsdbStr.IndexOf(':');
-           string layerInfoType=vsdbStr.Substring(0,firstDots);
-           string conStr = vsdbStr.Substring(firstDots + 1);
+            int colonIndex=vsdbStr.IndexOf(':');
+           string layerInfoType=vsdbStr.Substring(0,colonIndex);
+           string conStr = vsdbStr.Substring(colonIndex + 1);
             
             IVSLayerInfo2 layer =
                (IVSLayerInfo2)Activator.CreateInstance("RenleVan.Core", layerInfoType).Unwrap();
