@@ -157,9 +157,9 @@ namespace RenleVan.Core.Layers
             {
                 try
                 {
-                    CoordinateSystemFactory cctFactory = new CoordinateSystemFactory();
+                    CoordinateSystemFactory csFactory = new CoordinateSystemFactory();
                     // Returns null when Projection is not parsable WKT.
-                    return cctFactory.CreateFromWkt(Projection);
+                    return csFactory.CreateFromWkt(Projection);
                 }
                 catch (Exception)
                 {
