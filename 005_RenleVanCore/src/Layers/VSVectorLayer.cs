@@ -387,14 +387,14 @@ namespace RenleVan.Core.Layers
                 this.app = app;
                 LayerName = childnode.Attributes["Nome"].Value;
                 XmlNode lynode = null;
-                XmlNode abnode = null;
+                XmlNode tinode = null;
                 XmlNode atnode = null;
                 XmlNode lrnode = null;
                 XmlNode linode = null;
                 foreach (XmlNode node in childnode)
                 {
                     if (node.Name == "VectorLayerLegend") lynode = node;
-                    if (node.Name == "TabelaInfo") abnode = node;
+                    if (node.Name == "TabelaInfo") tinode = node;
                     if (node.Name == "TabelaAtributos") atnode = node;
                     if (node.Name == "LabelLayer") lrnode = node;
                     if (node.Name == "LayerInfo") linode = node;
@@ -415,14 +415,14 @@ namespace RenleVan.Core.Layers
                 cache.dirBase = System.Environment.GetEnvironmentVariable("TEMP");
                 // These are the field names the data source offers. The saved table info is merged
                 // against this list.
-                List<string> temp = new List<string>();
+                List<string> nomesCampos = new List<string>();
                 foreach (CampoInfo c in ti.campos)
                 {
-                    temp.Add(c.nome);
+                    nomesCampos.Add(c.nome);
                 }
 
                 //Carrega campos + pk
-                ti.CarregaProjecto(abnode, temp);
+                ti.CarregaProjecto(tinode, nomesCampos);
                 //Carrega extra dados dos campos
                 foreach (CampoInfo c in ti.campos)
                 {
@@ -571,9 +571,9 @@ namespace RenleVan.Core.Layers
 
             for (int k = 0; k < LyrLeg.Legends[0].Breaks.Count; k++)
             {
-                Legend rhtl = LyrLeg.Legends[0];
-                if (!string.IsNullOrEmpty(rhtl.Breaks[k].Imagem))
-                    g.DrawImage(rhtl.Breaks[k].GetImagem(), offsetx, offsety + ((k + 2) * (altura + 5)), 15, altura);
+                Legend legenda = LyrLeg.Legends[0];
+                if (!string.IsNullOrEmpty(legenda.Breaks[k].Imagem))
+                    g.DrawImage(legenda.Breaks[k].GetImagem(), offsetx, offsety + ((k + 2) * (altura + 5)), 15, altura);
                 else
                 {
                     Rectangle r = new Rectangle(offsetx, offsety + ((k + 2) * (altura + 5)), 15, altura);
@@ -586,12 +586,12 @@ namespace RenleVan.Core.Layers
                         case wkbGeometryType.wkbPolygon25D:
                         case wkbGeometryType.wkbMultiPolygon:
                         case wkbGeometryType.wkbMultiPolygon25D:
-                            Brush fg = new LinearGradientBrush(r, rhtl.Breaks[k].StartColor, rhtl.Breaks[k].EndColor, LinearGradientMode.Horizontal);
+                            Brush fg = new LinearGradientBrush(r, legenda.Breaks[k].StartColor, legenda.Breaks[k].EndColor, LinearGradientMode.Horizontal);
                             g.FillRectangle(fg, r);
-                            Brush og = new LinearGradientBrush(r, rhtl.Breaks[k].OutlineStartColor, rhtl.Breaks[k].OutlineEndColor, LinearGradientMode.Horizontal);
+                            Brush og = new LinearGradientBrush(r, legenda.Breaks[k].OutlineStartColor, legenda.Breaks[k].OutlineEndColor, LinearGradientMode.Horizontal);
                             // The outline width is capped at 3 pixels so that wide styles still
                             // fit the swatch.
-                            g.DrawRectangle(new Pen(og, Math.Min(rhtl.Breaks[k].Width, 3)), r);
+                            g.DrawRectangle(new Pen(og, Math.Min(legenda.Breaks[k].Width, 3)), r);
                             break;
                             
                        
@@ -599,7 +599,7 @@ namespace RenleVan.Core.Layers
                         case wkbGeometryType.wkbLineString25D:
                         case wkbGeometryType.wkbMultiLineString:
                         case wkbGeometryType.wkbMultiLineString25D:
-                            g.FillRectangle(new LinearGradientBrush(r, rhtl.Breaks[k].StartColor, rhtl.Breaks[k].EndColor, LinearGradientMode.Horizontal), r);
+                            g.FillRectangle(new LinearGradientBrush(r, legenda.Breaks[k].StartColor, legenda.Breaks[k].EndColor, LinearGradientMode.Horizontal), r);
                             g.DrawRectangle(new Pen(LyrLeg.Legends[0].LineColor), r);
 
                             // This is the same zigzag as the single-symbol line case, moved down
@@ -614,14 +614,14 @@ namespace RenleVan.Core.Layers
                         case wkbGeometryType.wkbPoint25D:
                         case wkbGeometryType.wkbMultiPoint:
                         case wkbGeometryType.wkbMultiPoint25D:
-                            g.FillRectangle(new LinearGradientBrush(r, rhtl.Breaks[k].StartColor, rhtl.Breaks[k].EndColor, LinearGradientMode.Horizontal), r);
-                            Brush og2 = new LinearGradientBrush(r, rhtl.Breaks[k].OutlineStartColor, rhtl.Breaks[k].OutlineEndColor, LinearGradientMode.Horizontal);
-                            g.DrawRectangle(new Pen(og2, Math.Min(rhtl.Breaks[k].Width, 3)), r);
-                            g.FillRectangle(new SolidBrush(rhtl.Breaks[k].EndColor), offsetx + 5, offsety + ((k + 2) * (altura + 5)) + 4, 6, 6);
+                            g.FillRectangle(new LinearGradientBrush(r, legenda.Breaks[k].StartColor, legenda.Breaks[k].EndColor, LinearGradientMode.Horizontal), r);
+                            Brush og2 = new LinearGradientBrush(r, legenda.Breaks[k].OutlineStartColor, legenda.Breaks[k].OutlineEndColor, LinearGradientMode.Horizontal);
+                            g.DrawRectangle(new Pen(og2, Math.Min(legenda.Breaks[k].Width, 3)), r);
+                            g.FillRectangle(new SolidBrush(legenda.Breaks[k].EndColor), offsetx + 5, offsety + ((k + 2) * (altura + 5)) + 4, 6, 6);
                             break;
                     }
                 }
-                g.DrawString(rhtl.Breaks[k].Rotulo, f, new SolidBrush(Color.Black), offsetx + 15 + 5, offsety + ((k + 2) * (altura + 5)));
+                g.DrawString(legenda.Breaks[k].Rotulo, f, new SolidBrush(Color.Black), offsetx + 15 + 5, offsety + ((k + 2) * (altura + 5)));
             }
         }
 
