@@ -111,7 +111,7 @@ namespace RenleVan
                         {
                             // Alpha 0–255 becomes a percentage, e.g. A=128 gives 128*100/255 =
                             // 50.2, rounded to 50.
-                            int opacidade = Convert.ToInt32(Math.Round(((double)leg.corSel.A * 100) / ((double)255), 0));
+                            int opacidade = Convert.ToInt32(Math.Round(((double)leg.corSel.A * 100) / 255, 0));
                             nmOpacidade.Value = opacidade;
                             pnlCorSeleccao.BackColor = Color.FromArgb(opacidade, leg.corSel);
                             foundSel = true;
@@ -136,7 +136,7 @@ namespace RenleVan
                         {
                             // The percentage goes back to alpha. Decimal Math.Round rounds halves
                             // to even, e.g. 50 gives 127.5, then 128; 100 gives 255.
-                            leg.corSel = Color.FromArgb(Convert.ToInt32(Math.Round(nmOpacidade.Value * (decimal)(255) / (decimal)(100), 0)), pnlCorSeleccao.BackColor);
+                            leg.corSel = Color.FromArgb(Convert.ToInt32(Math.Round(nmOpacidade.Value * 255 / 100, 0)), pnlCorSeleccao.BackColor);
                         }
                 }
 

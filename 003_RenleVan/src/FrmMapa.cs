@@ -265,11 +265,11 @@ namespace RenleVan
 		{
 			GDIMapControl gdiMapControl = new GDIMapControl();
 			this.mapControl1 = gdiMapControl;
-			(gdiMapControl as Control).Dock = DockStyle.Fill;
-			(gdiMapControl as Control).ClientSizeChanged += new EventHandler(this.mapControl1_ClientSizeChanged);
-			(gdiMapControl as Control).PreviewKeyDown += new PreviewKeyDownEventHandler(this.mapControl1_PreviewKeyDown);
-			(gdiMapControl as Control).MouseLeave += new EventHandler(this.mapControl1_MouseLeave);
-			this.splitterVertical.Panel2.Controls.Add((Control)(object)gdiMapControl);
+			gdiMapControl.Dock = DockStyle.Fill;
+			gdiMapControl.ClientSizeChanged += new EventHandler(this.mapControl1_ClientSizeChanged);
+			gdiMapControl.PreviewKeyDown += new PreviewKeyDownEventHandler(this.mapControl1_PreviewKeyDown);
+			gdiMapControl.MouseLeave += new EventHandler(this.mapControl1_MouseLeave);
+			this.splitterVertical.Panel2.Controls.Add(gdiMapControl);
 			this.mapControl1.ContextMenuStrip = this.ctxMapa;
 			this.mapControl1.Cursor = Cursors.Cross;
 			this.mapControl1.MapRefreshed += new EventHandler(this.mapControl1_MapRefreshed);
@@ -910,7 +910,7 @@ namespace RenleVan
 			{
 				// Points and lines have no area to fill, so they are buffered by four pixel widths
 				// at the current zoom.
-				this.GeomToFlash = UtilsGeo.Buffer(geom, (double)this.mapControl1.PixelWidth * 4);
+				this.GeomToFlash = UtilsGeo.Buffer(geom, this.mapControl1.PixelWidth * 4);
 			}
 			else
 			{

@@ -34,7 +34,7 @@ namespace RenleVan.Edicao.Botoes
             // so the user sees which function will receive the clicks. Each step of the chain may
             // be null, and then no button is marked.
             if (app.mapaActivo != null && (app.mapaActivo as FrmMapa).mEdicao != null && (app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva != null)
-                (((app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva.AssociatedComponent as RibbonButton) as RibbonItem).Checked = true;
+                ((app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva.AssociatedComponent as RibbonButton).Checked = true;
         }
 
         public override void Deactivate()
@@ -43,7 +43,7 @@ namespace RenleVan.Edicao.Botoes
             // Unchecks the same button on deactivation; if cmdFuncaoActiva changed in between, the
             // button checked earlier stays checked.
             if (app.mapaActivo != null && (app.mapaActivo as FrmMapa).mEdicao != null && (app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva != null)
-                (((app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva.AssociatedComponent as RibbonButton) as RibbonItem).Checked = false;
+                ((app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva.AssociatedComponent as RibbonButton).Checked = false;
         }
 
         public override void Init()

@@ -33,7 +33,7 @@ namespace RenleVan.Edicao.Botoes {
         /// activations.
         /// </summary>
         public IFuncaoEdicao GetFuncao() {
-            return new FNovaGeom() as IFuncaoEdicao;
+            return new FNovaGeom();
         }
 
         #endregion

@@ -74,7 +74,7 @@ namespace RenleVan.Edicao.Funcoes {
             for (int i = 0; i < ls.Vertices.Count; i++) {
                 // Compares references, not coordinates: only the very Point object held as the
                 // active vertex matches, so an equal copy at the same place is not found.
-                if ((object)ls.Vertices[i] == (object)pt) {
+                if (ls.Vertices[i] == pt) {
                     idx = i;
                     break;
                 }
