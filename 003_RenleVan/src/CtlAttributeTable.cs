@@ -200,8 +200,7 @@ namespace RenleVan
 
 		private SharpMap.Data.FeatureDataRow GetFeature(int GridRowIndex)
 		{
-			SharpMap.Data.FeatureDataRow frow = (this.dataGridView1.Rows[GridRowIndex].DataBoundItem as DataRowView).Row as SharpMap.Data.FeatureDataRow;
-			return frow;
+			return (this.dataGridView1.Rows[GridRowIndex].DataBoundItem as DataRowView).Row as SharpMap.Data.FeatureDataRow;
 		}
 
 		private void dataGridView1_CellPainting(object sender, DataGridViewCellPaintingEventArgs e)

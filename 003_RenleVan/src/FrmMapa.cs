@@ -414,8 +414,7 @@ namespace RenleVan
 			wr.WriteAttributeString("oldHeight", this.oldHeight.ToString());
 			foreach (CtlLayerTOC item in this.sharpMapTOC1.lstLayers)
 			{
-	            IVSLayer  pLayer = item.Vslyr;
-				pLayer.GravaProjecto(wr);
+				item.Vslyr.GravaProjecto(wr);
 			}
 			foreach (Bookmark bookmark in this.Bookmarks)
 			{
@@ -954,9 +953,7 @@ namespace RenleVan
 		{
 			if (base.InvokeRequired)
 			{
-				FrmMapa.NotificaErroHandler notificaErroHandler = new FrmMapa.NotificaErroHandler(this.NotificaErro);
-				object[] objArray = new object[] { lyr, ex };
-				base.Invoke(notificaErroHandler, objArray);
+				base.Invoke(new FrmMapa.NotificaErroHandler(this.NotificaErro), new object[] { lyr, ex });
 				return;
 			}
 			this.listaErros.Add(new ErroAplicacao(lyr, ex));

@@ -50,10 +50,8 @@ namespace RenleVan.Edicao
 
             try
             {
-                int codigo_campo = -1;
                 foreach (Parser.CampoInfo campo in vslyr.ti.campos)
                 {
-                    ++codigo_campo;
                    // Only fields that are visible, editable and present as a column get a row.
                    // Gravar applies the same test, so both passes see the same fields.
                    if ((campo.visivel) && (campo.editavel) && (row.Table.Columns.IndexOf(campo.nome) >=0))

@@ -806,7 +806,6 @@ namespace RenleVan.Edicao
 
                 foreach (CtlLayerTOC item in fm.TOC.lstLayers)
                 {
-                    int t1 = Environment.TickCount;
                     if (item.Vslyr is IVSVectorLayer)
                     {
                         if (item.Vslyr == _LayerEdicao|| (item.Vslyr as IVSVectorLayer).UsadaParaSnap)

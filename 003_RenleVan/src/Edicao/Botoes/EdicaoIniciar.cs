@@ -37,7 +37,6 @@ namespace RenleVan.Edicao.Botoes
 
         public override void OnClick()
         {
-            RibbonButton rb = AssociatedComponent as RibbonButton;
             if (app.mapaActivo != null)
             {
                 MotorEdicao me = (app.mapaActivo as FrmMapa).mEdicao;
