@@ -533,7 +533,7 @@ namespace RenleVan
 			// The picture starts in column 0 at row Rows.Count + 2, leaving one blank row. With 5
 			// records, data fills rows 1 to 5, row 6 stays empty and the image sits at row 7.
 			NPOI.HSSF.UserModel.HSSFClientAnchor anchor = new NPOI.HSSF.UserModel.HSSFClientAnchor ( 0, 0, 0, 255, 0, dt.Rows.Count + 2, 1, dt.Rows.Count + 3 );
-			anchor.AnchorType = (NPOI.SS.UserModel.AnchorType) 2;
+			anchor.AnchorType = NPOI.SS.UserModel.AnchorType.MoveDontResize;
 			NPOI.HSSF.UserModel.HSSFPicture picture = (NPOI.HSSF.UserModel.HSSFPicture) patriarch.CreatePicture ( anchor, pictureIdx );
 			// Resize restores the image's own size from the anchor's top-left corner.
 			picture.Resize ();

@@ -121,8 +121,8 @@ namespace RenleVan.Edicao
 
         private void ctlAzimute_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // 27 is Escape. It hides the panel from either text box or from the control itself.
-            if (e.KeyChar == 27)
+            // Escape hides the panel from either text box or from the control itself.
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 this.Visible = false;
             }
