@@ -92,7 +92,7 @@ namespace RenleVan
         private void lstMapas_SelectedValueChanged(object sender, EventArgs e)
         {
             MapaSelecionado = lstMapas.SelectedItem as RenleVan.Core.IFrmMapa;
-            if (new RenleVan.Core.IFrmMapa[]{MapaSelecionado}.Contains(null))
+            if (MapaSelecionado == null)
                 pnlPropsMapa.Visible = false;
             else
                 pnlPropsMapa.Visible = true;

@@ -477,11 +477,11 @@ namespace RenleVan
 						}
 					}
 					// A missing envelope attribute falls back to 0.
-					double bottomLeftX = Utils.LeNoDouble((no.Attributes["BottomLeftX"] == null ? (0).ToString() : no.Attributes["BottomLeftX"].Value));
-					double bottomLeftY = Utils.LeNoDouble((no.Attributes["BottomLeftY"] == null ? (0).ToString() : no.Attributes["BottomLeftY"].Value));
+					double bottomLeftX = Utils.LeNoDouble((no.Attributes["BottomLeftX"] == null ? "0" : no.Attributes["BottomLeftX"].Value));
+					double bottomLeftY = Utils.LeNoDouble((no.Attributes["BottomLeftY"] == null ? "0" : no.Attributes["BottomLeftY"].Value));
 					SharpMap.Geometries.Point bottomLeft = new SharpMap.Geometries.Point(bottomLeftX, bottomLeftY);
-					double topRightX = Utils.LeNoDouble((no.Attributes["TopRightX"] == null ? (0).ToString() : no.Attributes["TopRightX"].Value));
-					double topRightY = Utils.LeNoDouble((no.Attributes["TopRightY"] == null ? (0).ToString() : no.Attributes["TopRightY"].Value));
+					double topRightX = Utils.LeNoDouble((no.Attributes["TopRightX"] == null ? "0" : no.Attributes["TopRightX"].Value));
+					double topRightY = Utils.LeNoDouble((no.Attributes["TopRightY"] == null ? "0" : no.Attributes["TopRightY"].Value));
 					SharpMap.Geometries.Point topRight = new SharpMap.Geometries.Point(topRightX, topRightY);
 					BoundingBox boundingBox = new BoundingBox(bottomLeft, topRight);
 					// oldHeight is restored along with the saved splitter distance. If the panel
