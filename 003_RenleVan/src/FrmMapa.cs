@@ -669,8 +669,8 @@ namespace RenleVan
 					Icon icon = this.CalculaDireccaoSetaGPS(this.pt_gps.X, this.pt_gps.Y);
 					// Half the icon width offsets both axes, which centres icons only when they
 					// are square.
-					int width = icon.Width / 2;
-					g.DrawIconUnstretched(icon, new System.Drawing.Rectangle((int)pointF.X - width, (int)pointF.Y - width, icon.Width, icon.Height));
+					int meiaLargura = icon.Width / 2;
+					g.DrawIconUnstretched(icon, new System.Drawing.Rectangle((int)pointF.X - meiaLargura, (int)pointF.Y - meiaLargura, icon.Width, icon.Height));
 				}
 				if (this.GeomToFlash != null && this.idxFlash % 2 == 0)
 				{
@@ -768,10 +768,10 @@ namespace RenleVan
 					}
 					// PROJ.4 transforms in place, so single-element arrays carry the coordinate in
 					// and the result out.
-					double[] gPGGA = new double[] { GPS.GPGGA.Position.Longitude };
-					double[] numArray = new double[] { GPS.GPGGA.Position.Latitude };
-					this.p_wgs84.Transform(this.p_mapa, gPGGA, numArray);
-					this.pt_gps = new SharpMap.Geometries.Point(gPGGA[0], numArray[0]);
+					double[] x = new double[] { GPS.GPGGA.Position.Longitude };
+					double[] y = new double[] { GPS.GPGGA.Position.Latitude };
+					this.p_wgs84.Transform(this.p_mapa, x, y);
+					this.pt_gps = new SharpMap.Geometries.Point(x[0], y[0]);
 					if (this.app.Debug_GPS)
 					{
 						System.IO.File.AppendAllText(this.app.Debug_GPS_Path, e.Sentence);
