@@ -269,7 +269,7 @@ namespace RenleVan
 			{
 				// True only when Shift alone or Ctrl alone is held. Ctrl+Shift together counts as
 				// no modifier.
-				bool CtrlPremido = Control.ModifierKeys == Keys.Shift || Control.ModifierKeys == Keys.Control;
+				bool modificadorPremido = Control.ModifierKeys == Keys.Shift || Control.ModifierKeys == Keys.Control;
 
 				if (e.RowIndex >= 0)
 				{
@@ -278,7 +278,7 @@ namespace RenleVan
 
 					// A row-header click, or a cell click with a modifier, changes the selection.
 					// A plain cell click only records the active id.
-					if (e.ColumnIndex == -1 || (e.ColumnIndex >= 0 && CtrlPremido == true))
+					if (e.ColumnIndex == -1 || (e.ColumnIndex >= 0 && modificadorPremido == true))
 					{
 						SharpMap.Data.FeatureDataRow feat = GetFeature(e.RowIndex);
 						long id = feat.OID;
@@ -288,7 +288,7 @@ namespace RenleVan
                         FeatureDataRow newRow;
                         // Without a modifier the click replaces the selection instead of extending
                         // it.
-                        if (!CtrlPremido)
+                        if (!modificadorPremido)
                         {
                             this.LayerBase.Seleccao.Clear();
                         }
