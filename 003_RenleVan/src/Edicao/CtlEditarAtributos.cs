@@ -161,7 +161,7 @@ namespace RenleVan.Edicao
             if ((vslyr == null) || (row == null) || (!(vslyr.DataSourceVS is RenleVan.Core.Layers.IVSEditavel)))
                 return true;
 
-            Parser.CampoInfo cpoTmp = null; //manter o campo actual para devolver o campo browsable em caso de erro
+            Parser.CampoInfo campoActual = null; //manter o campo actual para devolver o campo browsable em caso de erro
             bool MostrarProperties = false;
             try
             {
@@ -169,7 +169,7 @@ namespace RenleVan.Edicao
                 {
                     foreach (Parser.CampoInfo campo in vslyr.ti.campos)
                     {
-                        cpoTmp = campo;
+                        campoActual = campo;
                         try
                         {
                             if ((campo.visivel) && (campo.editavel) && (row.Table.Columns.IndexOf(campo.nome) >= 0))
@@ -241,8 +241,8 @@ namespace RenleVan.Edicao
                 }
                 catch (ArgumentException)
                 {
-                    MessageBox.Show(Mensagens.FormatoDadosInvalidoNoCampo + " " + cpoTmp.descricao);
-                    ((Control)cpoTmp.Tag).Focus();
+                    MessageBox.Show(Mensagens.FormatoDadosInvalidoNoCampo + " " + campoActual.descricao);
+                    ((Control)campoActual.Tag).Focus();
                     MostrarProperties = true;
                 }
             }
