@@ -64,12 +64,12 @@ namespace RenleVan
         {
             _Icons = new List<Icon>();
             int i=1;
-            string n = _IconFilePrefix + i + ".ico";
-            while (File.Exists(n))
+            string ficheiro = _IconFilePrefix + i + ".ico";
+            while (File.Exists(ficheiro))
             {
-                _Icons.Add(new Icon(File.OpenRead(n)));
+                _Icons.Add(new Icon(File.OpenRead(ficheiro)));
                 i++;
-                n = _IconFilePrefix + i + ".ico";
+                ficheiro = _IconFilePrefix + i + ".ico";
             }
         }
 

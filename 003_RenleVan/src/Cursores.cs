@@ -65,17 +65,17 @@ namespace RenleVan
             get { return Cursors.Arrow; }
         }
 
-        private static Cursor CriaCursor(string p)
+        private static Cursor CriaCursor(string ficheiro)
         {
             Cursor cr;
-            if (!dicioCursores.TryGetValue(p, out cr))
+            if (!dicioCursores.TryGetValue(ficheiro, out cr))
             {
                 string pasta = Path.GetDirectoryName(Application.ExecutablePath);
                 // The path is built from the executable's folder, not the current directory, so a
                 // missing or unreadable file fails on first request here.
-                cr = new Cursor(pasta + "\\Cursores\\" + p);
+                cr = new Cursor(pasta + "\\Cursores\\" + ficheiro);
                 // Only reached after TryGetValue missed, so Add never sees a duplicate key.
-                dicioCursores.Add(p, cr);
+                dicioCursores.Add(ficheiro, cr);
             }
             return cr;
         }
