@@ -98,7 +98,7 @@ namespace RenleVan.Edicao {
             break;
           case GeometryType2.Polygon:
             Polygon pl = geom as Polygon;
-            LineString ls2 = pl.ExteriorRing as LineString;
+            LineString ls2 = pl.ExteriorRing;
             foreach (Point pt in ls2.Vertices)
               lstVertices.Items.Add(pt);
             // The exterior ring repeats its first point as its last. Four points make the smallest
@@ -227,7 +227,7 @@ namespace RenleVan.Edicao {
               break;
             case GeometryType2.Polygon:
               Polygon pl = geom as Polygon;
-              LineString ls2 = pl.ExteriorRing as LineString;
+              LineString ls2 = pl.ExteriorRing;
               // Same four-point minimum for a closed ring as in AfterSelect.
               if (ls2.Vertices.Count > 4) {
                 // Deleting the start vertex of a closed ring: after removal the closing vertex is

@@ -242,11 +242,11 @@ namespace RenleVan.Edicao.Funcoes {
 
         private bool AddPointToLineString(Geometry g, GisSharpBlog.NetTopologySuite.Geometries.Point pt) {
             if (g is Polygon) {
-                return AddPointToLineString((g as Polygon).ExteriorRing as LineString, pt);
+                return AddPointToLineString((g as Polygon).ExteriorRing, pt);
             } else if (g is MultiPolygon) {
                 // Each member is tried in turn, and the first one near the click takes the vertex.
                 foreach (Polygon p in (g as MultiPolygon).Polygons) {
-                    if (AddPointToLineString(p.ExteriorRing as LineString, pt))
+                    if (AddPointToLineString(p.ExteriorRing, pt))
                         return true;
                 }
             } else if (g is MultiLineString) {
