@@ -463,7 +463,7 @@ namespace RenleVan
 							// LayerFactory gets the first try at every node. Only nodes it does
 							// not recognise and that are named "BookMark" become bookmarks;
 							// anything else is skipped.
-							if (LayerFactory.CarregaProjecto(node, this.app, this.sharpMapTOC1) != null || !(node.Name == "BookMark"))
+							if (LayerFactory.CarregaProjecto(node, this.app, this.sharpMapTOC1) != null || node.Name != "BookMark")
 							{
 								continue;
 							}
@@ -846,12 +846,12 @@ namespace RenleVan
 			this.coordenadaAzimuteToolStripMenuItem.Visible = m == ContextMenuMode.Edicao;
 			this.coordenadaXYToolStripMenuItem.Visible = m == ContextMenuMode.Edicao;
 			this.coordenadaGPSToolStripMenuItem.Visible = m == ContextMenuMode.Edicao;
-			this.concluirToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : MotorEdicao.cmdConcluir.Enabled);
-			this.cancelarToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : MotorEdicao.cmdCancelar.Enabled);
-			this.toolStripSeparator2.Visible = (m != ContextMenuMode.Edicao ? false : MotorEdicao.cmdCancelar.Enabled);
-			this.removerUltimoVertToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is NovaGeom && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva.GetFuncao().TemApagarUltimoVertice);
-			this.removerVérticeToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is Vertice);
-			this.adicionarVérticeToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is Vertice);
+			this.concluirToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && MotorEdicao.cmdConcluir.Enabled;
+			this.cancelarToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && MotorEdicao.cmdCancelar.Enabled;
+			this.toolStripSeparator2.Visible = m == ContextMenuMode.Edicao && MotorEdicao.cmdCancelar.Enabled;
+			this.removerUltimoVertToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is NovaGeom && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva.GetFuncao().TemApagarUltimoVertice;
+			this.removerVérticeToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is Vertice;
+			this.adicionarVérticeToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is Vertice;
 		}
 
 		private void coordenadaAzimuteToolStripMenuItem_Click(object sender, EventArgs e)
