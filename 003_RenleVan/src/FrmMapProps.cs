@@ -49,16 +49,16 @@ namespace RenleVan
 
         private void FrmMapProps_Load(object sender, EventArgs e)
         {
-            FrmConfigUI fm = new FrmConfigUI();
-            fm.BackColor = System.Drawing.SystemColors.Window;
+            FrmConfigUI configUI = new FrmConfigUI();
+            configUI.BackColor = System.Drawing.SystemColors.Window;
             // TopLevel must be false before Parent is set, because a top-level form cannot be
             // added to a control.
-            fm.TopLevel = false;
-            fm.Dock = DockStyle.Fill;
-            fm.Visible = true;
-            fm.FormBorderStyle = FormBorderStyle.None;
-            fm.Parent = tpConfigUI;
-            fm.Mostra(app);
+            configUI.TopLevel = false;
+            configUI.Dock = DockStyle.Fill;
+            configUI.Visible = true;
+            configUI.FormBorderStyle = FormBorderStyle.None;
+            configUI.Parent = tpConfigUI;
+            configUI.Mostra(app);
 
             pnlPropsMapa.Visible = false;
             //carregar os mapas
