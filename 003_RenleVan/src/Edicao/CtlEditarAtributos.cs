@@ -106,15 +106,15 @@ namespace RenleVan.Edicao
                             control.DropDownStyle = ComboBoxStyle.DropDownList;
                             if (campo.temLookup())
                             {
-                                foreach (Parser.CampoLookupData cload in campo.lookup.items)
+                                foreach (Parser.CampoLookupData opcao in campo.lookup.items)
                                 {
-                                    control.Items.Add(cload);
+                                    control.Items.Add(opcao);
                                     // The selection is matched on the key's string form. With no
                                     // match nothing is selected, and Gravar leaves the column
                                     // unchanged.
-                                    if (cload.Chave == row[campo.nome].ToString())
+                                    if (opcao.Chave == row[campo.nome].ToString())
                                     {
-                                        control.SelectedItem = cload;
+                                        control.SelectedItem = opcao;
                                     }
                                 }
 
@@ -197,10 +197,10 @@ namespace RenleVan.Edicao
                                 {
                                     //obter chave
                                     ComboBox cbTmp = (ComboBox)campo.Tag;
-                                    Parser.CampoLookupData lucp = (Parser.CampoLookupData)cbTmp.SelectedItem;
-                                    if (lucp != null)
+                                    Parser.CampoLookupData opcao = (Parser.CampoLookupData)cbTmp.SelectedItem;
+                                    if (opcao != null)
                                     {
-                                        valorCampo = lucp.Chave;
+                                        valorCampo = opcao.Chave;
                                     }
                                 }
                                 else if (campo.Tag is DateTimePicker && ((DateTimePicker)campo.Tag).Checked)
