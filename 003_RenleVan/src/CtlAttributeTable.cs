@@ -200,8 +200,7 @@ namespace RenleVan
 
 		private SharpMap.Data.FeatureDataRow GetFeature(int GridRowIndex)
 		{
-			SharpMap.Data.FeatureDataRow frow = (this.dataGridView1.Rows[GridRowIndex].DataBoundItem as DataRowView).Row as SharpMap.Data.FeatureDataRow;
-			return frow;
+			return (this.dataGridView1.Rows[GridRowIndex].DataBoundItem as DataRowView).Row as SharpMap.Data.FeatureDataRow;
 		}
 
 		private void dataGridView1_CellPainting(object sender, DataGridViewCellPaintingEventArgs e)
@@ -270,7 +269,7 @@ namespace RenleVan
 			{
 				// True only when Shift alone or Ctrl alone is held. Ctrl+Shift together counts as
 				// no modifier.
-				bool CtrlPremido = Control.ModifierKeys == Keys.Shift || Control.ModifierKeys == Keys.Control;
+				bool modificadorPremido = Control.ModifierKeys == Keys.Shift || Control.ModifierKeys == Keys.Control;
 
 				if (e.RowIndex >= 0)
 				{
@@ -279,7 +278,7 @@ namespace RenleVan
 
 					// A row-header click, or a cell click with a modifier, changes the selection.
 					// A plain cell click only records the active id.
-					if (e.ColumnIndex == -1 || (e.ColumnIndex >= 0 && CtrlPremido == true))
+					if (e.ColumnIndex == -1 || (e.ColumnIndex >= 0 && modificadorPremido == true))
 					{
 						SharpMap.Data.FeatureDataRow feat = GetFeature(e.RowIndex);
 						long id = feat.OID;
@@ -289,7 +288,7 @@ namespace RenleVan
                         FeatureDataRow newRow;
                         // Without a modifier the click replaces the selection instead of extending
                         // it.
-                        if (!CtrlPremido)
+                        if (!modificadorPremido)
                         {
                             this.LayerBase.Seleccao.Clear();
                         }
@@ -534,7 +533,7 @@ namespace RenleVan
 			// The picture starts in column 0 at row Rows.Count + 2, leaving one blank row. With 5
 			// records, data fills rows 1 to 5, row 6 stays empty and the image sits at row 7.
 			NPOI.HSSF.UserModel.HSSFClientAnchor anchor = new NPOI.HSSF.UserModel.HSSFClientAnchor ( 0, 0, 0, 255, 0, dt.Rows.Count + 2, 1, dt.Rows.Count + 3 );
-			anchor.AnchorType = (NPOI.SS.UserModel.AnchorType) 2;
+			anchor.AnchorType = NPOI.SS.UserModel.AnchorType.MoveDontResize;
 			NPOI.HSSF.UserModel.HSSFPicture picture = (NPOI.HSSF.UserModel.HSSFPicture) patriarch.CreatePicture ( anchor, pictureIdx );
 			// Resize restores the image's own size from the anchor's top-left corner.
 			picture.Resize ();

@@ -49,16 +49,16 @@ namespace RenleVan
 
         private void FrmMapProps_Load(object sender, EventArgs e)
         {
-            FrmConfigUI fm = new FrmConfigUI();
-            fm.BackColor = System.Drawing.SystemColors.Window;
+            FrmConfigUI configUI = new FrmConfigUI();
+            configUI.BackColor = System.Drawing.SystemColors.Window;
             // TopLevel must be false before Parent is set, because a top-level form cannot be
             // added to a control.
-            fm.TopLevel = false;
-            fm.Dock = DockStyle.Fill;
-            fm.Visible = true;
-            fm.FormBorderStyle = FormBorderStyle.None;
-            fm.Parent = tpConfigUI;
-            fm.Mostra(app);
+            configUI.TopLevel = false;
+            configUI.Dock = DockStyle.Fill;
+            configUI.Visible = true;
+            configUI.FormBorderStyle = FormBorderStyle.None;
+            configUI.Parent = tpConfigUI;
+            configUI.Mostra(app);
 
             pnlPropsMapa.Visible = false;
             //carregar os mapas
@@ -92,7 +92,7 @@ namespace RenleVan
         private void lstMapas_SelectedValueChanged(object sender, EventArgs e)
         {
             MapaSelecionado = lstMapas.SelectedItem as RenleVan.Core.IFrmMapa;
-            if (new RenleVan.Core.IFrmMapa[]{MapaSelecionado}.Contains(null))
+            if (MapaSelecionado == null)
                 pnlPropsMapa.Visible = false;
             else
                 pnlPropsMapa.Visible = true;
@@ -111,7 +111,7 @@ namespace RenleVan
                         {
                             // Alpha 0–255 becomes a percentage, e.g. A=128 gives 128*100/255 =
                             // 50.2, rounded to 50.
-                            int opacidade = Convert.ToInt32(Math.Round(((double)leg.corSel.A * 100) / ((double)255), 0));
+                            int opacidade = Convert.ToInt32(Math.Round(((double)leg.corSel.A * 100) / 255, 0));
                             nmOpacidade.Value = opacidade;
                             pnlCorSeleccao.BackColor = Color.FromArgb(opacidade, leg.corSel);
                             foundSel = true;
@@ -136,7 +136,7 @@ namespace RenleVan
                         {
                             // The percentage goes back to alpha. Decimal Math.Round rounds halves
                             // to even, e.g. 50 gives 127.5, then 128; 100 gives 255.
-                            leg.corSel = Color.FromArgb(Convert.ToInt32(Math.Round(nmOpacidade.Value * (decimal)(255) / (decimal)(100), 0)), pnlCorSeleccao.BackColor);
+                            leg.corSel = Color.FromArgb(Convert.ToInt32(Math.Round(nmOpacidade.Value * 255 / 100, 0)), pnlCorSeleccao.BackColor);
                         }
                 }
 

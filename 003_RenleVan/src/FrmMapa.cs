@@ -265,11 +265,11 @@ namespace RenleVan
 		{
 			GDIMapControl gdiMapControl = new GDIMapControl();
 			this.mapControl1 = gdiMapControl;
-			(gdiMapControl as Control).Dock = DockStyle.Fill;
-			(gdiMapControl as Control).ClientSizeChanged += new EventHandler(this.mapControl1_ClientSizeChanged);
-			(gdiMapControl as Control).PreviewKeyDown += new PreviewKeyDownEventHandler(this.mapControl1_PreviewKeyDown);
-			(gdiMapControl as Control).MouseLeave += new EventHandler(this.mapControl1_MouseLeave);
-			this.splitterVertical.Panel2.Controls.Add((Control)(object)gdiMapControl);
+			gdiMapControl.Dock = DockStyle.Fill;
+			gdiMapControl.ClientSizeChanged += new EventHandler(this.mapControl1_ClientSizeChanged);
+			gdiMapControl.PreviewKeyDown += new PreviewKeyDownEventHandler(this.mapControl1_PreviewKeyDown);
+			gdiMapControl.MouseLeave += new EventHandler(this.mapControl1_MouseLeave);
+			this.splitterVertical.Panel2.Controls.Add(gdiMapControl);
 			this.mapControl1.ContextMenuStrip = this.ctxMapa;
 			this.mapControl1.Cursor = Cursors.Cross;
 			this.mapControl1.MapRefreshed += new EventHandler(this.mapControl1_MapRefreshed);
@@ -414,8 +414,7 @@ namespace RenleVan
 			wr.WriteAttributeString("oldHeight", this.oldHeight.ToString());
 			foreach (CtlLayerTOC item in this.sharpMapTOC1.lstLayers)
 			{
-	            IVSLayer  pLayer = item.Vslyr;
-				pLayer.GravaProjecto(wr);
+				item.Vslyr.GravaProjecto(wr);
 			}
 			foreach (Bookmark bookmark in this.Bookmarks)
 			{
@@ -464,7 +463,7 @@ namespace RenleVan
 							// LayerFactory gets the first try at every node. Only nodes it does
 							// not recognise and that are named "BookMark" become bookmarks;
 							// anything else is skipped.
-							if (LayerFactory.CarregaProjecto(node, this.app, this.sharpMapTOC1) != null || !(node.Name == "BookMark"))
+							if (LayerFactory.CarregaProjecto(node, this.app, this.sharpMapTOC1) != null || node.Name != "BookMark")
 							{
 								continue;
 							}
@@ -478,11 +477,11 @@ namespace RenleVan
 						}
 					}
 					// A missing envelope attribute falls back to 0.
-					double bottomLeftX = Utils.LeNoDouble((no.Attributes["BottomLeftX"] == null ? (0).ToString() : no.Attributes["BottomLeftX"].Value));
-					double bottomLeftY = Utils.LeNoDouble((no.Attributes["BottomLeftY"] == null ? (0).ToString() : no.Attributes["BottomLeftY"].Value));
+					double bottomLeftX = Utils.LeNoDouble((no.Attributes["BottomLeftX"] == null ? "0" : no.Attributes["BottomLeftX"].Value));
+					double bottomLeftY = Utils.LeNoDouble((no.Attributes["BottomLeftY"] == null ? "0" : no.Attributes["BottomLeftY"].Value));
 					SharpMap.Geometries.Point bottomLeft = new SharpMap.Geometries.Point(bottomLeftX, bottomLeftY);
-					double topRightX = Utils.LeNoDouble((no.Attributes["TopRightX"] == null ? (0).ToString() : no.Attributes["TopRightX"].Value));
-					double topRightY = Utils.LeNoDouble((no.Attributes["TopRightY"] == null ? (0).ToString() : no.Attributes["TopRightY"].Value));
+					double topRightX = Utils.LeNoDouble((no.Attributes["TopRightX"] == null ? "0" : no.Attributes["TopRightX"].Value));
+					double topRightY = Utils.LeNoDouble((no.Attributes["TopRightY"] == null ? "0" : no.Attributes["TopRightY"].Value));
 					SharpMap.Geometries.Point topRight = new SharpMap.Geometries.Point(topRightX, topRightY);
 					BoundingBox boundingBox = new BoundingBox(bottomLeft, topRight);
 					// oldHeight is restored along with the saved splitter distance. If the panel
@@ -670,8 +669,8 @@ namespace RenleVan
 					Icon icon = this.CalculaDireccaoSetaGPS(this.pt_gps.X, this.pt_gps.Y);
 					// Half the icon width offsets both axes, which centres icons only when they
 					// are square.
-					int width = icon.Width / 2;
-					g.DrawIconUnstretched(icon, new System.Drawing.Rectangle((int)pointF.X - width, (int)pointF.Y - width, icon.Width, icon.Height));
+					int meiaLargura = icon.Width / 2;
+					g.DrawIconUnstretched(icon, new System.Drawing.Rectangle((int)pointF.X - meiaLargura, (int)pointF.Y - meiaLargura, icon.Width, icon.Height));
 				}
 				if (this.GeomToFlash != null && this.idxFlash % 2 == 0)
 				{
@@ -769,10 +768,10 @@ namespace RenleVan
 					}
 					// PROJ.4 transforms in place, so single-element arrays carry the coordinate in
 					// and the result out.
-					double[] gPGGA = new double[] { GPS.GPGGA.Position.Longitude };
-					double[] numArray = new double[] { GPS.GPGGA.Position.Latitude };
-					this.p_wgs84.Transform(this.p_mapa, gPGGA, numArray);
-					this.pt_gps = new SharpMap.Geometries.Point(gPGGA[0], numArray[0]);
+					double[] x = new double[] { GPS.GPGGA.Position.Longitude };
+					double[] y = new double[] { GPS.GPGGA.Position.Latitude };
+					this.p_wgs84.Transform(this.p_mapa, x, y);
+					this.pt_gps = new SharpMap.Geometries.Point(x[0], y[0]);
 					if (this.app.Debug_GPS)
 					{
 						System.IO.File.AppendAllText(this.app.Debug_GPS_Path, e.Sentence);
@@ -847,12 +846,12 @@ namespace RenleVan
 			this.coordenadaAzimuteToolStripMenuItem.Visible = m == ContextMenuMode.Edicao;
 			this.coordenadaXYToolStripMenuItem.Visible = m == ContextMenuMode.Edicao;
 			this.coordenadaGPSToolStripMenuItem.Visible = m == ContextMenuMode.Edicao;
-			this.concluirToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : MotorEdicao.cmdConcluir.Enabled);
-			this.cancelarToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : MotorEdicao.cmdCancelar.Enabled);
-			this.toolStripSeparator2.Visible = (m != ContextMenuMode.Edicao ? false : MotorEdicao.cmdCancelar.Enabled);
-			this.removerUltimoVertToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is NovaGeom && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva.GetFuncao().TemApagarUltimoVertice);
-			this.removerVérticeToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is Vertice);
-			this.adicionarVérticeToolStripMenuItem.Visible = (m != ContextMenuMode.Edicao ? false : (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is Vertice);
+			this.concluirToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && MotorEdicao.cmdConcluir.Enabled;
+			this.cancelarToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && MotorEdicao.cmdCancelar.Enabled;
+			this.toolStripSeparator2.Visible = m == ContextMenuMode.Edicao && MotorEdicao.cmdCancelar.Enabled;
+			this.removerUltimoVertToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is NovaGeom && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva.GetFuncao().TemApagarUltimoVertice;
+			this.removerVérticeToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is Vertice;
+			this.adicionarVérticeToolStripMenuItem.Visible = m == ContextMenuMode.Edicao && (this.app.mapaActivo as FrmMapa).mEdicao.cmdFuncaoActiva is Vertice;
 		}
 
 		private void coordenadaAzimuteToolStripMenuItem_Click(object sender, EventArgs e)
@@ -910,7 +909,7 @@ namespace RenleVan
 			{
 				// Points and lines have no area to fill, so they are buffered by four pixel widths
 				// at the current zoom.
-				this.GeomToFlash = UtilsGeo.Buffer(geom, (double)this.mapControl1.PixelWidth * 4);
+				this.GeomToFlash = UtilsGeo.Buffer(geom, this.mapControl1.PixelWidth * 4);
 			}
 			else
 			{
@@ -954,9 +953,7 @@ namespace RenleVan
 		{
 			if (base.InvokeRequired)
 			{
-				FrmMapa.NotificaErroHandler notificaErroHandler = new FrmMapa.NotificaErroHandler(this.NotificaErro);
-				object[] objArray = new object[] { lyr, ex };
-				base.Invoke(notificaErroHandler, objArray);
+				base.Invoke(new FrmMapa.NotificaErroHandler(this.NotificaErro), new object[] { lyr, ex });
 				return;
 			}
 			this.listaErros.Add(new ErroAplicacao(lyr, ex));

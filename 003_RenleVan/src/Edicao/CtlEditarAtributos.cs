@@ -50,10 +50,8 @@ namespace RenleVan.Edicao
 
             try
             {
-                int codigo_campo = -1;
                 foreach (Parser.CampoInfo campo in vslyr.ti.campos)
                 {
-                    ++codigo_campo;
                    // Only fields that are visible, editable and present as a column get a row.
                    // Gravar applies the same test, so both passes see the same fields.
                    if ((campo.visivel) && (campo.editavel) && (row.Table.Columns.IndexOf(campo.nome) >=0))
@@ -108,15 +106,15 @@ namespace RenleVan.Edicao
                             control.DropDownStyle = ComboBoxStyle.DropDownList;
                             if (campo.temLookup())
                             {
-                                foreach (Parser.CampoLookupData cload in campo.lookup.items)
+                                foreach (Parser.CampoLookupData opcao in campo.lookup.items)
                                 {
-                                    control.Items.Add(cload);
+                                    control.Items.Add(opcao);
                                     // The selection is matched on the key's string form. With no
                                     // match nothing is selected, and Gravar leaves the column
                                     // unchanged.
-                                    if (cload.Chave == row[campo.nome].ToString())
+                                    if (opcao.Chave == row[campo.nome].ToString())
                                     {
-                                        control.SelectedItem = cload;
+                                        control.SelectedItem = opcao;
                                     }
                                 }
 
@@ -163,7 +161,7 @@ namespace RenleVan.Edicao
             if ((vslyr == null) || (row == null) || (!(vslyr.DataSourceVS is RenleVan.Core.Layers.IVSEditavel)))
                 return true;
 
-            Parser.CampoInfo cpoTmp = null; //manter o campo actual para devolver o campo browsable em caso de erro
+            Parser.CampoInfo campoActual = null; //manter o campo actual para devolver o campo browsable em caso de erro
             bool MostrarProperties = false;
             try
             {
@@ -171,7 +169,7 @@ namespace RenleVan.Edicao
                 {
                     foreach (Parser.CampoInfo campo in vslyr.ti.campos)
                     {
-                        cpoTmp = campo;
+                        campoActual = campo;
                         try
                         {
                             if ((campo.visivel) && (campo.editavel) && (row.Table.Columns.IndexOf(campo.nome) >= 0))
@@ -199,10 +197,10 @@ namespace RenleVan.Edicao
                                 {
                                     //obter chave
                                     ComboBox cbTmp = (ComboBox)campo.Tag;
-                                    Parser.CampoLookupData lucp = (Parser.CampoLookupData)cbTmp.SelectedItem;
-                                    if (lucp != null)
+                                    Parser.CampoLookupData opcao = (Parser.CampoLookupData)cbTmp.SelectedItem;
+                                    if (opcao != null)
                                     {
-                                        valorCampo = lucp.Chave;
+                                        valorCampo = opcao.Chave;
                                     }
                                 }
                                 else if (campo.Tag is DateTimePicker && ((DateTimePicker)campo.Tag).Checked)
@@ -243,8 +241,8 @@ namespace RenleVan.Edicao
                 }
                 catch (ArgumentException)
                 {
-                    MessageBox.Show(Mensagens.FormatoDadosInvalidoNoCampo + " " + cpoTmp.descricao);
-                    ((Control)cpoTmp.Tag).Focus();
+                    MessageBox.Show(Mensagens.FormatoDadosInvalidoNoCampo + " " + campoActual.descricao);
+                    ((Control)campoActual.Tag).Focus();
                     MostrarProperties = true;
                 }
             }
