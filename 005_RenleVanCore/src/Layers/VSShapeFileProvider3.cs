@@ -1248,7 +1248,6 @@ namespace RenleVan.Core.Layers
 
             newRow.OID = oldRow.OID;
             newRow.Geometry = oldRow.Geometry;
-            return;
         }
 
 

@@ -324,7 +324,7 @@ namespace RenleVan.Core.Layers
                 count = (int)cmd.ExecuteScalar();
                 conn.Close();
             }
-            return count; ;
+            return count;
         }
 
 
@@ -506,7 +506,6 @@ namespace RenleVan.Core.Layers
                 ds.Tables.Add(dt);
 
             }
-            return;
         }
         string GetBoxFilterStr(BoundingBox bbox)
         {
@@ -873,7 +872,6 @@ namespace RenleVan.Core.Layers
             {
 
                 _Cache.alteraStatus(oid, status);
-                return;
             }
         }
 
