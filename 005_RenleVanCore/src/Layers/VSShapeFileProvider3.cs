@@ -546,10 +546,10 @@ namespace RenleVan.Core.Layers
                     if (brShapeFile.ReadInt32() != 0)
                     {
                         //Read the box and set it to the oid
-                        double minx = (double)brShapeFile.ReadDouble();
-                        double miny = (double)brShapeFile.ReadDouble();
-                        double maxx = (double)brShapeFile.ReadDouble();
-                        double maxy = (double)brShapeFile.ReadDouble();
+                        double minx = brShapeFile.ReadDouble();
+                        double miny = brShapeFile.ReadDouble();
+                        double maxx = brShapeFile.ReadDouble();
+                        double maxy = brShapeFile.ReadDouble();
                         bboxes.Add(new BoundingBox(minx, miny, maxx, maxy));
                     }
                     else
@@ -1372,7 +1372,7 @@ namespace RenleVan.Core.Layers
                 {
                     fastCollection = new List<long>(Ids);
                     
-                    foreach (FeatureCacheItem fci in (ICollection<FeatureCacheItem>)_Cache.ListaEditados.Values)
+                    foreach (FeatureCacheItem fci in _Cache.ListaEditados.Values)
                     {
                         switch (fci.status)
                         {

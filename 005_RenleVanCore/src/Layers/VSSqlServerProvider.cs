@@ -843,7 +843,7 @@ namespace RenleVan.Core.Layers
 
             }
 
-            return (FeatureDataTable)baseTable.Clone();
+            return baseTable.Clone();
         }
 
         public void CopiaRow(FeatureDataRow newRow, FeatureDataRow oldRow)
