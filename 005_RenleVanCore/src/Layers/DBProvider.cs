@@ -292,8 +292,8 @@ namespace RenleVan.Core.Layers
                                             if (dr2.Read())
                                             {
                                                 string prj = dr2.GetString(0);
-                                                CoordinateSystemFactory foo = new CoordinateSystemFactory();
-                                                _CoordinateSystem = foo.CreateFromWkt(prj);
+                                                CoordinateSystemFactory factory = new CoordinateSystemFactory();
+                                                _CoordinateSystem = factory.CreateFromWkt(prj);
                                             }
                                         }
                                     }
