@@ -370,7 +370,7 @@ namespace RenleVan.Core.Layers
                 using (SqlCommand cmd = new SqlCommand(strSql, conn))
                 {
                     conn.Open();
-                    BoundingBox etd = null;
+                    BoundingBox extent = null;
                     SqlDataReader dr = cmd.ExecuteReader();
                     while (dr.Read())
                     {
@@ -379,15 +379,15 @@ namespace RenleVan.Core.Layers
                             string env = dr.GetString(0);
                             Geometry geometry = SharpMap.Converters.WellKnownText.GeometryFromWKT.Parse(env);
                             BoundingBox e = geometry.GetBoundingBox();
-                            if (etd == null)
-                                etd = e;
+                            if (extent == null)
+                                extent = e;
                             else
-                                etd = etd.Join(e);
+                                extent = extent.Join(e);
                         }
                     }
                     dr.Close();
                     conn.Close();
-                    return etd;
+                    return extent;
                 }
             }
         }
@@ -439,27 +439,27 @@ namespace RenleVan.Core.Layers
                 }
                 for (int i = 0; i < dr.FieldCount; i++)
                 {
-                    string tp = dr.GetName(i);
+                    string col_name = dr.GetName(i);
 
-                    if (!colunas_excluir.Contains(tp))
+                    if (!colunas_excluir.Contains(col_name))
                     {
-                        dt.Columns.Add(tp, dr.GetFieldType(i));
-                        referencia[dt.Columns[tp].Ordinal] = i;
+                        dt.Columns.Add(col_name, dr.GetFieldType(i));
+                        referencia[dt.Columns[col_name].Ordinal] = i;
                     }
 
 
                 }
 
-                int idx = dr.GetOrdinal(ObjectIdColumn);
+                int idxObjIdColumn = dr.GetOrdinal(ObjectIdColumn);
 
-                bool oid32 = dr.GetDataTypeName(idx) == "int";
+                bool oid32 = dr.GetDataTypeName(idxObjIdColumn) == "int";
                 int idxShape = dr.GetOrdinal(this.GeometryColumn);
                 object[] valores = new object[dr.FieldCount];
                 
                 while (dr.Read())
                 {
                     FeatureDataRow fdr = dt.NewRow();
-                    long fid = oid32 ? dr.GetInt32(idx) : dr.GetInt64(idx);
+                    long fid = oid32 ? dr.GetInt32(idxObjIdColumn) : dr.GetInt64(idxObjIdColumn);
                     // An edited feature comes from the edit list below, a deleted one not at all.
                     if (_Cache.ListaEditados.ContainsKey(fid))
                         continue;
@@ -627,11 +627,11 @@ namespace RenleVan.Core.Layers
 
             
 
-            FeatureDataSet ft = this.ExecuteSelect("1=0", "");
-            FeatureDataTable f0 = ft.Tables[0];
+            FeatureDataSet ds = this.ExecuteSelect("1=0", "");
+            FeatureDataTable fdt = ds.Tables[0];
 
             // criar tabelainfo
-            res = UtilsTI.GetTabelaInfo(cache, Table, f0.CreateDataReader());
+            res = UtilsTI.GetTabelaInfo(cache, Table, fdt.CreateDataReader());
 
             res.campoPK = res.getCampo(this.ObjectIdColumn);
 
@@ -701,10 +701,10 @@ namespace RenleVan.Core.Layers
             bool res = false;
             if (_Cache.containsKey(OID))
             {
-                FeatureCacheItem cc = _Cache.get(OID);
-                cc.ItemArray = ItemArray;
-                cc.Geometry = Geom;
-                res = _Cache.alteraStatus(cc.OID, FeatureCacheItem.OperacaoEdicao.Update);
+                FeatureCacheItem item = _Cache.get(OID);
+                item.ItemArray = ItemArray;
+                item.Geometry = Geom;
+                res = _Cache.alteraStatus(item.OID, FeatureCacheItem.OperacaoEdicao.Update);
 
             }
             // nao faz nada, pq vai ser tratado no commit, nao aqui!
@@ -773,8 +773,8 @@ namespace RenleVan.Core.Layers
 
         public FeatureDataRow NewRow()
         {
-            FeatureDataSet ft = this.ExecuteSelect("1=0", "");
-            FeatureDataRow row = ft.Tables[0].NewRow();
+            FeatureDataSet ds = this.ExecuteSelect("1=0", "");
+            FeatureDataRow row = ds.Tables[0].NewRow();
 
             switch (this.TipoGeometria)
             {
@@ -919,11 +919,11 @@ namespace RenleVan.Core.Layers
                                 }
                                 break;
                             case FeatureCacheItem.OperacaoEdicao.Insert:
-                                string RSQL = GeometryColumn;
+                                string colunas = GeometryColumn;
                                 par = "@" + GeometryColumn;
                                 cmd.Parameters.AddWithValue(par, row.Geometry.AsBinary());
                                 msg += row.Geometry;
-                                string Rsss = "geometry::STGeomFromWKB(" + par + ", 0).MakeValid()";
+                                string valores = "geometry::STGeomFromWKB(" + par + ", 0).MakeValid()";
 
                                 foreach (System.Data.DataColumn cc in row.Table.Columns)
                                 {
@@ -931,15 +931,15 @@ namespace RenleVan.Core.Layers
                                      {
 
                                         par = "@" + cc.ColumnName;
-                                        RSQL += "," + cc.ColumnName;
-                                        Rsss += " ," + par;
+                                        colunas += "," + cc.ColumnName;
+                                        valores += " ," + par;
 
                                         msg += "\n" + cc + "\t" + row[cc];
 
                                         AdicionaParametro(cmd, row, cc);
                                     }
                                 }
-                                strSQL = "insert into " + Table + "(" + RSQL + ") values (" + Rsss + ")";
+                                strSQL = "insert into " + Table + "(" + colunas + ") values (" + valores + ")";
                                 cmd.CommandText = strSQL;
                                 res = cmd.ExecuteNonQuery() > 0;
                                 if (!res)
@@ -1184,12 +1184,12 @@ namespace RenleVan.Core.Layers
                     fastFDT = new FeatureDataTable();
                     for (int i = 0; i < fastReader.FieldCount; i++)
                     {
-                        string tp = fastReader.GetName(i);
+                        string col_name = fastReader.GetName(i);
 
-                        if (!colunas_excluir.Contains(tp))
+                        if (!colunas_excluir.Contains(col_name))
                         {
-                            fastFDT.Columns.Add(tp, fastReader.GetFieldType(i));
-                            fastreferencia[fastFDT.Columns[tp].Ordinal] = i;
+                            fastFDT.Columns.Add(col_name, fastReader.GetFieldType(i));
+                            fastreferencia[fastFDT.Columns[col_name].Ordinal] = i;
                         }
 
 
