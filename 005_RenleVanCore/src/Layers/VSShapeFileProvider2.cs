@@ -273,10 +273,10 @@ namespace RenleVan.Core.Layers
       if (objectlist.Length == 0)
         return new Collection<Geometry>();
       Collection<Geometry> features = new Collection<Geometry>();
-      FeatureDataTable features2 = GetNewTable();
+      FeatureDataTable fdt = GetNewTable();
       for (int i = 0; i < objectlist.Length; i++)
       {
-        var fdr = GetFeature(objectlist[i], features2);
+        var fdr = GetFeature(objectlist[i], fdt);
         if (fdr != null)
         {
           if (fdr.Geometry != null)
@@ -308,13 +308,13 @@ namespace RenleVan.Core.Layers
       var returnCount = 0;
       // The tree returns candidates by bounding box only, so each candidate's own envelope is
       // tested again below.
-      IntPtr test = ShapeLib.SHPTreeFindLikelyShapes(pQuadTree, adfBoundsMin, adfBoundsMax, ref returnCount);
+      IntPtr featurelist = ShapeLib.SHPTreeFindLikelyShapes(pQuadTree, adfBoundsMin, adfBoundsMax, ref returnCount);
 
       FeatureDataTable features = GetNewTable();
       if (returnCount > 0)
       {
         var result = new int[returnCount];
-        Marshal.Copy(test, result, 0, returnCount);
+        Marshal.Copy(featurelist, result, 0, returnCount);
         for (var i = 0; i < result.Length; i++)
         {
           FeatureDataRow fdr = GetFeature(result[i], features);
@@ -406,9 +406,9 @@ namespace RenleVan.Core.Layers
       var adfBoundsMin = new double[4] { box.BottomLeft.X, box.BottomLeft.Y, 0, 0 };
       var adfBoundsMax = new double[4] { box.TopRight.X, box.TopRight.Y, 0, 0 };
       int returnCount = 0;
-      IntPtr test = ShapeLib.SHPTreeFindLikelyShapes(pQuadTree, adfBoundsMin, adfBoundsMax, ref returnCount);
+      IntPtr featurelist = ShapeLib.SHPTreeFindLikelyShapes(pQuadTree, adfBoundsMin, adfBoundsMax, ref returnCount);
       var result = new int[returnCount];
-      Marshal.Copy(test, result, 0, returnCount);
+      Marshal.Copy(featurelist, result, 0, returnCount);
       // With no candidates, the method returns without adding a table to ds.
       if (result.Length == 0)
         return;
@@ -486,14 +486,14 @@ namespace RenleVan.Core.Layers
             // The counter counts rings that are not counterclockwise, which this method treats as
             // exterior rings. Exactly one such ring means a single polygon.
             var isCCW = new bool[parts.Count];
-            var ccwCount = 0;
+            var cwCount = 0;
             for (var i = 0; i < parts.Count; i++)
             {
               isCCW[i] = parts[i].IsCCW();
               if (!isCCW[i])
-                ccwCount++;
+                cwCount++;
             }
-            if (ccwCount == 1)
+            if (cwCount == 1)
             //Standard Polygons
             {
               // This path takes parts[0] as the exterior ring and makes every other part a hole.
@@ -759,17 +759,17 @@ namespace RenleVan.Core.Layers
     {
       // Field references in brackets become row lookups, so "[AREA] > 10" becomes row("AREA") >
       // 10. Every bracket is replaced, including any inside a string literal.
-      string t = Expressao.Replace("[", "row(\"");
-      t = t.Replace("]", "\")");
+      string condicao = Expressao.Replace("[", "row(\"");
+      condicao = condicao.Replace("]", "\")");
       var f = new frmScript();
-      var t1 = "";
+      var script = "";
 
-      string dir = GetType().Assembly.Location;
+      string assemblyPath = GetType().Assembly.Location;
       // The template is read from scripting\scriptquery.txt beside the assembly. The expression
       // replaces its [%expressao%] placeholder.
-      t1 = File.ReadAllText(Path.GetDirectoryName(dir) + "\\scripting\\scriptquery.txt");
-      t1 = t1.Replace("[%expressao%]", t);
-      f.ScriptSource = t1;
+      script = File.ReadAllText(Path.GetDirectoryName(assemblyPath) + "\\scripting\\scriptquery.txt");
+      script = script.Replace("[%expressao%]", condicao);
+      f.ScriptSource = script;
       f.Visible = false;
       f.CompilarQuery();
       IScriptQuery scriptQuery = null;
@@ -1135,7 +1135,7 @@ namespace RenleVan.Core.Layers
     /// <param name="whereClause"></param>
     public bool FastExecuteIntersectionQuery(string campos, string whereClause, string resto, BoundingBox bbox)
     {
-      bool a;
+      bool result;
       try
       {
         Open();
@@ -1155,9 +1155,9 @@ namespace RenleVan.Core.Layers
           var adfBoundsMin = new double[4] { bbox.BottomLeft.X, bbox.BottomLeft.Y, 0, 0 };
           var adfBoundsMax = new double[4] { bbox.TopRight.X, bbox.TopRight.Y, 0, 0 };
           var returnCount = 0;
-          IntPtr test = ShapeLib.SHPTreeFindLikelyShapes(pQuadTree, adfBoundsMin, adfBoundsMax, ref returnCount);
+          IntPtr featurelist = ShapeLib.SHPTreeFindLikelyShapes(pQuadTree, adfBoundsMin, adfBoundsMax, ref returnCount);
           fastCollection = new int[returnCount];
-          Marshal.Copy(test, fastCollection, 0, returnCount);
+          Marshal.Copy(featurelist, fastCollection, 0, returnCount);
           fastFeatureCount = fastCollection.Length;
           fastStringQuery = false;
         }
@@ -1165,20 +1165,20 @@ namespace RenleVan.Core.Layers
         fastPassagemCache = _Cache.GetSize() > 0;
         fastFeatureActual = 0;
         fastQuerying = true;
-        a = true;
+        result = true;
       }
       catch (Exception)
       {
         // Any failure leaves the cursor closed and returns false, so FastRead yields nothing.
         fastQuerying = false;
-        a = false;
+        result = false;
         fastStringQuery = false;
         fastFeatureCount = 0;
         fastFeatureActual = 0;
         fastCollection = null;
         GC.Collect();
       }
-      return a;
+      return result;
     }
 
     public bool FastCloseQuery()
@@ -1254,21 +1254,21 @@ namespace RenleVan.Core.Layers
     {
       // Inserted features get negative OIDs (-1, -2, ...), so they never equal a record number in
       // the file, which starts at 0. The counter advances even when a handler rejects the insert.
-      var nr = new FeatureCacheItem(insert_oid--, Geom, ItemArray);
+      var newItem = new FeatureCacheItem(insert_oid--, Geom, ItemArray);
       // A handler that returns false cancels the insert, and the method returns null.
-      if (_beforeInsert != null && _beforeInsert(this, nr.OID, null, null) == false)
+      if (_beforeInsert != null && _beforeInsert(this, newItem.OID, null, null) == false)
         return null;
 
       try
       {
-        nr.status = FeatureCacheItem.OperacaoEdicao.Insert;
-        _Cache.add(nr.OID, nr);
+        newItem.status = FeatureCacheItem.OperacaoEdicao.Insert;
+        _Cache.add(newItem.OID, newItem);
       }
       catch (Exception)
       {
         return null;
       }
-      return nr;
+      return newItem;
     }
 
     /// <summary>
@@ -1283,7 +1283,7 @@ namespace RenleVan.Core.Layers
       if (_beforeUpdate != null && _beforeUpdate(this, OID, null, null) == false)
         return false;
 
-      bool a = false;
+      bool ok = false;
 
       // Only a feature present in the cache can be updated. Any other OID returns false.
       if (_Cache.containsKey(OID))
@@ -1291,10 +1291,10 @@ namespace RenleVan.Core.Layers
         var fi = _Cache.get(OID);
         fi.ItemArray = ItemArray;
         fi.Geometry = Geom;
-        a = _Cache.alteraStatus(fi.OID, FeatureCacheItem.OperacaoEdicao.Update);
+        ok = _Cache.alteraStatus(fi.OID, FeatureCacheItem.OperacaoEdicao.Update);
       }
 
-      return a;
+      return ok;
     }
 
     /// <summary>
@@ -1307,13 +1307,13 @@ namespace RenleVan.Core.Layers
       if (_beforeDelete != null && _beforeDelete(this, OID, null, null) == false)
         return false;
 
-      bool a = false;
+      bool ok = false;
 
       // Only a feature present in the cache can be marked deleted. Any other OID returns false.
       if (_Cache.containsKey(OID))      
-        a = _Cache.alteraStatus(OID, FeatureCacheItem.OperacaoEdicao.Delete);      
+        ok = _Cache.alteraStatus(OID, FeatureCacheItem.OperacaoEdicao.Delete);      
 
-      return a;
+      return ok;
     }
 
     public string MensagemErro
@@ -1547,11 +1547,11 @@ namespace RenleVan.Core.Layers
               {
                 // Deleting overwrites the record in place with a Null shape, so record numbers of
                 // later features do not shift.
-                IntPtr sbod = ShapeLib.SHPCreateObject(ShapeLib.ShapeType.Null, (int)dr.OID, 0, null, null, 0, null, null, null, null);
-                if (sbod != IntPtr.Zero)
+                IntPtr hShape = ShapeLib.SHPCreateObject(ShapeLib.ShapeType.Null, (int)dr.OID, 0, null, null, 0, null, null, null, null);
+                if (hShape != IntPtr.Zero)
                 {
-                  var i1 = ShapeLib.SHPWriteObject(pShp, (int)dr.OID, sbod);
-                  if (i1 == dr.OID)
+                  var shapeId = ShapeLib.SHPWriteObject(pShp, (int)dr.OID, hShape);
+                  if (shapeId == dr.OID)
                     retorno = true;
                 }
                 break;
@@ -1560,13 +1560,13 @@ namespace RenleVan.Core.Layers
               {
                 if (dr.Geometry != null)
                   GeometryToWKB.Write(dr.Geometry);
-                IntPtr psOBod = CriaShapeObject(dr);
-                if (psOBod != IntPtr.Zero)
+                IntPtr hShape = CriaShapeObject(dr);
+                if (hShape != IntPtr.Zero)
                 {
                   // A shape id of -1 makes ShapeLib append a new record, and its attributes go to
                   // the .dbf record of the same number.
-                  int i1 = ShapeLib.SHPWriteObject(pShp, -1, psOBod);
-                  if (i1 >= 0 && GravaAtributos(i1, dr))
+                  int shapeId = ShapeLib.SHPWriteObject(pShp, -1, hShape);
+                  if (shapeId >= 0 && GravaAtributos(shapeId, dr))
                     retorno = true;
                 }
                 break;
@@ -1575,12 +1575,12 @@ namespace RenleVan.Core.Layers
               {
                 if (dr.Geometry != null)
                   GeometryToWKB.Write(dr.Geometry);
-                IntPtr psOBod = CriaShapeObject(dr);
-                if (psOBod != IntPtr.Zero)
+                IntPtr hShape = CriaShapeObject(dr);
+                if (hShape != IntPtr.Zero)
                 {
                   // An update overwrites the record whose number is the feature's OID.
-                  int i1 = ShapeLib.SHPWriteObject(pShp, (int)dr.OID, psOBod);
-                  if (i1 >= dr.OID && GravaAtributos(i1, dr))
+                  int shapeId = ShapeLib.SHPWriteObject(pShp, (int)dr.OID, hShape);
+                  if (shapeId >= dr.OID && GravaAtributos(shapeId, dr))
                     retorno = true;
                 }
                 break;
