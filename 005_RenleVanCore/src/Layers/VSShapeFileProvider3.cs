@@ -1156,15 +1156,15 @@ namespace RenleVan.Core.Layers
                     dbaseFileOld.Open();
                 for (int i = 0; i < dbaseFileOld.DbaseColumns.Length; i++)
                 {
-                    CampoInfo campi = new CampoInfo(_ti);
+                    CampoInfo campo = new CampoInfo(_ti);
                     DbaseReader.DbaseField dbf = dbaseFileOld.DbaseColumns[i];
-                    campi.nome = dbf.ColumnName;
+                    campo.nome = dbf.ColumnName;
                     // Duplicate column names get "1" appended until they are unique: a third "A"
                     // becomes "A11".
-                    while (_ti.getCampo(campi.nome) != null)
-                        campi.nome += "1";
-                    campi.descricao = campi.nome; campi.isDesc = false;
-                    campi.look = 0;
+                    while (_ti.getCampo(campo.nome) != null)
+                        campo.nome += "1";
+                    campo.descricao = campo.nome; campo.isDesc = false;
+                    campo.look = 0;
                     int tipoDados = CampoInfo.TIPO_TEXTO;
                     string tipo = dbf.DataType.ToString();
                     // DataType.ToString() gives names such as "System.Int32", and only the part
@@ -1174,9 +1174,9 @@ namespace RenleVan.Core.Layers
                         tipoDados = CampoInfo.TIPO_NUMERO;
                     if (tipo.Equals("DateTime"))
                         tipoDados = CampoInfo.TIPO_DATA;
-                    campi.tipoDados = tipoDados; campi.tipoShow = 1;
-                    campi.user_visivel = true; campi.visivel = true;
-                    _ti.campos.Add(campi);
+                    campo.tipoDados = tipoDados; campo.tipoShow = 1;
+                    campo.user_visivel = true; campo.visivel = true;
+                    _ti.campos.Add(campo);
                 }
                 // The first column is marked as the key and is the description (map tips); a .dbf
                 // with no columns makes this throw.
@@ -1623,22 +1623,22 @@ namespace RenleVan.Core.Layers
 
         public FeatureDataRow NewRow()
         {
-            FeatureDataRow ft = GetNewTable().NewRow();
+            FeatureDataRow fdr = GetNewTable().NewRow();
             // Only point, polygon and line layers get an empty geometry; for other types Geometry
             // stays null.
             switch (TipoGeometria)
             {
                 case wkbGeometryType.wkbPoint:
-                    ft.Geometry = new Point();
+                    fdr.Geometry = new Point();
                     break;
                 case wkbGeometryType.wkbPolygon:
-                    ft.Geometry = new Polygon();
+                    fdr.Geometry = new Polygon();
                     break;
                 case wkbGeometryType.wkbMultiLineString:
-                    ft.Geometry = new LineString();
+                    fdr.Geometry = new LineString();
                     break;
             }
-            return ft;
+            return fdr;
         }
 
         /// <summary>
