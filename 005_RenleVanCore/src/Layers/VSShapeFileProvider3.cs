@@ -632,12 +632,12 @@ namespace RenleVan.Core.Layers
 
             // Inserted features have negative OIDs that the tree never returns, so every edited
             // feature is tested here by its own bounding box.
-            foreach (KeyValuePair<long, FeatureCacheItem> fdr in _Cache.ListaEditados)
+            foreach (KeyValuePair<long, FeatureCacheItem> item in _Cache.ListaEditados)
             {
-                if (fdr.Value.status != FeatureCacheItem.OperacaoEdicao.Delete) //Está em fase de adição, update. Tem de ser desenhado
+                if (item.Value.status != FeatureCacheItem.OperacaoEdicao.Delete) //Está em fase de adição, update. Tem de ser desenhado
                 {
                     FeatureDataRow row = ft.NewRow();
-                    fdr.Value.FillRow(row);
+                    item.Value.FillRow(row);
                     if (row.Geometry != null)//A Filtragem aqui deve ser diferente uma vez tem de se ter em conta os updates em origem.
                         if (FilterDelegate == null || FilterDelegate(row))
                         {
@@ -861,12 +861,12 @@ namespace RenleVan.Core.Layers
                     }
                 }
             }
-            foreach (KeyValuePair<long, FeatureCacheItem> fdr in _Cache.ListaEditados)
+            foreach (KeyValuePair<long, FeatureCacheItem> item in _Cache.ListaEditados)
             {
-                if (fdr.Value.status != FeatureCacheItem.OperacaoEdicao.Delete) //Está em fase de adição, update. Tem de ser desenhado
+                if (item.Value.status != FeatureCacheItem.OperacaoEdicao.Delete) //Está em fase de adição, update. Tem de ser desenhado
                 {
                     FeatureDataRow row = ft.NewRow();
-                    fdr.Value.FillRow(row);
+                    item.Value.FillRow(row);
                     if (row.Geometry != null)
                         if (row.Geometry.GetBoundingBox().Intersects(bbox))
                             if (FilterDelegate == null || FilterDelegate(row))
