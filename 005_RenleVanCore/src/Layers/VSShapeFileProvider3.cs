@@ -546,10 +546,10 @@ namespace RenleVan.Core.Layers
                     if (brShapeFile.ReadInt32() != 0)
                     {
                         //Read the box and set it to the oid
-                        double minx = (double)brShapeFile.ReadDouble();
-                        double miny = (double)brShapeFile.ReadDouble();
-                        double maxx = (double)brShapeFile.ReadDouble();
-                        double maxy = (double)brShapeFile.ReadDouble();
+                        double minx = brShapeFile.ReadDouble();
+                        double miny = brShapeFile.ReadDouble();
+                        double maxx = brShapeFile.ReadDouble();
+                        double maxy = brShapeFile.ReadDouble();
                         bboxes.Add(new BoundingBox(minx, miny, maxx, maxy));
                     }
                     else
@@ -632,12 +632,12 @@ namespace RenleVan.Core.Layers
 
             // Inserted features have negative OIDs that the tree never returns, so every edited
             // feature is tested here by its own bounding box.
-            foreach (KeyValuePair<long, FeatureCacheItem> fdr in _Cache.ListaEditados)
+            foreach (KeyValuePair<long, FeatureCacheItem> item in _Cache.ListaEditados)
             {
-                if (fdr.Value.status != FeatureCacheItem.OperacaoEdicao.Delete) //Está em fase de adição, update. Tem de ser desenhado
+                if (item.Value.status != FeatureCacheItem.OperacaoEdicao.Delete) //Está em fase de adição, update. Tem de ser desenhado
                 {
                     FeatureDataRow row = ft.NewRow();
-                    fdr.Value.FillRow(row);
+                    item.Value.FillRow(row);
                     if (row.Geometry != null)//A Filtragem aqui deve ser diferente uma vez tem de se ter em conta os updates em origem.
                         if (FilterDelegate == null || FilterDelegate(row))
                         {
@@ -861,12 +861,12 @@ namespace RenleVan.Core.Layers
                     }
                 }
             }
-            foreach (KeyValuePair<long, FeatureCacheItem> fdr in _Cache.ListaEditados)
+            foreach (KeyValuePair<long, FeatureCacheItem> item in _Cache.ListaEditados)
             {
-                if (fdr.Value.status != FeatureCacheItem.OperacaoEdicao.Delete) //Está em fase de adição, update. Tem de ser desenhado
+                if (item.Value.status != FeatureCacheItem.OperacaoEdicao.Delete) //Está em fase de adição, update. Tem de ser desenhado
                 {
                     FeatureDataRow row = ft.NewRow();
-                    fdr.Value.FillRow(row);
+                    item.Value.FillRow(row);
                     if (row.Geometry != null)
                         if (row.Geometry.GetBoundingBox().Intersects(bbox))
                             if (FilterDelegate == null || FilterDelegate(row))
@@ -1156,15 +1156,15 @@ namespace RenleVan.Core.Layers
                     dbaseFileOld.Open();
                 for (int i = 0; i < dbaseFileOld.DbaseColumns.Length; i++)
                 {
-                    CampoInfo campi = new CampoInfo(_ti);
+                    CampoInfo campo = new CampoInfo(_ti);
                     DbaseReader.DbaseField dbf = dbaseFileOld.DbaseColumns[i];
-                    campi.nome = dbf.ColumnName;
+                    campo.nome = dbf.ColumnName;
                     // Duplicate column names get "1" appended until they are unique: a third "A"
                     // becomes "A11".
-                    while (_ti.getCampo(campi.nome) != null)
-                        campi.nome += "1";
-                    campi.descricao = campi.nome; campi.isDesc = false;
-                    campi.look = 0;
+                    while (_ti.getCampo(campo.nome) != null)
+                        campo.nome += "1";
+                    campo.descricao = campo.nome; campo.isDesc = false;
+                    campo.look = 0;
                     int tipoDados = CampoInfo.TIPO_TEXTO;
                     string tipo = dbf.DataType.ToString();
                     // DataType.ToString() gives names such as "System.Int32", and only the part
@@ -1174,9 +1174,9 @@ namespace RenleVan.Core.Layers
                         tipoDados = CampoInfo.TIPO_NUMERO;
                     if (tipo.Equals("DateTime"))
                         tipoDados = CampoInfo.TIPO_DATA;
-                    campi.tipoDados = tipoDados; campi.tipoShow = 1;
-                    campi.user_visivel = true; campi.visivel = true;
-                    _ti.campos.Add(campi);
+                    campo.tipoDados = tipoDados; campo.tipoShow = 1;
+                    campo.user_visivel = true; campo.visivel = true;
+                    _ti.campos.Add(campo);
                 }
                 // The first column is marked as the key and is the description (map tips); a .dbf
                 // with no columns makes this throw.
@@ -1248,7 +1248,6 @@ namespace RenleVan.Core.Layers
 
             newRow.OID = oldRow.OID;
             newRow.Geometry = oldRow.Geometry;
-            return;
         }
 
 
@@ -1373,7 +1372,7 @@ namespace RenleVan.Core.Layers
                 {
                     fastCollection = new List<long>(Ids);
                     
-                    foreach (FeatureCacheItem fci in (ICollection<FeatureCacheItem>)_Cache.ListaEditados.Values)
+                    foreach (FeatureCacheItem fci in _Cache.ListaEditados.Values)
                     {
                         switch (fci.status)
                         {
@@ -1624,22 +1623,22 @@ namespace RenleVan.Core.Layers
 
         public FeatureDataRow NewRow()
         {
-            FeatureDataRow ft = GetNewTable().NewRow();
+            FeatureDataRow fdr = GetNewTable().NewRow();
             // Only point, polygon and line layers get an empty geometry; for other types Geometry
             // stays null.
             switch (TipoGeometria)
             {
                 case wkbGeometryType.wkbPoint:
-                    ft.Geometry = new Point();
+                    fdr.Geometry = new Point();
                     break;
                 case wkbGeometryType.wkbPolygon:
-                    ft.Geometry = new Polygon();
+                    fdr.Geometry = new Polygon();
                     break;
                 case wkbGeometryType.wkbMultiLineString:
-                    ft.Geometry = new LineString();
+                    fdr.Geometry = new LineString();
                     break;
             }
-            return ft;
+            return fdr;
         }
 
         /// <summary>
